@@ -1,0 +1,11 @@
+namespace Renrevel.ServiceUpdater.Enums
+{
+    /// <summary>
+    /// Имя задачи из раболты
+    /// </summary>
+    public enum JobName
+    {
+        Update,
+        Recovery
+    }
+}

@@ -1,0 +1,8 @@
+namespace Renrevel.ServiceUpdater.Enums
+{
+    public enum UpdaterStatus
+    {
+        Free,
+        Busy
+    }
+}

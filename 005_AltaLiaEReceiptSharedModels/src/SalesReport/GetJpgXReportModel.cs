@@ -1,0 +1,17 @@
+using System;
+using AltaLia.EReceipt.SharedModels.Enums;
+
+namespace AltaLia.EReceipt.SharedModels.SalesReport
+{
+    /// <summary>
+    /// X report image request; user and company are optional.
+    /// </summary>
+    public class GetJpgXReportModel
+    {
+        public Guid? UserId { get; set; }
+
+        public PaperWidth PaperWidth { get; set; }
+
+        public Guid? CompanyId { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace AltaLia.License.Validator.Enums
+{
+    public enum HttpRequestType
+    {
+        Get,
+        Post,
+        Put,
+        Delete,
+    }
+}
