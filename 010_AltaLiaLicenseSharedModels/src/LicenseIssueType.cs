@@ -9,6 +9,9 @@ namespace AltaLia.License.SharedModels
         Email,
         PhoneNumber,
         Company,
-        LicenseIdentifier
+        LicenseIdentifier,
+        ClientDesktop,
+        HardwareId,
+        Local
     }
 }

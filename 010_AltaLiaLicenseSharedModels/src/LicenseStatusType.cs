@@ -10,6 +10,8 @@ namespace AltaLia.License.SharedModels
         Valid,
         Changes,
         Testing,
-        WaitingConfirm
+        WaitingConfirm,
+        Verified,
+        TrialVerified
     }
 }

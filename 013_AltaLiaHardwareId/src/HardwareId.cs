@@ -18,7 +18,9 @@ namespace AltaLia.HardwareId
         RAMSerialNumber = 1 << 3,
         OsInstallationDate = 1 << 4,
 
-        Default = ProcessorId | HDDSerial | MotherBoardId | RAMSerialNumber | OsInstallationDate
+        Default = ProcessorId | HDDSerial | MotherBoardId | RAMSerialNumber | OsInstallationDate,
+        All = Default,
+        System = Default
     }
 
     public class HardwareIdGenerator

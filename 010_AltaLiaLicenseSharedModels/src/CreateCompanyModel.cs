@@ -1,4 +1,4 @@
-namespace AltaLia.EReceipt.SharedModels.LicenseRequestModels
+namespace AltaLia.License.SharedModels
 {
     /// <summary>
     /// Company data for creation, tied to an existing client through ClientId.

@@ -11,7 +11,7 @@ using Org.BouncyCastle.Utilities.Encoders;
 
 using Base64 = System.Convert;
 
-namespace AltaLia.EReceipt.Utils
+namespace AltaLia.Crypting
 {
     public class AesCrypting
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace AltaLia.EReceipt.SharedModels.LicenseRequestModels
+namespace AltaLia.License.SharedModels
 {
     /// <summary>
     /// Client data sent for creation; a hash travels here rather than a plain password.
