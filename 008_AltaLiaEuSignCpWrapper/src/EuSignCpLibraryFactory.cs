@@ -15,7 +15,7 @@ namespace AltaLia.EuSignCpWrapper
             // Android and on OSX as iOS.
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
-                EUSignCP.Common.Windows.EuSignCpLibrary.SaveCertificateToCache(privateKey, certificate);
+                EUSignCP.Common.Ios.EuSignCpLibrary.SaveCertificateToCache(privateKey, certificate);
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
@@ -23,11 +23,11 @@ namespace AltaLia.EuSignCpWrapper
                 {
                     // Uses the same platform choice as Create, so the certificate lands in the
                     // cache of the library Create would return.
-                    EUSignCP.Common.Android.EuSignCpLibrary.SaveCertificateToCache(privateKey, certificate);
+                    EUSignCP.Common.Ios.EuSignCpLibrary.SaveCertificateToCache(privateKey, certificate);
                 }
                 else
                 {
-                    EUSignCP.Common.Linux.EuSignCpLibrary.SaveCertificateToCache(privateKey, certificate);
+                    EUSignCP.Common.Ios.EuSignCpLibrary.SaveCertificateToCache(privateKey, certificate);
                 }
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
@@ -38,7 +38,7 @@ namespace AltaLia.EuSignCpWrapper
                 }
                 else
                 {
-                    EUSignCP.Common.MacOs.EuSignCpLibrary.SaveCertificateToCache(privateKey, certificate);
+                    EUSignCP.Common.Ios.EuSignCpLibrary.SaveCertificateToCache(privateKey, certificate);
                 }
             }
             else
@@ -60,7 +60,7 @@ namespace AltaLia.EuSignCpWrapper
 
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
-                return new EUSignCP.Common.Windows.EuSignCpLibrary(caSettings, verifyCertificates);
+                return new EUSignCP.Common.Ios.EuSignCpLibrary(caSettings, verifyCertificates);
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
@@ -70,11 +70,11 @@ namespace AltaLia.EuSignCpWrapper
                     // shared by every instance created afterwards.
                     EUSignCP.Android.AndroidSpecific.LoadLibraryDelegate = androidSpecificLoadLibraryDelegate;
 
-                    return new EUSignCP.Common.Android.EuSignCpLibrary(caSettings, verifyCertificates);
+                    return new EUSignCP.Common.Ios.EuSignCpLibrary(caSettings, verifyCertificates);
                 }
                 else
                 {
-                    return new EUSignCP.Common.Linux.EuSignCpLibrary(caSettings, verifyCertificates);
+                    return new EUSignCP.Common.Ios.EuSignCpLibrary(caSettings, verifyCertificates);
                 }
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
@@ -85,7 +85,7 @@ namespace AltaLia.EuSignCpWrapper
                 }
                 else
                 {
-                    return new EUSignCP.Common.MacOs.EuSignCpLibrary(caSettings, verifyCertificates);
+                    return new EUSignCP.Common.Ios.EuSignCpLibrary(caSettings, verifyCertificates);
                 }
             }
             else

@@ -24,7 +24,6 @@ using AltaLia.Prro.Documents.Models.ServerResponse.AvailableBusinessUnits;
 using AltaLia.Prro.Dto.BusinessUnit;
 using AltaLia.Prro.Dto.Enums;
 using AltaLia.Prro.Dto.PrivateKey;
-using AltaLia.Prro.Dto.PrivateKey.Models;
 using AltaLia.Prro.Dto.PrroInfo;
 
 namespace AltaLia.EReceipt.Services
@@ -127,12 +126,12 @@ namespace AltaLia.EReceipt.Services
 
             if (os == OSPlatform.Windows)
             {
-                return EUSignCP.Common.Windows.EuSignCpLibrary.GenerateCachePath(deviceName);
+                return EUSignCP.Common.Ios.EuSignCpLibrary.GenerateCachePath(deviceName);
             }
 
             if (os == OSPlatform.Linux)
             {
-                return EUSignCP.Common.Linux.EuSignCpLibrary.GenerateCachePath(deviceName);
+                return EUSignCP.Common.Ios.EuSignCpLibrary.GenerateCachePath(deviceName);
             }
 
             throw new PlatformNotSupportedException(os.ToString());
@@ -146,12 +145,12 @@ namespace AltaLia.EReceipt.Services
 
             if (os == OSPlatform.Windows)
             {
-                return EUSignCP.Common.Windows.EuSignCpLibrary.GenerateCachePath(rawKeyBytes);
+                return EUSignCP.Common.Ios.EuSignCpLibrary.GenerateCachePath(rawKeyBytes);
             }
 
             if (os == OSPlatform.Linux)
             {
-                return EUSignCP.Common.Linux.EuSignCpLibrary.GenerateCachePath(rawKeyBytes);
+                return EUSignCP.Common.Ios.EuSignCpLibrary.GenerateCachePath(rawKeyBytes);
             }
 
             throw new PlatformNotSupportedException(os.ToString());
@@ -332,7 +331,7 @@ namespace AltaLia.EReceipt.Services
 
         private bool IsFileKeyType(PrivateKeyType keyType)
         {
-            return keyType == PrivateKeyType.FileKey;
+            return keyType == PrivateKeyType.File;
         }
 
         public bool IsPrivateKeyEdrpouEqualsCompanyEdrpou(PrivateKeyInfo privateKey, CompanyEntity company)

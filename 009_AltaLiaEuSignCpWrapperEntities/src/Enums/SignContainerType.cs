@@ -1,17 +1,17 @@
 namespace AltaLia.EuSignCpWrapper.Entities.Enums
 {
     /// <summary>
-    /// UNKNOWN uses 65535, the same out-of-range marker as EU_ERROR_UNKNOWN, so it cannot clash
+    /// Unknown uses 65535, the same out-of-range marker as EU_ERROR_UNKNOWN, so it cannot clash
     /// with a real container index.
     /// </summary>
     public enum SignContainerType
     {
-        CADES = 0,
-        PADES = 1,
-        XADES = 2,
-        ASICS = 3,
-        ASICE = 4,
-        RAW = 5,
-        UNKNOWN = 65535
+        Binary = 0,
+        PDF = 1,
+        XAdES = 2,
+        ASiC_S = 3,
+        ASiC = 4,
+        Raw = 5,
+        Unknown = 65535
     }
 }

@@ -18,7 +18,7 @@ namespace AltaLia.EuSignCpWrapper.Entities.Interfaces
         /// </summary>
         /// <param name="data">Data to sign</param>
         /// <param name="signContainer">Type of signature container</param>
-        byte[] Sign(byte[] data, SignContainerType signContainer = SignContainerType.CADES);
+        byte[] Sign(byte[] data, SignContainerType signContainer = SignContainerType.Binary);
 
         /// <summary>
         /// This function verifies the CMS CAdES data signature.
