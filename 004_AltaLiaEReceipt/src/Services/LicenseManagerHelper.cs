@@ -3,7 +3,6 @@ using AltaLia.EReceipt.Services.HttpService;
 using AltaLia.License.SharedModels;
 using AltaLia.License.Validator.Interfaces;
 using AltaLia.PDFHelper;
-using AltaLia.Prro.Core.HttpClient;
 using AltaLia.Prro.Dto.Receipt;
 using Newtonsoft.Json;
 using System;

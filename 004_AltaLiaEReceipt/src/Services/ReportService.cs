@@ -8,13 +8,11 @@ using AltaLia.Prro.Core;
 using AltaLia.Prro.Core.Interfaces.Db;
 using AltaLia.Prro.Core.Utils;
 using AltaLia.Prro.Documents.Enums;
-using AltaLia.Prro.Documents.Extensions;
 using AltaLia.Prro.Documents.Interfaces;
 using AltaLia.Prro.Documents.Models.Receipt;
 using AltaLia.Prro.Documents.Models.ZReport;
 using AltaLia.Prro.Dto.Enums;
 using AltaLia.Prro.Dto.Receipt;
-using AltaLia.Prro.Dto.SignedXml;
 using AltaLia.Prro.Dto.Shift;
 using System;
 using System.Collections.Generic;
@@ -127,7 +125,7 @@ public class ReportService
 		// Only sale and return checks are kept. They feed the per-receipt tax totals and the
 		// last-fiscal-check lines, so other entry types must not get in.
 		List<ReceiptBase> shiftReceipts = (from f in shiftReceiptEntities
-			where f.Type == XmlEntityType.FiscalCheck || f.Type == XmlEntityType.ReturnFiscalCheck
+			where f.Type == XmlEntityType.Receipt || f.Type == XmlEntityType.RefundReceipt
 			select (ReceiptBase)f.ToRegistrarEntry()).ToList();
 		ReportBuilder templateBuilder = new ReportBuilder();
 		string content = templateBuilder.BuildReport(lastShiftReceipt, shift, shiftReceipts, storeSettings, paperWidth, isZReport, tinName);
@@ -148,7 +146,7 @@ public class ReportService
 			return string.Empty;
 		}
 		List<ReceiptBase> shiftReceipts = (from f in list
-			where f.Type == XmlEntityType.FiscalCheck || f.Type == XmlEntityType.ReturnFiscalCheck
+			where f.Type == XmlEntityType.Receipt || f.Type == XmlEntityType.RefundReceipt
 			select (ReceiptBase)f.ToRegistrarEntry()).ToList();
 		StringBuilder res = new StringBuilder();
 		// The text layout is a fixed number of characters per line: 80 for PaperWidth.w80 and 53
@@ -250,7 +248,7 @@ public class ReportService
 			res.AppendFormat(string.Format("СУМА ПОДАТКУ ВІД ОБОР {{0, {0}:N2}}\n", width - 22), tax.Sum);
 			// This total is recomputed from the individual sale checks for the same tax letter. It
 			// is printed next to the register's own figure so the two can be compared.
-			res.AppendFormat(string.Format("СУМА ПОДАТКУ ПО ЧЕКАХ {{0, {0}:N2}}\n", width - 22), shiftReceipts.Where((ReceiptBase w) => ((ReceiptHead)w.Head).DocumentSubType == CheckDocumentSubType.Sell).SelectMany((ReceiptBase s) => s.Tax).Where((ReceiptTaxItem w) => w.Letter == tax.Letter)
+			res.AppendFormat(string.Format("СУМА ПОДАТКУ ПО ЧЕКАХ {{0, {0}:N2}}\n", width - 22), shiftReceipts.Where((ReceiptBase w) => ((ReceiptHead)w.Head).DocumentSubType == CheckDocumentSubType.CheckGoods).SelectMany((ReceiptBase s) => s.Tax).Where((ReceiptTaxItem w) => w.Letter == tax.Letter)
 				.Sum((ReceiptTaxItem s) => s.Sum));
 		}
 		decimal? sumWithoutTaxVat = zReportContent.Sales?.GetSumWithoutTaxVat();
@@ -299,7 +297,7 @@ public class ReportService
 			res.AppendFormat(string.Format("ОБОРОТ ПО ПОДАТКУ {{0, {0}:N2}}\n", width - 18), tax.SourceSum);
 			res.AppendFormat(string.Format("СУМА ПОДАТКУ ВІД ОБОР {{0, {0}:N2}}\n", width - 22), tax.Sum);
 			// Same cross-check as for sales, but summed over return checks only.
-			res.AppendFormat(string.Format("СУМА ПОДАТКУ ПО ЧЕКАМ {{0, {0}:N2}}\n", width - 22), shiftReceipts.Where((ReceiptBase w) => ((ReceiptHead)w.Head).DocumentSubType == CheckDocumentSubType.ReturnSell).SelectMany((ReceiptBase s) => s.Tax).Where((ReceiptTaxItem w) => w.Letter == tax.Letter)
+			res.AppendFormat(string.Format("СУМА ПОДАТКУ ПО ЧЕКАМ {{0, {0}:N2}}\n", width - 22), shiftReceipts.Where((ReceiptBase w) => ((ReceiptHead)w.Head).DocumentSubType == CheckDocumentSubType.ReturnGoods).SelectMany((ReceiptBase s) => s.Tax).Where((ReceiptTaxItem w) => w.Letter == tax.Letter)
 				.Sum((ReceiptTaxItem s) => s.Sum));
 		}
 		decimal sumWithoutTaxVat = zReportContent.Refunds.GetSumWithoutTaxVat();

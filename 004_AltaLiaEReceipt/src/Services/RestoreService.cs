@@ -34,7 +34,6 @@ using ZReceipt = AltaLia.Prro.Documents.Internal.Models.ZReport;
 using Logging = Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using AltaLia.Prro.Documents.Interfaces;
-using AltaLia.Prro.Dto.SignedXml;
 using AltaLia.Prro.Dto.Enums;
 using AltaLia.EReceipt.SharedModels.StoreSettings;
 
@@ -483,7 +482,7 @@ namespace AltaLia.EReceipt.Services
 				OfflineSeed = prroState.OfflineSeed,
 				OfflineSessionDuration = prroState.OfflineSessionDuration,
 				OfflineSessionId = prroState.OfflineSessionId,
-				OfflineSessionsMonthlyDuration = prroState.OfflineSessionDuration,
+				OfflineSessionsMonthlyDuration = prroState.OfflineSessionsMonthlyDuration,
 				OfflineSupported = prroState.OfflineSupported,
 				PrroFiscalNumber = state.PrroFiscalNumber
 			};
@@ -552,7 +551,7 @@ namespace AltaLia.EReceipt.Services
 
 		private IRegistrarEntry DeserializeReceipt(ReceiptEntity receiptEntity)
 		{
-			if (receiptEntity.Type == XmlEntityType.Z)
+			if (receiptEntity.Type == XmlEntityType.ZReport)
 				return XmlConvertor.Deserialize<ZReceipt.ZReportContent>(receiptEntity.Xml).ToViewModel();
 
 			return XmlConvertor.Deserialize<B.ReceiptBase>(receiptEntity.Xml).ToViewModel();

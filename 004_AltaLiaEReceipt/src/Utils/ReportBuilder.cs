@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Renrevel.Hardware.FiscalPrinter.Entities.Enums;
 using AltaLia.EReceipt.Models.ReportBuilder;
 using AltaLia.EReceipt.SharedModels;
 using AltaLia.EReceipt.SharedModels.Enums;
@@ -126,7 +125,7 @@ namespace AltaLia.EReceipt.Utils
 
             // Receipt heads are cast to ReceiptHead; only Sell receipts feed the per-letter sales
             // tax sums, and only Return receipts feed the refund ones.
-            var salesReceipts = shiftReceipts.Where(w => ((ReceiptHead)w.Head).DocumentSubType == CheckDocumentSubType.Sell).ToList();
+            var salesReceipts = shiftReceipts.Where(w => ((ReceiptHead)w.Head).DocumentSubType == CheckDocumentSubType.CheckGoods).ToList();
             viewModel.Taxes = GetTaxes(zReport.Sales?.Taxes, salesReceipts);
             var sumWithoutTax = zReport.Sales?.GetSumWithoutTaxVat() ?? decimal.Zero;
             viewModel.HasShowWithoutVatRow = GetNeedDisplay(sumWithoutTax != decimal.Zero);
@@ -140,7 +139,7 @@ namespace AltaLia.EReceipt.Utils
             viewModel.ReceiptsCountTax = zReport.Sales?.OrdersCount ?? 0;
             viewModel.RoundAmount = zReport.Sales?.RoundSum.ToStringInvariant("N2") ?? "0.00";
             viewModel.NoRoundAmount = zReport.Sales?.NoRoundSum.ToStringInvariant("N2") ?? "0.00";
-            var refundReceipts = shiftReceipts.Where(w => ((ReceiptHead)w.Head).DocumentSubType == CheckDocumentSubType.Return).ToList();
+            var refundReceipts = shiftReceipts.Where(w => ((ReceiptHead)w.Head).DocumentSubType == CheckDocumentSubType.ReturnGoods).ToList();
             viewModel.TaxesRefund = GetTaxes(zReport.Refunds?.Taxes, refundReceipts);
             var sumWithoutTaxRefund = zReport.Refunds?.GetSumWithoutTaxVat() ?? decimal.Zero;
             viewModel.HasShowWithoutVatRowRefund = GetNeedDisplay(sumWithoutTaxRefund != decimal.Zero);
@@ -229,7 +228,7 @@ namespace AltaLia.EReceipt.Utils
             // the letter in the Tax column.
             return (TaxType)(int)type switch
             {
-                TaxType.Vat => "ПДВ",
+                TaxType.Tax => "ПДВ",
                 TaxType.Excise => "Акциз",
                 TaxType.PfTax => "Пенсійний фонд",
                 _ => string.Empty

@@ -30,7 +30,7 @@ namespace AltaLia.EReceipt.SharedModels.Identity
         /// value.
         /// </summary>
         [Required]
-        public System.Guid CompanyId { get; set; }
+        public Guid CompanyId { get; set; }
         [Required]
         public RoleType Role { get; set; }
 

@@ -4,7 +4,6 @@ using AltaLia.EReceipt.WebApi.Actions;
 using AltaLia.EReceipt.WebApi.Classes;
 using AltaLia.PDFHelper;
 using AltaLia.Prro.Dto.Enums;
-using AltaLia.Prro.Dto.Requests;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
 

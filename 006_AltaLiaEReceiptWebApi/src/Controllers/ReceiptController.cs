@@ -149,7 +149,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
                 ModelState.AddModelError("ReceiptNotFound", "Чек не знайдено");
                 return BadRequest(ModelState);
             }
-            if (receipt.Type == XmlEntityType.Report)
+            if (receipt.Type == XmlEntityType.ZReport)
             {
                 ModelState.AddModelError("DocumentIsNotReceipt", "Неможливо отримати документ " + requestData.ReceiptFiscalNumber + ". Тип документа звіт");
                 return BadRequest(ModelState);
@@ -187,7 +187,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
                 ModelState.AddModelError("ReceiptNotFound", "Чек не знайдено");
                 return BadRequest(ModelState);
             }
-            if (receipt.Type == XmlEntityType.Report)
+            if (receipt.Type == XmlEntityType.ZReport)
             {
                 ModelState.AddModelError("DocumentIsNotReceipt", "Неможливо отримати документ " + requestData.ReceiptFiscalNumber + ". Тип документа звіт");
                 return BadRequest(ModelState);
@@ -209,7 +209,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
                 ModelState.AddModelError("ReceiptNotFound", "Чек не знайдено");
                 return BadRequest(ModelState);
             }
-            if (receipt.Type == XmlEntityType.Report)
+            if (receipt.Type == XmlEntityType.ZReport)
             {
                 ModelState.AddModelError("DocumentIsNotReceipt", "Неможливо отримати документ " + requestData.ReceiptFiscalNumber + ". Тип документа звіт");
                 return BadRequest(ModelState);
@@ -246,7 +246,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
                 ModelState.AddModelError("ReceiptNotFound", "Чек не знайдено");
                 return BadRequest(ModelState);
             }
-            if (receipt.Type == XmlEntityType.Report)
+            if (receipt.Type == XmlEntityType.ZReport)
             {
                 ModelState.AddModelError("DocumentIsNotReceipt", "Неможливо отримати документ " + requestData.ReceiptFiscalNumber + ". Тип документа звіт");
                 return BadRequest(ModelState);
@@ -419,7 +419,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
                     if (registrarEntry.Head.IsZReport)
                     {
                         var shift = await ((PrroSqLiteStorage)_prroStorage).GetShiftByReceiptFiscalNumber(registrarEntry.Head.FiscalNumber);
-                        var receiptsByShift = resultModel.Where(x => x.ShiftId == shift.Id && x.Type != XmlEntityType.Report).Select(r => r.ToRegistrarEntry())
+                        var receiptsByShift = resultModel.Where(x => x.ShiftId == shift.Id && x.Type != XmlEntityType.ZReport).Select(r => r.ToRegistrarEntry())
                             .Cast<Prro.Documents.Models.Receipt.ReceiptBase>().ToList();
                         html = reportBuilder.BuildReport(registrarEntry, shift, receiptsByShift, settings, PaperWidth.mm80, true, user.TinName);
                     }
@@ -471,7 +471,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
             if (receiptForStorno.Canceled)
                 throw new Exception("Чек з фіскальним номером " + fiscalNumber + " вже сторновно");
             if (receiptForStorno.Type != XmlEntityType.Receipt && 
-                receiptForStorno.Type != XmlEntityType.Refund &&
+                receiptForStorno.Type != XmlEntityType.RefundReceipt &&
                 receiptForStorno.Type != XmlEntityType.ServiceDeposit && 
                 receiptForStorno.Type != XmlEntityType.ServiceIssue && 
                 receiptForStorno.Type != XmlEntityType.CashWithdrawal)

@@ -17,7 +17,6 @@ using Microsoft.Extensions.Logging;
 using AltaLia.EReceipt.DataAccess.Repository.Handlers;
 using AltaLia.EReceipt.Infrastructure.Transaction;
 using AltaLia.Prro.Core.Models;
-using AltaLia.Prro.Dto.Fiscals;
 
 namespace AltaLia.EReceipt.DataAccess.Repository
 {

@@ -4,7 +4,6 @@ using AltaLia.EReceipt.SharedModels;
 using AltaLia.EReceipt.SharedModels.FilteringModels;
 using AltaLia.EReceipt.SharedModels.Support;
 using AltaLia.Prro.Core.Models;
-using AltaLia.Prro.Dto.Fiscals;
 using AltaLia.Prro.Dto.Receipt;
 using AltaLia.Prro.Dto.Shift;
 using System;

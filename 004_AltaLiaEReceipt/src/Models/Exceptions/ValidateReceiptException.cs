@@ -1,5 +1,4 @@
 using System;
-using AltaLia.Prro.Core.Core.Error;
 
 namespace AltaLia.EReceipt.Models.Exceptions
 {

@@ -1,4 +1,3 @@
-using AltaLia.Prro.Core.Features.NumberParser;
 using AltaLia.Prro.Core.Models.Receipt;
 
 namespace AltaLia.EReceipt.Models.Support

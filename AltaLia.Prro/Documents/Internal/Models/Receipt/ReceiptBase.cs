@@ -1,0 +1,11 @@
+using System.Xml.Serialization;
+
+namespace AltaLia.Prro.Documents.Internal.Models.Receipt;
+
+/// <summary>
+/// A check document as read from its XML.
+/// </summary>
+[XmlRoot("CHECK")]
+public class ReceiptBase : Documents.Models.Receipt.ReceiptBase
+{
+}

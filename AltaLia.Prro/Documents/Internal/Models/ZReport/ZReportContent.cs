@@ -1,0 +1,11 @@
+using System.Xml.Serialization;
+
+namespace AltaLia.Prro.Documents.Internal.Models.ZReport;
+
+/// <summary>
+/// A Z report as read from its XML.
+/// </summary>
+[XmlRoot("ZREP")]
+public class ZReportContent : Documents.Models.ZReport.ZReportContent
+{
+}
