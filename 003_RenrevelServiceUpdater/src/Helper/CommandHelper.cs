@@ -92,8 +92,8 @@ namespace Renrevel.ServiceUpdater.Helper
                 {
                     Log.Information($"+++++++++++++++Unzip from {createdZip} to {destPath}");
                     // The shell result is not checked, so a failed unzip on Linux still returns
-                    // true.
-                    ShellHelper.Bash($"sudo unzip {QuoteForBash(createdZip)} -d {QuoteForBash(destPath)}");
+                    // true. -o overwrites existing files, as ExtractAll does on Windows.
+                    ShellHelper.Bash($"sudo unzip -o {QuoteForBash(createdZip)} -d {QuoteForBash(destPath)}");
                 }
                 else if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 {

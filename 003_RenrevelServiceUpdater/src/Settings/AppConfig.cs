@@ -3,7 +3,8 @@ using System.Collections.Generic;
 namespace Renrevel.ServiceUpdater.Settings
 {
     /// <summary>
-    /// Bound from the "AppConfigs" configuration section; lists left out of the config stay null.
+    /// Bound from the "AppConfigs" configuration section; the lists the tasks read start empty, so a list
+    /// left out of the config or given there as [] is empty, not null.
     /// </summary>
     public class AppConfig : IAppConfig
     {
@@ -13,12 +14,12 @@ namespace Renrevel.ServiceUpdater.Settings
         
         public string DownloadFolder { get; set; }
         
-        public List<string> ServicesNames { get; set; }
+        public List<string> ServicesNames { get; set; } = new List<string>();
         
         public List<string> ProjectNames { get; set; }
         
-        public List<string> ProcessesNames { get; set; }
+        public List<string> ProcessesNames { get; set; } = new List<string>();
         
-        public List<string> ServicesFolderNames { get; set; }
+        public List<string> ServicesFolderNames { get; set; } = new List<string>();
     }
 }

@@ -34,8 +34,7 @@ namespace Renrevel.ServiceUpdater.Services.Implementation
             _jobService = jobService;
             _configuration = configuration;
             _appConfig = appConfig;
-            // RefreshCancellationToken is called only here, so once CancelUpdate cancels the
-            // source, every later job gets an already cancelled token.
+            // CancelUpdate refreshes it again once the cancelled job has ended.
             RefreshCancellationToken();
         }
         private void RefreshCancellationToken()
@@ -242,6 +241,7 @@ namespace Renrevel.ServiceUpdater.Services.Implementation
                     await Task.Delay(5 * 1000);
                 }
 
+                RefreshCancellationToken();
                 return true;
             }
             catch (Exception ex)

@@ -12,7 +12,7 @@ namespace Renrevel.ServiceUpdater.Services.Interfaces
         /// Проверить наличие не проставленных в предыдущий раз рабол
         /// </summary>
         /// <returns>Результат и модель откуда он прервался</returns>
-        Task<(bool, JobModel)> CheckUnfinishedLastJob();
+        Task<(bool isNew, JobModel jobModel)> CheckUnfinishedLastJob();
 
         /// <summary>
         /// Создать работу
