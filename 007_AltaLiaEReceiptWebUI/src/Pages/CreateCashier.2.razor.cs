@@ -10,7 +10,6 @@ using Microsoft.Extensions.Localization;
 using AltaLia.EReceipt.SharedModels.Certificates.View;
 using AltaLia.Prro.Documents.Models.XmlForms;
 using AltaLia.Prro.Dto;
-using AltaLia.Prro.Documents.Constants;
 using AltaLia.Prro.Documents.Enums;
 using AltaLia.Prro.Core.Settings;
 using AltaLia.EReceipt.WebUI.Shared;

@@ -1,4 +1,3 @@
-using Karambolo.Extensions.Logging.File;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Server.ProtectedBrowserStorage;
 using Microsoft.Extensions.Configuration;
@@ -9,7 +8,6 @@ using AltaLia.EReceipt.SharedModels.CheckOut;
 using AltaLia.EReceipt.SharedModels.Enums;
 using AltaLia.EReceipt.SharedModels.Receipt;
 using AltaLia.EReceipt.SharedModels.Receipt.Filters;
-using AltaLia.EReceipt.SharedModels.User;
 using AltaLia.EReceipt.WebUI.Services.HttpServices;
 using AltaLia.EReceipt.WebUI.Services.Interfaces;
 using AltaLia.EReceipt.WebUI.Util;
@@ -19,7 +17,6 @@ using AltaLia.Prro.Core.Models.Receipt;
 using AltaLia.Prro.Core.Utils;
 using AltaLia.Prro.Documents.Interfaces;
 using AltaLia.Prro.Dto.Enums;
-using AltaLia.Prro.Dto.PointEntity;
 using AltaLia.Prro.Dto.Receipt;
 using System;
 using System.Collections.Generic;
@@ -375,8 +372,8 @@ namespace AltaLia.EReceipt.WebUI.Pages
                         StateHasChanged();
                     }
 
-                    if (status.StatusType == RestoreStatusType.Failed
-                        || status.StatusType == RestoreStatusType.Finished)
+                    if (status.StatusType == RestoreStatusType.Error
+                        || status.StatusType == RestoreStatusType.Done)
                     {
                         if (status.Errors.Any())
                             ErrorMessage = status.Errors.First().Value;

@@ -5,8 +5,6 @@ using AltaLia.EReceipt.SharedModels;
 using AltaLia.EReceipt.SharedModels.Client;
 using AltaLia.EReceipt.SharedModels.Receipt;
 using AltaLia.EReceipt.WebUI.Services;
-using AltaLia.EReceipt.WebUI.Utils.Validators;
-using AltaLia.EReceipt.WebUI.Utils;
 
 namespace AltaLia.EReceipt.WebUI.Pages
 {

@@ -9,7 +9,6 @@ using AltaLia.Prro.Dto;
 using Newtonsoft.Json;
 using AltaLia.EReceipt.SharedModels;
 using AltaLia.EReceipt.WebUI.Services.Interfaces;
-using AltaLia.EReceipt.WebUI.Services.Extensions;
 using Microsoft.JSInterop;
 using AltaLia.EReceipt.WebUI.Util;
 using AltaLia.EReceipt.WebUI.Services.HttpServices;

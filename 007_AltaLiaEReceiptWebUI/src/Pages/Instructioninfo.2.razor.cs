@@ -2,9 +2,7 @@ using System.Linq;
 using Microsoft.AspNetCore.Components;
 using AltaLia.EuSignCpWrapper.Entities;
 using AltaLia.EuSignCpWrapper.Entities.Models;
-using AltaLia.EReceipt.WebUI.Pages.Base;
 using AltaLia.EReceipt.WebUI.Services;
-using AltaLia.EReceipt.WebUI.Utils;
 
 namespace AltaLia.EReceipt.WebUI.Pages
 {

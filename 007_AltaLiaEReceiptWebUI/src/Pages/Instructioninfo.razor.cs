@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using AltaLia.EReceipt.WebUI.Services.Interfaces;
 using AltaLia.EuSignCpWrapper.Entities.Models;
-using AltaLia.EReceipt.WebUI.Services.Extensions;
 using System.Collections.Generic;
 using Microsoft.JSInterop;
 

@@ -6,8 +6,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using AltaLia.EuSignCpWrapper.Entities.Models;
 using AltaLia.Prro.Dto.Enums;
-using AltaLia.Prro.Dto.PrroTransfer;
-using AltaLia.Prro.Dto.User;
 using System;
 using System.Linq;
 using System.Linq.Expressions;
@@ -218,7 +216,7 @@ namespace AltaLia.EReceipt.WebUI.Shared
                     builder.AddMarkupContent(80, "\r\n                                ");
                     builder.OpenElement(81, "div");
                     builder.AddAttribute(82, "class", "input-file-container");
-                    builder.OpenComponent<InputFile>(83);
+                    builder.OpenComponent<BlazorInputFile.InputFile>(83);
                     builder.AddAttribute(84, "OnChange", EventCallback.Factory.Create<IFileListEntry[]>(this, new Action<IFileListEntry[]>(ImportCertificateFile)));
                     builder.CloseComponent();
                     builder.CloseElement();
@@ -272,7 +270,7 @@ namespace AltaLia.EReceipt.WebUI.Shared
                     builder.AddMarkupContent(103, "\r\n                                ");
                     builder.OpenElement(104, "div");
                     builder.AddAttribute(105, "class", "input-file-container");
-                    builder.OpenComponent<InputFile>(106);
+                    builder.OpenComponent<BlazorInputFile.InputFile>(106);
                     builder.AddAttribute(107, "OnChange", EventCallback.Factory.Create<IFileListEntry[]>(this, new Action<IFileListEntry[]>(ImportKeyFile)));
                     builder.CloseComponent();
                     builder.CloseElement();

@@ -122,7 +122,7 @@ namespace AltaLia.EReceipt.WebUI.Shared
             }
 
             // Composed groups always get the ComplexTaxes type, whatever type is selected.
-            var type = IsComposedGroup ? TaxType.ComplexTaxes : SelectedTaxType;
+            var type = IsComposedGroup ? TaxType.Composite : SelectedTaxType;
             // The reference is set only when both letters are chosen. For example, 'А' and 'Б'
             // give "АБ". Otherwise it is null.
             var letterReference = SelectedMixedFirstChar != '\0' && SelectedMixedSecondChar != '\0' ? $"{SelectedMixedFirstChar}{SelectedMixedSecondChar}" : null;
@@ -178,10 +178,10 @@ namespace AltaLia.EReceipt.WebUI.Shared
         {
             return type switch
             {
-                TaxType.ComplexTaxes => "Складена",
-                TaxType.Vat => "ПДВ",
+                TaxType.Composite => "Складена",
+                TaxType.Tax => "ПДВ",
                 TaxType.Excise => "Акциз",
-                TaxType.PensionTax => "Пенс. фонд",
+                TaxType.PfTax => "Пенс. фонд",
                 _ => "-"
             };
         }

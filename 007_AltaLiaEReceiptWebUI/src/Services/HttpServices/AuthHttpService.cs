@@ -113,24 +113,24 @@ public class AuthHttpService : BaseHttpService
         // evaluates both sides, which gives the same result here. UserNotFound during logout is
         // handled by the second branch.
         if ((messages.ContainsKey("UserNotFound") || messages.ContainsKey("ClientNotFound")) & isLogin)
-            ErrorMessageHandling("auth_login_error");
+            ErrorMessageHandling.Invoke("auth_login_error");
         else if (messages.ContainsKey("UserNotFound") && !isLogin)
-            ErrorMessageHandling("logout_error_ocured");
+            ErrorMessageHandling.Invoke("logout_error_ocured");
         else if (messages.ContainsKey("TokenInactive"))
-            ErrorMessageHandling("token_inactive_error");
+            ErrorMessageHandling.Invoke("token_inactive_error");
         else if (messages.ContainsKey("RefreshTokenInvalid"))
-            ErrorMessageHandling("refreshToken_invalid_error");
+            ErrorMessageHandling.Invoke("refreshToken_invalid_error");
         else if (messages.ContainsKey("InactiveAdmin"))
             AppState.InactiveUser?.Invoke();
         else if (messages.ContainsKey("InactiveUser"))
-            ErrorMessageHandling("unactive_user_error");
+            ErrorMessageHandling.Invoke("unactive_user_error");
         else if (messages.ContainsKey("IncorrectAdminLogin"))
-            ErrorMessageHandling("IncorrectAdminLogin");
+            ErrorMessageHandling.Invoke("IncorrectAdminLogin");
         else if (messages.ContainsKey("RestoringData"))
             AppState.AppStateStatusChanged?.Invoke();
         else if (messages.ContainsKey("MovingDatabase"))
             AppState.AppStateStatusChanged?.Invoke();
         else
-            ErrorMessageHandling("other_authentication_error");
+            ErrorMessageHandling.Invoke("other_authentication_error");
     }
 }

@@ -34,12 +34,12 @@ public abstract class BaseHttpService
             // With an "UnknownError" key, the message shown is the first value of the dictionary's
             // first entry, which is not necessarily the UnknownError entry.
             var errors = messages.FirstOrDefault().Value;
-            ErrorMessageHandling(errors.FirstOrDefault());
+            ErrorMessageHandling.Invoke(errors.FirstOrDefault());
         }
         else
         {
             // Otherwise the first key itself is the message key; an empty dictionary passes null.
-            ErrorMessageHandling(messages.Keys.FirstOrDefault());
+            ErrorMessageHandling.Invoke(messages.Keys.FirstOrDefault());
         }
     }
 
@@ -47,11 +47,11 @@ public abstract class BaseHttpService
     {
         try
         {
-            ErrorMessageHandling(message);
+            ErrorMessageHandling.Invoke(message);
         }
         catch (Exception ex)
         {
-            ErrorMessageHandling(ex.Message);
+            ErrorMessageHandling.Invoke(ex.Message);
         }
     }
 

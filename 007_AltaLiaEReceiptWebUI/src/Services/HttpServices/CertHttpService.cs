@@ -95,7 +95,7 @@ namespace AltaLia.EReceipt.WebUI.Services.HttpServices
             {
                 string message = await response.Content.ReadAsStringAsync();
                 HandleErrorMessages(message);
-                return CertificateValidationTypes.ValidationStatus.CertificateInvalidFormat;
+                return CertificateValidationTypes.ValidationStatus.UnexpectedException;
             }
         }
 

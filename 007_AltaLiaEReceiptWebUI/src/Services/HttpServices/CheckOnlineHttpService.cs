@@ -18,8 +18,12 @@ namespace AltaLia.EReceipt.WebUI.Services.HttpServices
     public class CheckOnlineHttpService
     {
         private readonly HttpClient _httpClient;
-        public CheckOnlineHttpService(IHttpClientFactory httpClient)
-            => _httpClient = httpClient.CreateClient("client");
+        private readonly string _fiscalServerUrl;
+        public CheckOnlineHttpService(IHttpClientFactory httpClient, IConfiguration configuration)
+        {
+            _httpClient = httpClient.CreateClient("client");
+            _fiscalServerUrl = configuration["FiscalServerUrl"];
+        }
 
         /// <summary>
         /// Returns true (offline) when the tax server answers with a non-2xx status or the request
@@ -43,7 +47,7 @@ namespace AltaLia.EReceipt.WebUI.Services.HttpServices
 
             try
             {
-                var res = await _httpClient.PostAsync("http://fs.tax.gov.ua:8609/fs/cmd?randomseed=123123123", content);
+                var res = await _httpClient.PostAsync(new Uri(new Uri(_fiscalServerUrl), "fs/cmd?randomseed=123123123"), content);
 
                 if (!res.IsSuccessStatusCode)
                     return true;

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Toolbelt.Blazor;
 
 using AltaLia.Prro.Core.Exceptions;
-using AltaLia.EReceipt.WebUI.Providers.Events;
 
 namespace AltaLia.EReceipt.WebUI.Services.HttpServices
 {

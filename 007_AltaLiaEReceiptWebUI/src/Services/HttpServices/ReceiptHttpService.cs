@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 
 using AltaLia.Prro.Core.Models;
 using AltaLia.Prro.Core.Models.Receipt;
-using AltaLia.Prro.Core.Helpers;
 
 using AltaLia.EReceipt.SharedModels.Receipt;
 using AltaLia.EReceipt.WebUI.Services.Interfaces;

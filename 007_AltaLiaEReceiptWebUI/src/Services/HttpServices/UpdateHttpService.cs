@@ -39,9 +39,7 @@ namespace AltaLia.EReceipt.WebUI.Services.HttpServices
         /// </summary>
         public Task GetStatus()
         {
-            var httpContent = new StringContent("{}", Encoding.UTF8, "application/json");
-            return _httpClient.PostAsync("/api/Update/GetStatus/",
-                httpContent);
+            return _httpClient.GetAsync("/api/Update/GetStatus/");
         }
 
         /// <summary>

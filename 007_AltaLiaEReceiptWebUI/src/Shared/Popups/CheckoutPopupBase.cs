@@ -5,7 +5,6 @@ using AltaLia.EReceipt.SharedModels.LicenseRequestModels;
 using AltaLia.EReceipt.SharedModels.LicenseRequestModels.Enums;
 using AltaLia.EReceipt.WebUI.Services.Interfaces;
 using AltaLia.EReceipt.WebUI.Util;
-using AltaLia.Prro.Dto.Requests.CheckOutRequests;
 
 namespace AltaLia.EReceipt.WebUI.Shared.Popups
 {

@@ -1,6 +1,5 @@
 using AltaLia.EReceipt.SharedModels.Enums;
 using AltaLia.EReceipt.SharedModels;
-using AltaLia.EReceipt.WebUI.Services.Client;
 using AltaLia.Prro.Core.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;

@@ -5,8 +5,6 @@ using AltaLia.EReceipt.SharedModels.Support;
 using AltaLia.EReceipt.WebUI.Services;
 using AltaLia.EReceipt.WebUI.Services.Interfaces;
 using AltaLia.EReceipt.WebUI.Util;
-using AltaLia.EReceipt.WebUI.ViewModels.Refund;
-using AltaLia.EReceipt.WebUI.ViewModels.ZReport;
 using AltaLia.Prro.Documents.Enums;
 using AltaLia.Prro.Documents.Interfaces;
 using AltaLia.Prro.Documents.Models.ZReport;
@@ -88,7 +86,7 @@ public class SupportCreateBase : ComponentBase
         var entity = (XmlEntityType)index;
         ReceiptType = entity;
 
-        if (ReceiptType == XmlEntityType.ZREPORT)
+        if (ReceiptType == XmlEntityType.ZReport)
         {
             // Sales and refunds both get empty pay-form and tax lists, so the form can add rows to
             // them.
@@ -108,7 +106,7 @@ public class SupportCreateBase : ComponentBase
                 }
             };
         }
-        else if (ReceiptType == XmlEntityType.SALE_RECEIPT || ReceiptType == XmlEntityType.RETURN_RECEIPT)
+        else if (ReceiptType == XmlEntityType.Receipt || ReceiptType == XmlEntityType.RefundReceipt)
         {
             // Sales and returns need goods lines, payments, taxes, PTKS data and totals.
             SupportReceipt = new Prro.Documents.Models.Receipt.ReceiptBase()
@@ -121,7 +119,7 @@ public class SupportCreateBase : ComponentBase
                 Total = new Prro.Documents.Models.Receipt.ReceiptTotal()
             };
         }
-        else if (ReceiptType == XmlEntityType.MONEY_PLACEMENT_RECEIPT || ReceiptType == XmlEntityType.MONEY_PLACEMENT_RETURN_RECEIPT)
+        else if (ReceiptType == XmlEntityType.ServiceDeposit || ReceiptType == XmlEntityType.ServiceIssue)
         {
             // Cash placement and its return carry only a head and a total.
             SupportReceipt = new Prro.Documents.Models.Receipt.ReceiptBase()
@@ -169,39 +167,39 @@ public class SupportCreateBase : ComponentBase
         // listed keep whatever the model already holds.
         switch (ReceiptType)
         {
-            case XmlEntityType.SALE_RECEIPT:
-                Create.DocumentType = DocumentType.RECEIPT;
-                Create.CheckDocumentSubType = CheckDocumentSubType.PRODAMU;
+            case XmlEntityType.Receipt:
+                Create.DocumentType = DocumentType.SaleGoods;
+                Create.CheckDocumentSubType = CheckDocumentSubType.CheckGoods;
                 break;
-            case XmlEntityType.RETURN_RECEIPT:
-                Create.DocumentType = DocumentType.RECEIPT;
-                Create.CheckDocumentSubType = CheckDocumentSubType.POVERNENNYA;
+            case XmlEntityType.RefundReceipt:
+                Create.DocumentType = DocumentType.SaleGoods;
+                Create.CheckDocumentSubType = CheckDocumentSubType.ReturnGoods;
                 break;
-            case XmlEntityType.MONEY_PLACEMENT_RECEIPT:
-                Create.DocumentType = DocumentType.RECEIPT;
-                Create.CheckDocumentSubType = CheckDocumentSubType.BUHGOTIVKA;
+            case XmlEntityType.ServiceDeposit:
+                Create.DocumentType = DocumentType.SaleGoods;
+                Create.CheckDocumentSubType = CheckDocumentSubType.ServiceDeposit;
                 break;
-            case XmlEntityType.MONEY_PLACEMENT_RETURN_RECEIPT:
-                Create.DocumentType = DocumentType.RECEIPT;
-                Create.CheckDocumentSubType = CheckDocumentSubType.BUHGOTIVKA_V_SKARBNICHNIY_MESHOZ;
+            case XmlEntityType.ServiceIssue:
+                Create.DocumentType = DocumentType.SaleGoods;
+                Create.CheckDocumentSubType = CheckDocumentSubType.ServiceIssue;
                 break;
-            case XmlEntityType.CASH_REGISTER:
-                Create.DocumentType = DocumentType.CASH_REGISTER;
-                Create.CheckDocumentSubType = CheckDocumentSubType.PRODAMU;
+            case XmlEntityType.OpenShift:
+                Create.DocumentType = DocumentType.OpenShift;
+                Create.CheckDocumentSubType = CheckDocumentSubType.CheckGoods;
                 break;
-            case XmlEntityType.Z_REPORT:
-                Create.DocumentType = DocumentType.ZREPORT;
-                Create.CheckDocumentSubType = CheckDocumentSubType.PRODAMU;
+            case XmlEntityType.CloseShift:
+                Create.DocumentType = DocumentType.CloseShift;
+                Create.CheckDocumentSubType = CheckDocumentSubType.CheckGoods;
                 break;
-            case XmlEntityType.OFFLINE_SESSION_START:
-                Create.DocumentType = DocumentType.OFFLINE_SESSION_START_REPORT;
-                Create.CheckDocumentSubType = CheckDocumentSubType.PRODAMU;
+            case XmlEntityType.OfflineBegin:
+                Create.DocumentType = DocumentType.OfflineBegin;
+                Create.CheckDocumentSubType = CheckDocumentSubType.CheckGoods;
                 break;
-            case XmlEntityType.OFFLINE_SESSION_END:
-                Create.DocumentType = DocumentType.OFFLINE_SESSION_END_REPORT;
-                Create.CheckDocumentSubType = CheckDocumentSubType.PRODAMU;
+            case XmlEntityType.OfflineEnd:
+                Create.DocumentType = DocumentType.OfflineEnd;
+                Create.CheckDocumentSubType = CheckDocumentSubType.CheckGoods;
                 break;
-            case XmlEntityType.ZREPORT:
+            case XmlEntityType.ZReport:
                 Create.ShiftId = SelectedShift;
                 break;
         }

@@ -3,23 +3,15 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using AltaLia.EReceipt.WebUI.Services.Cashier;
-using AltaLia.EReceipt.WebUI.Services.Identity;
-using AltaLia.EReceipt.WebUI.Shared.ApiCaller;
-using AltaLia.EReceipt.WebUI.Shared.ApiCaller.Interfaces;
-using AltaLia.EReceipt.WebUI.Shared.Text;
 using AltaLia.Prro;
 using AltaLia.Prro.Documents;
 using AltaLia.Prro.Documents.Enums;
 using AltaLia.Prro.Documents.Models.Receipt;
 using AltaLia.Prro.Dto;
 using AltaLia.Prro.Dto.Enums;
-using AltaLia.Prro.Dto.Requests.ServiceInfo;
-using AltaLia.Prro.Documents.Models.Receipt.Payment;
 using Microsoft.JSInterop;
 using System;
 using System.Threading.Tasks;
-using Log = AltaLia.EReceipt.WebUI.Services.Log.Log;
 
 
 namespace AltaLia.EReceipt.WebUI.Shared.Popups

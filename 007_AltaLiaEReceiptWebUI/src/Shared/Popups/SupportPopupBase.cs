@@ -3,8 +3,6 @@ using Microsoft.Extensions.Localization;
 using AltaLia.EReceipt.SharedModels.Support;
 using AltaLia.EReceipt.WebUI.Services;
 using AltaLia.EReceipt.WebUI.Services.Interfaces;
-using AltaLia.EReceipt.WebUI.ViewModels.Refund;
-using AltaLia.EReceipt.WebUI.ViewModels.ZReport;
 using AltaLia.Prro.Documents.Enums;
 using AltaLia.Prro.Documents.Interfaces;
 using AltaLia.Prro.Documents.Models.Receipt;
@@ -132,36 +130,36 @@ public class SupportPopupBase : ComponentBase
         // Receipt must already be assigned, because every title reads its fiscal number.
         switch (((ReceiptHead)SupportReceipt.Document.Head).DocumentType)
         {
-            case DocumentType.RECEIPT:
+            case DocumentType.SaleGoods:
                 switch (((ReceiptHead)SupportReceipt.Document.Head).DocumentSubType)
                 {
-                    case CheckDocumentSubType.PRODAMU:
+                    case CheckDocumentSubType.CheckGoods:
                         Title = "Чек продажу - " + Receipt.Head.FiscalNumber;
                         break;
-                    case CheckDocumentSubType.POVERNENNYA:
+                    case CheckDocumentSubType.ReturnGoods:
                         Title = "Чек повернення - " + Receipt.Head.FiscalNumber;
                         break;
-                    case CheckDocumentSubType.BUHGOTIVKA:
+                    case CheckDocumentSubType.ServiceDeposit:
                         Title = "Внесення готівки - " + Receipt.Head.FiscalNumber;
                         break;
-                    case CheckDocumentSubType.BUHGOTIVKA_V_SKARBNICHNIY_MESHOZ:
+                    case CheckDocumentSubType.ServiceIssue:
                         Title = "Винесення готівки - " + Receipt.Head.FiscalNumber;
                         break;
                 }
                 break;
-            case DocumentType.WITHDRAW_FUNDS:
+            case DocumentType.CashWithdrawal:
                 Title = "Зняття готівки - " + Receipt.Head.FiscalNumber;
                 break;
-            case DocumentType.CASH_REGISTER:
+            case DocumentType.OpenShift:
                 Title = "Відкриття зміни - " + Receipt.Head.FiscalNumber;
                 break;
-            case DocumentType.ZREPORT:
+            case DocumentType.CloseShift:
                 Title = "Закриття зміни - " + Receipt.Head.FiscalNumber;
                 break;
-            case DocumentType.OFFLINE_SESSION_START_REPORT:
+            case DocumentType.OfflineBegin:
                 Title = "Початок офлайн сесії - " + Receipt.Head.FiscalNumber;
                 break;
-            case DocumentType.OFFLINE_SESSION_END_REPORT:
+            case DocumentType.OfflineEnd:
                 Title = "Завершення офлайн сесії - " + Receipt.Head.FiscalNumber;
                 break;
         }
