@@ -24,8 +24,7 @@ namespace AltaLia.EReceipt.Services
         public async Task<IEnumerable<CheckoutViewModel>> GetAll(string companyId)
         {
             using var connection = Transaction(companyId, IsolationLevel.ReadCommitted);
-            // In SQL, "!= NULL" never evaluates true, so this subquery returns no rows as written.
-            var innerShiftSql = "SELECT 1 FROM Shifts INNER JOIN PrroStates ON Shifts.PrroStateId = PrroStates.Id WHERE PrroStates.PrroFiscalNumber = PrroInformations.FiscalNumber AND ClosedAt != NULL";
+            var innerShiftSql = "SELECT 1 FROM Shifts INNER JOIN PrroStates ON Shifts.PrroStateId = PrroStates.Id WHERE PrroStates.PrroFiscalNumber = PrroInformations.FiscalNumber AND ClosedAt IS NULL";
             // Offline means the register has advanced its offline counter past 1, or has no
             // PrroStates row at all.
             var innerPrroStateSql = "SELECT 1 FROM PrroStates WHERE PrroFiscalNumber = PrroInformations.FiscalNumber AND OfflineNextLocalNumber > 1";
@@ -40,7 +39,7 @@ namespace AltaLia.EReceipt.Services
         public async Task<CheckoutViewModel> FindByFiscalNumber(long fiscalNumber, string companyId)
         {
             using var connection = Transaction(companyId, IsolationLevel.ReadCommitted);
-            var innerSql = "SELECT 1 FROM Shifts INNER JOIN PrroStates ON Shifts.PrroStateId = PrroStates.Id WHERE PrroStates.PrroFiscalNumber = PrroInformations.FiscalNumber AND ClosedAt != NULL";
+            var innerSql = "SELECT 1 FROM Shifts INNER JOIN PrroStates ON Shifts.PrroStateId = PrroStates.Id WHERE PrroStates.PrroFiscalNumber = PrroInformations.FiscalNumber AND ClosedAt IS NULL";
             var sql =
                 $"SELECT PrroInformations.*, BusinessUnitsEntity.Name AS BusinessUnitName, BusinessUnitsEntity.Address AS BusinessUnitAddress, BusinessUnitsEntity.OrgName AS OrganizationName, IIF(({innerSql}) > 0,1,0) IsShiftOpen FROM PrroInformations INNER JOIN BusinessUnitsEntity ON PrroInformations.BusinessUnitEntity = BusinessUnitsEntity.Entity INNER JOIN BusinessUnits ON PrroInformations.BusinessUnitEntity = BusinessUnits.BusinessUnitEntity INNER JOIN PrivateKeysToBusinessUnits ON BusinessUnits.Id = PrivateKeysToBusinessUnits.BusinessUnitId WHERE FiscalNumber = @FiscalNumber GROUP BY PrroInformations.FiscalNumber, PrroInformations.BusinessUnitEntity, PrroInformations.LocalNumber, PrroInformations.Name, PrroInformations.IsPrroWasDeletedWithOpenedShift, PrroInformations.IsActive, PrroInformations.IsManualOfflineMode, PrroInformations.IsTestingMode, BusinessUnitsEntity.Name, BusinessUnitsEntity.Address, BusinessUnitsEntity.OrgName";
             // Same projection as GetAll, restricted to one fiscal number, and without the
@@ -51,7 +50,7 @@ namespace AltaLia.EReceipt.Services
         public async Task<IEnumerable<CheckoutViewModel>> GetByPrivateKeySerialNumber(string serialNumber, string companyId)
         {
             using var connection = Transaction(companyId, IsolationLevel.ReadCommitted);
-            var innerSql = "SELECT 1 FROM Shifts INNER JOIN PrroStates ON Shifts.PrroStateId = PrroStates.Id WHERE PrroStates.PrroFiscalNumber = PrroInformations.FiscalNumber AND ClosedAt != NULL";
+            var innerSql = "SELECT 1 FROM Shifts INNER JOIN PrroStates ON Shifts.PrroStateId = PrroStates.Id WHERE PrroStates.PrroFiscalNumber = PrroInformations.FiscalNumber AND ClosedAt IS NULL";
             // Returns only registers reachable through the given key serial number.
             var sql =
                 $"SELECT PrroInformations.*, BusinessUnitsEntity.Name AS BusinessUnitName, BusinessUnitsEntity.Address AS BusinessUnitAddress, BusinessUnitsEntity.OrgName AS OrganizationName, IIF(({innerSql}) > 0,1,0) IsShiftOpen FROM PrroInformations INNER JOIN BusinessUnitsEntity ON PrroInformations.BusinessUnitEntity = BusinessUnitsEntity.Entity INNER JOIN BusinessUnits ON PrroInformations.BusinessUnitEntity = BusinessUnits.BusinessUnitEntity INNER JOIN PrivateKeysToBusinessUnits ON BusinessUnits.Id = PrivateKeysToBusinessUnits.BusinessUnitId WHERE PrivateKeysToBusinessUnits.PrivateKeySerialNumber = @SerialNumber GROUP BY PrroInformations.FiscalNumber, PrroInformations.BusinessUnitEntity, PrroInformations.LocalNumber, PrroInformations.Name, PrroInformations.IsPrroWasDeletedWithOpenedShift, PrroInformations.IsActive, PrroInformations.IsManualOfflineMode, PrroInformations.IsTestingMode, BusinessUnitsEntity.Name, BusinessUnitsEntity.Address, BusinessUnitsEntity.OrgName";
@@ -95,9 +94,9 @@ namespace AltaLia.EReceipt.Services
             {
                 var result = await _licenseService.ChangeCheckOutStatus(false, checkOut.FiscalNumber, edrpou);
 
-                // A null reply or any status other than ReleaseFromPRRO stops the loop before the
+                // A null reply or any status other than UnActive stops the loop before the
                 // local update.
-                if (result == null || result.Status != SharedModels.LicenseRequestModels.Enums.CheckOutStatus.ReleaseFromPRRO)
+                if (result == null || result.Status != SharedModels.LicenseRequestModels.Enums.CheckOutStatus.UnActive)
                     return false;
 
                 var sql = $@"UPDATE {EntityTableName} SET IsActive = 0 WHERE FiscalNumber = {checkOut.FiscalNumber}";
@@ -110,8 +109,8 @@ namespace AltaLia.EReceipt.Services
         }
 
         /// <summary>
-        /// The local IsActive flag changes only when the server reports ReleaseFromPRRO or
-        /// BindWithPRRO; any other status is returned unchanged to the caller, and null means no
+        /// The local IsActive flag changes only when the server reports UnActive or
+        /// Active; any other status is returned unchanged to the caller, and null means no
         /// server reply.
         /// </summary>
         public async Task<CheckOutStatusModel?> ChangeCheckOutStatus(long fiscalNumber, bool isActive, string companyId, string edrpou)
@@ -120,8 +119,8 @@ namespace AltaLia.EReceipt.Services
             if (changeCheckoutStatusResult == null)
                 return null;
 
-            if (changeCheckoutStatusResult.Status != SharedModels.LicenseRequestModels.Enums.CheckOutStatus.ReleaseFromPRRO
-                && changeCheckoutStatusResult.Status != SharedModels.LicenseRequestModels.Enums.CheckOutStatus.BindWithPRRO)
+            if (changeCheckoutStatusResult.Status != SharedModels.LicenseRequestModels.Enums.CheckOutStatus.UnActive
+                && changeCheckoutStatusResult.Status != SharedModels.LicenseRequestModels.Enums.CheckOutStatus.Active)
                 return changeCheckoutStatusResult;
 
             using var connection = Transaction(companyId, IsolationLevel.ReadCommitted);

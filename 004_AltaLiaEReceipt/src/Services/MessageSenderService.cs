@@ -177,17 +177,17 @@ namespace AltaLia.EReceipt.Services
             // Center.
             var headerLinesAlign = storeSettings.HeaderAlign switch
             {
-                Align.Start => @"text-align: start;",
+                Align.Left => @"text-align: start;",
                 Align.Center => @"text-align: center;",
-                Align.End => @"text-align: end;",
+                Align.Right => @"text-align: end;",
                 _ => "text-align: center;"
             };
 
             var footerLinesAlign = storeSettings.FooterAlign switch
             {
-                Align.Start => @"text-align: start;",
+                Align.Left => @"text-align: start;",
                 Align.Center => @"text-align: center;",
-                Align.End => @"text-align: end;",
+                Align.Right => @"text-align: end;",
                 _ => "text-align: center;"
             };
 

@@ -4,9 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using EUSignCP.Common.Linux;
-using EUSignCP.Common.Windows;
-using Renrevel.Hardware.FiscalPrinter.Entities;
 using AltaLia.EReceipt.DataAccess.Repository;
 using AltaLia.EReceipt.Models;
 using AltaLia.EReceipt.SharedModels.Certificates.Create;
@@ -66,7 +63,7 @@ namespace AltaLia.EReceipt.Services
             {
                 return new PrivateKeyValidationResult
                 {
-                    Status = CertificateValidationTypes.ValidationStatus.PrivateKeyError
+                    Status = CertificateValidationTypes.ValidationStatus.IsInvalidPassword
                 };
             }
 
@@ -74,7 +71,7 @@ namespace AltaLia.EReceipt.Services
             {
                 return new PrivateKeyValidationResult
                 {
-                    Status = CertificateValidationTypes.ValidationStatus.PrivateKeyCertificateDoesntExists
+                    Status = CertificateValidationTypes.ValidationStatus.IsDigitalSignatureRoleMissed
                 };
             }
 
@@ -85,7 +82,7 @@ namespace AltaLia.EReceipt.Services
             {
                 return new PrivateKeyValidationResult
                 {
-                    Status = CertificateValidationTypes.ValidationStatus.PrivateKeyInvalidDate,
+                    Status = CertificateValidationTypes.ValidationStatus.IsExpiredOrNotStarted,
                     ValidFrom = certificateInfo.PrivKeyBeginTime,
                     ValidTo = certificateInfo.PrivKeyEndTime
                 };
@@ -93,7 +90,7 @@ namespace AltaLia.EReceipt.Services
 
             return new PrivateKeyValidationResult()
             {
-                Status = CertificateValidationTypes.ValidationStatus.PrivateKeyValid,
+                Status = CertificateValidationTypes.ValidationStatus.IsValid,
                 ValidFrom = certificateInfo.PrivKeyBeginTime,
                 ValidTo = certificateInfo.PrivKeyEndTime
             };
@@ -353,7 +350,7 @@ namespace AltaLia.EReceipt.Services
         {
             var validationResult = ReadAndValidate(keyModel);
             
-            if (validationResult.Status != CertificateValidationTypes.ValidationStatus.PrivateKeyValid)
+            if (validationResult.Status != CertificateValidationTypes.ValidationStatus.IsValid)
                 return validationResult;
             
             var privateKeyInfo = validationResult.PrivateKeyInfo;
@@ -363,20 +360,20 @@ namespace AltaLia.EReceipt.Services
             if (businessUnits == null || !businessUnits.BusinessUnits.Any())
                 return new PrivateKeyValidationResult
                 {
-                    Status = CertificateValidationTypes.ValidationStatus.ProcessError
+                    Status = CertificateValidationTypes.ValidationStatus.BusinessUnitsMissed
                 };
             
             bool isNeedToValidateBussinessUnits = !IsPrivateKeyEdrpouEqualsCompanyEdrpou(validationResult.PrivateKeyInfo, currentCompany);
             
             if (isNeedToValidateBussinessUnits)
             {
-                validationResult.Status = CertificateValidationTypes.ValidationStatus.ValidateBusinessUnits;
+                validationResult.Status = CertificateValidationTypes.ValidationStatus.IsValid;
                 
                 var validateBusinessUnitsResult = await CashierBusinessUnitIsValid(businessUnits, currentCompany);
                 
                 if (!validateBusinessUnitsResult)
                 {
-                    validationResult.Status = CertificateValidationTypes.ValidationStatus.BusinessUnitCompanyError;
+                    validationResult.Status = CertificateValidationTypes.ValidationStatus.IncorrectBossIdentifier;
                     return validationResult;
                 }
             }

@@ -149,9 +149,9 @@ public class ReportService
 			where f.Type == XmlEntityType.Receipt || f.Type == XmlEntityType.RefundReceipt
 			select (ReceiptBase)f.ToRegistrarEntry()).ToList();
 		StringBuilder res = new StringBuilder();
-		// The text layout is a fixed number of characters per line: 80 for PaperWidth.w80 and 53
+		// The text layout is a fixed number of characters per line: 80 for PaperWidth.Width80 and 53
 		// for every other width. Every column offset below is derived from this value.
-		int width = ((paperWidth != PaperWidth.w80) ? 53 : 80);
+		int width = ((paperWidth != PaperWidth.Width80) ? 53 : 80);
 		ZReportContent registryEntry = obj as ZReportContent;
 		// The missing Sales, Refunds and tax lists are filled in with empty ones, which changes
 		// the passed entry. This way both sections still print, with zero values, and the tax

@@ -7,6 +7,7 @@ using AltaLia.EReceipt.Models;
 using AltaLia.EReceipt.Models.Bakup;
 using AltaLia.EReceipt.Models.Restore;
 using AltaLia.EReceipt.SharedModels.Certificates.Create;
+using AltaLia.EReceipt.SharedModels.Certificates.Enums;
 using AltaLia.EReceipt.SharedModels.Company;
 using AltaLia.EReceipt.SharedModels.Enums;
 using AltaLia.EReceipt.Utils;
@@ -142,7 +143,7 @@ namespace AltaLia.EReceipt.Services
 					privateKeyInfo,
 					certificate);
 
-				if (validateResult.Status != PrivateKeyCertificateStatus.Success)
+				if (validateResult.Status != CertificateValidationTypes.ValidationStatus.IsValid)
 				{
 					continue;
 				}
@@ -324,7 +325,7 @@ namespace AltaLia.EReceipt.Services
 								privateKeyInfo,
 								certificate);
 
-							if (validateResult.Status != PrivateKeyCertificateStatus.Success)
+							if (validateResult.Status != CertificateValidationTypes.ValidationStatus.IsValid)
 							{
 								continue;
 							}
@@ -590,7 +591,7 @@ namespace AltaLia.EReceipt.Services
 		private async Task<Microsoft.AspNetCore.Identity.IdentityResult> SaveUserMainInfo(AppIdentityUser user)
 		{
 			// Every restored non-administrator is forced active, whatever the backup flag said.
-			if (user.Role != RoleType.Administrator)
+			if (user.Role != RoleType.Admin)
 				user.IsActive = true;
 
 			// Replaces the id from ToIdentityUser. SaveUserExtendedInfo reads this new id, so the
@@ -613,7 +614,7 @@ namespace AltaLia.EReceipt.Services
 
 			// A null scope selects the main database. SaveUserExtendedInfo passes the company id,
 			// so each user row is written in a separate transaction.
-			using (CustomTransaction connection = Transaction(null, System.Data.IsolationLevel.ReadCommitted))
+			using (CustomTransaction connection = Transaction((string)null, System.Data.IsolationLevel.ReadCommitted))
 			{
 				int res = await ExecuteNonQueryAsync(sql, connection, dtoBaseObject);
 

@@ -3,7 +3,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using AltaLia.EReceipt.DataAccess.Identity;
 using AltaLia.EReceipt.DataAccess.Repository;
-using AltaLia.EReceipt.DataAccess.Repository.Extensions;
 using AltaLia.EReceipt.SharedModels.Enums;
 using System;
 using System.Collections.Concurrent;
@@ -34,19 +33,19 @@ namespace AltaLia.EReceipt.Services
 
 
             ConcurrentBag<AppIdentityUser> users;
-            using (var companyConnection = this.Transaction(null, IsolationLevel.ReadCommitted))
+            using (var companyConnection = this.Transaction((string)null, IsolationLevel.ReadCommitted))
             {
                 var usersCollection = await GetManyAsync<AppIdentityUser>(companySql, companyConnection, new { CompanyId = companyId?.ToUpperInvariant(), IsNeedToIncludeAdmin = isNeedToIncludeAdmin ? 1 : 0 });
                 users = new ConcurrentBag<AppIdentityUser>(usersCollection);
             }
-            if (!users.Any(s => (s.Role == RoleType.Cashier || s.Role == RoleType.Store) && s.CompanyId.HasValue))
+            if (!users.Any(s => (s.Role == RoleType.Cashier || s.Role == RoleType.ChiefCashier) && s.CompanyId.HasValue))
                 return users.ToList();
 
             var sql = @"SELECT Users.*, IIF(Shifts.Id IS NOT NULL, 1, 0) as IsShiftOpen FROM Users LEFT JOIN Shifts ON Users.Id = Shifts.OpenUserId AND Shifts.ClosedAt IS NULL";
 
 
             var tasks = new List<Task>();
-            foreach (var user in users.Where(s => s.Role == RoleType.Cashier || s.Role == RoleType.Store).GroupBy(s => s.CompanyId))
+            foreach (var user in users.Where(s => s.Role == RoleType.Cashier || s.Role == RoleType.ChiefCashier).GroupBy(s => s.CompanyId))
             {
                 tasks.Add(Task.Run(async () =>
                 {
@@ -79,7 +78,7 @@ namespace AltaLia.EReceipt.Services
 
         public async Task<bool> IsExistAdminUser()
         {
-            using var connection = this.Transaction(null, IsolationLevel.ReadCommitted);
+            using var connection = this.Transaction((string)null, IsolationLevel.ReadCommitted);
             var sql = $"SELECT 1 FROM Users WHERE Role = 1";
 
             return await GetOneAsync<bool>(sql, connection);
@@ -87,7 +86,7 @@ namespace AltaLia.EReceipt.Services
 
         public async Task<AppIdentityUser> GetAdminUser()
         {
-            using var connection = this.Transaction(null, IsolationLevel.ReadCommitted);
+            using var connection = this.Transaction((string)null, IsolationLevel.ReadCommitted);
             var sql = $"SELECT * FROM Users WHERE Role = 1";
 
             return await GetOneAsync<AppIdentityUser>(sql, connection);
@@ -120,7 +119,7 @@ namespace AltaLia.EReceipt.Services
                     var res = await this.ExecuteNonQueryAsync("DELETE FROM Users WHERE Id = @Id", connection, new { Id = user.Id.ToString().ToUpperInvariant() });
                 }
             }
-            using (var connection = this.Transaction(null, IsolationLevel.ReadCommitted))
+            using (var connection = this.Transaction((string)null, IsolationLevel.ReadCommitted))
             {
                 foreach (var user in users)
                 {
@@ -135,7 +134,7 @@ namespace AltaLia.EReceipt.Services
         {
             var sql = $"SELECT ClientId FROM Users WHERE ROLE = {RoleType.Admin:D}";
 
-            using var connection = this.Transaction(null, IsolationLevel.ReadCommitted);
+            using var connection = this.Transaction((string)null, IsolationLevel.ReadCommitted);
             return await GetOneAsync<int>(sql, connection);
         }
     }

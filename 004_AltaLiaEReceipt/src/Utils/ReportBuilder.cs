@@ -19,7 +19,7 @@ namespace AltaLia.EReceipt.Utils
 {
     public class ReportBuilder
     {
-        private readonly string _rootTemplateFolder;
+        protected readonly string _rootTemplateFolder;
         private readonly string _zReportTemplateFilePath;
         private readonly string _taxesZReportFilePath;
         private readonly string _zReportPayFilePath;
@@ -41,8 +41,8 @@ namespace AltaLia.EReceipt.Utils
             // value of 302.
             var width = paperWidth switch
             {
-                PaperWidth.DuplexReceiptPaper80Mm => 455,
-                PaperWidth.DuplexReceiptPaper57Mm => 302,
+                PaperWidth.Width80 => 455,
+                PaperWidth.Width53 => 302,
                 _ => 302 // default
             };
             var htmlTemplate = File.ReadAllText(_zReportTemplateFilePath);
@@ -281,7 +281,7 @@ namespace AltaLia.EReceipt.Utils
             };
         }
 
-        private string GetStoreHeader(StoreSettingsModel storeSettings)
+        protected string GetStoreHeader(StoreSettingsModel storeSettings)
         {
             // A null header gives no lines and an empty header, but an empty string still splits
             // into one empty line and prints an empty paragraph.
@@ -293,7 +293,7 @@ namespace AltaLia.EReceipt.Utils
             return stringBuilder.ToString();
         }
 
-        private string GetStoreAddress(IRegistrarEntry zReport)
+        protected string GetStoreAddress(IRegistrarEntry zReport)
         {
             var stringBuilder = TemplateBuilder.Generate("<p>{0}</p>\n", new List<string>
             {
@@ -304,21 +304,21 @@ namespace AltaLia.EReceipt.Utils
             return stringBuilder.ToString();
         }
 
-        private string GetStoreFooter(StoreSettingsModel storeSettings)
+        protected string GetStoreFooter(StoreSettingsModel storeSettings)
         {
             // Unlike the header, a null FooterLines throws here.
             var stringBuilder = TemplateBuilder.Generate("<p>{0}</p>\n", storeSettings.FooterLines.Split('\n'));
             return stringBuilder.ToString();
         }
 
-        private string GetNeedDisplay(bool needDisplay)
+        protected string GetNeedDisplay(bool needDisplay)
         {
             // Returns an inline attribute for the template: empty when shown, display none when
             // hidden.
             return needDisplay ? string.Empty : "style=\"display: none\"";
         }
 
-        private string GetTextAlign(Align align)
+        protected string GetTextAlign(Align align)
         {
             return align switch
             {

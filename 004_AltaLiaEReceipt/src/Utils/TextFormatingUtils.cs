@@ -5,9 +5,9 @@ using System.Text;
 
 namespace AltaLia.EReceipt.Utils
 {
-    public class TextFormatingUtils
+    public static class TextFormatingUtils
     {
-        public static IEnumerable<string> SplitByLines(string text, int width)
+        public static IEnumerable<string> SplitByLines(this string text, int width)
         {
             var words = text.Split(' ');
             var lines = new List<string>();
@@ -39,7 +39,7 @@ namespace AltaLia.EReceipt.Utils
             return lines;
         }
         
-        public static string AlignLine(string text, int width, Align align)
+        public static string AlignLine(this string text, int width, Align align)
         {
             // Values outside Left, Center and Right return the text unpadded.
             return align switch
@@ -51,7 +51,7 @@ namespace AltaLia.EReceipt.Utils
             };
         }
 
-        public static string AlignCenter(string text, int width)
+        public static string AlignCenter(this string text, int width)
         {
             if (text.Length == width)
                 return text;
@@ -85,7 +85,7 @@ namespace AltaLia.EReceipt.Utils
             }
         }
 
-        public static string AlignLeft(string text, int width)
+        public static string AlignLeft(this string text, int width)
         {
             if (text.Length == width)
                 return text;
@@ -112,7 +112,7 @@ namespace AltaLia.EReceipt.Utils
             }
         }
 
-        public static string AlignRight(string text, int width)
+        public static string AlignRight(this string text, int width)
         {
             if (text.Length == width)
                 return text;

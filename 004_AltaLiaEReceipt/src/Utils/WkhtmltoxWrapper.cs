@@ -16,10 +16,10 @@ namespace AltaLia.EReceipt.Utils
             var paperWidthPx = 302;
             switch (paperWidth)
             {
-                case PaperWidth.w57:
+                case PaperWidth.Width53:
                     paperWidthPx = 302;
                     break;
-                case PaperWidth.w80:
+                case PaperWidth.Width80:
                     paperWidthPx = 455;
                     break;
             }

@@ -10,6 +10,7 @@ public class ShiftEntity
     public Guid Id { get; set; }
     public long ShiftId { get; set; }
     public Guid PrroStateId { get; set; }
+    public long PrroFiscalNumber { get; set; }
     public DateTime OpenedAt { get; set; }
     public DateTime? ClosedAt { get; set; }
     public decimal InitialBalance { get; set; }

@@ -11,7 +11,8 @@ using Org.BouncyCastle.X509;
 
 namespace AltaLia.EReceipt.Tests.Signing
 {
-    // A PKCS#12 key made at run time: EC P-256, a self-signed certificate holding the EDRPOU code.
+    // A PKCS#12 key made at run time: EC P-256, a self-signed signing certificate (digitalSignature,
+    // nonRepudiation) holding the EDRPOU code.
     public static class TestKeys
     {
         public static byte[] Pkcs12(string commonName, string edrpou, string password)
@@ -28,6 +29,7 @@ namespace AltaLia.EReceipt.Tests.Signing
             generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
             generator.SetNotAfter(DateTime.UtcNow.AddYears(1));
             generator.SetPublicKey(keys.Public);
+            generator.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(KeyUsage.DigitalSignature | KeyUsage.NonRepudiation));
             generator.AddExtension(X509Extensions.SubjectDirectoryAttributes, false, new SubjectDirectoryAttributes(new List<AttributeX509>
             {
                 new AttributeX509(new DerObjectIdentifier("1.2.804.2.1.1.1.11.1.4.2.1"), new DerSet(new DerPrintableString(edrpou)))

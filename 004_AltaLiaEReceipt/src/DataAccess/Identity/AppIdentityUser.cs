@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Identity;
 using AltaLia.Prro.Core.Models;
 using System;
 using System.Collections.Generic;
-using AltaLia.DI.Attributes;
 using AltaLia.EReceipt.SharedModels.Enums;
 
 namespace AltaLia.EReceipt.DataAccess.Identity
@@ -18,8 +17,8 @@ namespace AltaLia.EReceipt.DataAccess.Identity
         /// </summary>
         public string RoleName => Role switch
         {
-            RoleType.Administrator => "ADMIN",
-            RoleType.Suport => "SUPORT",
+            RoleType.Admin => "ADMIN",
+            RoleType.Support => "SUPORT",
             RoleType.Manager => "MANAGER",
             RoleType.ChiefCashier => "CHIEFCASHIER",
             RoleType.Cashier => "CASHIER",

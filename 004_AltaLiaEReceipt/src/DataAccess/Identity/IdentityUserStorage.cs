@@ -247,8 +247,8 @@ namespace AltaLia.EReceipt.DataAccess.Identity
             // every load.
             user.NormalizedUserName = user.UserName.ToUpperInvariant();
 
-            //if cashier, manager or administartor -> return
-            if (user.Role == RoleType.Cashier || user.Role == RoleType.Manager || user.Role == RoleType.ProgramAdministartor) return user;
+            //if support, manager or administrator (no company row) -> return
+            if (user.Role == RoleType.Support || user.Role == RoleType.Manager || user.Role == RoleType.Admin) return user;
 
             //if user has valuable company
             const string sql = "SELECT Users.*, IIF(Shifts.Id IS NOT NULL, 1, 0) as IsShiftOpen FROM Users LEFT JOIN Shifts ON Users.Id = Shifts.OpenUserId AND Shifts.ClosedAt IS NULL WHERE Users.Id = @Id";
@@ -279,8 +279,8 @@ namespace AltaLia.EReceipt.DataAccess.Identity
 
             user.NormalizedUserName = user.UserName.ToUpperInvariant();
 
-            //if cashier, manager or administartor -> return
-            if (user.Role == RoleType.Cashier || user.Role == RoleType.Manager || user.Role == RoleType.ProgramAdministartor)
+            //if support, manager or administrator (no company row) -> return
+            if (user.Role == RoleType.Support || user.Role == RoleType.Manager || user.Role == RoleType.Admin)
                 return user;
 
             //if user has valuable company

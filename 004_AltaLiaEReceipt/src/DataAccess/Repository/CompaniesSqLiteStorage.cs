@@ -25,7 +25,7 @@ namespace AltaLia.EReceipt.DataAccess.Repository
             string sql = $"SELECT * FROM {_tableName}";
             // Passing null instead of a company id picks the connection used for this shared
             // table, not a per-company one.
-            using var connection = Transaction(null, IsolationLevel.ReadCommitted);
+            using var connection = Transaction((string)null, IsolationLevel.ReadCommitted);
             return await GetManyAsync<CompanyEntity>(sql, connection, null);
         }
 
@@ -33,7 +33,7 @@ namespace AltaLia.EReceipt.DataAccess.Repository
         {
             string sql = $"SELECT * FROM {_tableName} WHERE Id = @Id";
            
-            using var connection = Transaction(null, IsolationLevel.ReadCommitted);
+            using var connection = Transaction((string)null, IsolationLevel.ReadCommitted);
             return await GetOneAsync<CompanyEntity>(sql, connection, new { Id = id });
         }
 
@@ -41,7 +41,7 @@ namespace AltaLia.EReceipt.DataAccess.Repository
         {
             string sql = $"INSERT INTO {_tableName}(Id, Name, EDRPOU, CompanyLicensePath) VALUES(@Id, @Name, @EDRPOU, @CompanyLicensePath)";
             
-            using var connection = Transaction(null, IsolationLevel.ReadCommitted);
+            using var connection = Transaction((string)null, IsolationLevel.ReadCommitted);
             var result = await ExecuteNonQueryAsync(sql, connection, model);
             // True when at least one row was inserted.
             return result > 0;
@@ -52,7 +52,7 @@ namespace AltaLia.EReceipt.DataAccess.Repository
             string sql = $"SELECT * FROM {_tableName} WHERE EDRPOU = @EDRPOU";
 
 
-            using var connection = Transaction(null, IsolationLevel.ReadCommitted);
+            using var connection = Transaction((string)null, IsolationLevel.ReadCommitted);
             return await GetOneAsync<CompanyEntity>(sql, connection, new { EDRPOU = edrpou });
         }
 
@@ -60,14 +60,14 @@ namespace AltaLia.EReceipt.DataAccess.Repository
         {
             string sql = $"Update {_tableName} SET Name= @Name WHERE Id = @Id";
 
-            using var connection = Transaction(null, IsolationLevel.ReadCommitted);
+            using var connection = Transaction((string)null, IsolationLevel.ReadCommitted);
             // Only an update of exactly one row counts as success, so a missing Id gives false.
             return await ExecuteNonQueryAsync(sql, connection, new { company.Name, company.Id }) == 1;
         }
 
         public async Task<bool> DeleteCompany(string id)
         {
-            using var connection = Transaction(null, IsolationLevel.ReadCommitted);
+            using var connection = Transaction((string)null, IsolationLevel.ReadCommitted);
             {
                 var sql = $"DELETE FROM {_tableName} WHERE Id = @Id";
                 // The id is upper-cased before matching, so lower-case input still finds ids

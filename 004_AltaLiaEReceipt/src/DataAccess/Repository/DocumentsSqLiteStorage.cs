@@ -111,7 +111,7 @@ namespace AltaLia.EReceipt.DataAccess.Repository
             using  var connection = Transaction(_companyId, IsolationLevel.ReadCommitted);
             // Every call issues a plain INSERT. It returns true when at least one row was written.
             return await ExecuteNonQueryAsync(
-                "INSERT INTO Documents(Id, FileName, Xml, CreatedAt, Type, FileName) VALUES(@Id, @FileName, @Xml, @CreatedAt, @Type, @FileName)",
+                "INSERT INTO Documents(Id, FileName, Xml, CreatedAt, Type) VALUES(@Id, @FileName, @Xml, @CreatedAt, @Type)",
                 connection, report) > 0;
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Configuration;
-using AltaLia.EReceipt.Infrastructure.Infrastructure;
 using AltaLia.EReceipt.SharedModels;
 using AltaLia.EReceipt.SharedModels.Receipt;
 

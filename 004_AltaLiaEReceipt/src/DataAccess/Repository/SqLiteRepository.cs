@@ -15,7 +15,6 @@ using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using AltaLia.EReceipt.DataAccess.Repository.Handlers;
-using AltaLia.EReceipt.Infrastructure.Transaction;
 using AltaLia.Prro.Core.Models;
 
 namespace AltaLia.EReceipt.DataAccess.Repository

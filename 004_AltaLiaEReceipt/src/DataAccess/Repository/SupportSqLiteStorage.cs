@@ -1,5 +1,4 @@
 using AltaLia.EReceipt.DataAccess.Repository;
-using AltaLia.EReceipt.Infrastructure.Infrastructure.RepositoryMiddlewares;
 using AltaLia.EReceipt.SharedModels;
 using AltaLia.EReceipt.SharedModels.FilteringModels;
 using AltaLia.EReceipt.SharedModels.Support;
@@ -201,8 +200,8 @@ namespace AltaLia.EReceipt.DataAccess.Repository
         internal async Task<IEnumerable<ReceiptEntity>> GetReceiptsBySearchText(string searchText, string companyId)
         {
             using var connection = Transaction(companyId);
-            var sql = "SELECT * FROM Receipts WHERE PrroFiscalNumber = FiscalNumber LIKE '%@FiscalNumberPart%'";
-            var receipts = await GetManyAsync<ReceiptEntity>(sql, connection);
+            var sql = "SELECT * FROM Receipts WHERE FiscalNumber LIKE @FiscalNumberPart";
+            var receipts = await GetManyAsync<ReceiptEntity>(sql, connection, new {FiscalNumberPart = $"%{searchText}%"});
             return receipts;
         }
 

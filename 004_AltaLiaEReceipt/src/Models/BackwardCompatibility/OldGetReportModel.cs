@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AltaLia.EReceipt.SharedModels.Report;
 
 namespace AltaLia.EReceipt.Models.BackwardCompatibility
 {

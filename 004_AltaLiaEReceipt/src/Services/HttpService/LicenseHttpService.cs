@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using AltaLia.EReceipt.SharedModels.LicenseRequestModels;
+using AltaLia.License.SharedModels;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;

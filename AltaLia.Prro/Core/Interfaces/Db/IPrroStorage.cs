@@ -4,6 +4,7 @@ using AltaLia.Prro.Dto.PrivateKey;
 using AltaLia.Prro.Dto.PrroInfo;
 using AltaLia.Prro.Dto.PrroState;
 using AltaLia.Prro.Dto.Receipt;
+using AltaLia.Prro.Dto.Shift;
 
 namespace AltaLia.Prro.Core.Interfaces.Db;
 
@@ -17,6 +18,10 @@ public interface IPrroStorage
     ValueTask<IEnumerable<BusinessUnitEntity>> GetBusinessUnitByPrivateKeySerialNumber(string serialNumber);
     ValueTask<bool> SaveOrUpdatePrroInfo(PrroInfoEntity prroInfo);
     ValueTask<bool> SaveOrUpdatePrroState(PrroStateEntity state);
+    Task<PrroStateEntity> GetPrroStateByFiscalNumber(long prroFiscalNumber);
+    Task<bool> SaveOrUpdateShift(ShiftEntity shift);
+    Task<ShiftEntity> GetLastShiftForPrro(long prroFiscalNumber);
+    Task<IEnumerable<ReceiptEntity>> GetReceiptsByShift(Guid shiftId);
     ValueTask<bool> SaveReceipt(ReceiptEntity receipt);
     ValueTask<ReceiptEntity> GetReceiptByFiscalNumber(long prroFiscalNumber, string fiscalNumber);
     ValueTask<IEnumerable<ReceiptEntity>> GetReceiptsByFilter(FilterReceiptsModel filter);

@@ -1,7 +1,5 @@
 using Dapper;
 using Microsoft.Extensions.Configuration;
-using AltaLia.DI.Attributes;
-using AltaLia.EReceipt.Handlers.Restore;
 using AltaLia.EReceipt.Models.Bakup;
 using AltaLia.EReceipt.Models.Restore;
 using AltaLia.EReceipt.SharedModels.StoreSettings;

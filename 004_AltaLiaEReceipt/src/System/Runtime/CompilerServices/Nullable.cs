@@ -7,6 +7,8 @@ namespace System.Runtime.CompilerServices
         /// Lets code built with nullable annotations compile on .NET Standard 2.1 where the
         /// compiler needs this type; a single byte applies to the whole type.
         /// </summary>
+        public readonly byte[] NullableFlags;
+
         public NullableAttribute(byte a) => NullableFlags = new byte[] { a };
         public NullableAttribute(byte[] a) => NullableFlags = a;
     }
@@ -17,6 +19,8 @@ namespace System.Runtime.CompilerServices
         /// <summary>
         /// Sets the default nullability for the members inside.
         /// </summary>
+        public readonly byte Flag;
+
         public NullableContextAttribute(byte a) => Flag = a;
     }
 }
