@@ -34,7 +34,7 @@ namespace AltaLia.EReceipt.WebApi.Classes
       // matched later.
       var refreshToken = Guid.NewGuid().ToString();
       var userRole = user.Role == RoleType.Support ? AppDefaultAuthorization.SupportRoleName :
-        user.Role == RoleType.Administrator ? AppDefaultAuthorization.AdminRoleName :
+        user.Role == RoleType.Admin ? AppDefaultAuthorization.AdminRoleName :
         user.Role == RoleType.Manager ? AppDefaultAuthorization.ManagerRoleName :
         isChiefCashier ? AppDefaultAuthorization.ChiefCashierRoleName : AppDefaultAuthorization.CashierRoleName;
       

@@ -102,9 +102,9 @@ namespace AltaLia.EReceipt.WebApi.Controllers
             }
 
             _loggerService.Log("перевірка статусу ліцензії", LogLevel.Debug);
-            // Main and Sysadmin users skip the licence check. Every other user is expected to have
+            // Administrator (main) and support users skip the licence check. Every other user is expected to have
             // a CompanyId, and .Value throws if it is null.
-            bool isMainUser = user.Role == RoleType.Main || user.Role == RoleType.Sysadmin;
+            bool isMainUser = user.Role == RoleType.Admin || user.Role == RoleType.Support;
             if (!isMainUser && !await IsValidLicenseStatus(user.CompanyId.Value))
             {
                 message = requestData.UserName + " - Невалідний статус ліцензії";
@@ -142,7 +142,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
             // A registrar already live in the factory for this fiscal number is reused or checked
             // for conflict. When it is null or its UserId is not a Guid, login falls through to
             // the shift check and builds a fresh one.
-            IProgramRegistrar activeRegistrar = FiscalServiceFactory.Get(new(currentPrroFiscalNumber.Value));
+            IProgramRegistrar activeRegistrar = FiscalServiceFactory.Get(currentPrroFiscalNumber);
             if (activeRegistrar is not null &&
                 Guid.TryParse(activeRegistrar.UserId, out Guid activeRegistrarUserId))
             {
@@ -264,7 +264,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
             AppIdentityUser user = await _userManager.FindByNameAsync(requestData.UserName);
             // Main administrators are always re-checked against the licence server, so their local
             // name, active flag and password follow the server's copy.
-            if (user is null || user.Role == RoleType.Main)
+            if (user is null || user.Role == RoleType.Admin)
             {
                 user = await GetAndSaveUserFromServer(requestData, user);
 
@@ -346,15 +346,15 @@ namespace AltaLia.EReceipt.WebApi.Controllers
         [TokenAuthorizationFilter(TokenAuthorizationFilter.Action.AddOrUpdateToken)]
         public async Task<IActionResult> Refresh(string refreshToken)
         {
-            var user = await JwtTokenService.FindUserAsync();
+            var tokenData = GetUserInfo(Request);
+            var user = await _userManager.FindByIdAsync(tokenData.Id.ToString());
 
-            // The refresh token must match the stored one and be unexpired in UTC. The bearer
-            // token must also still pass authorization.
-            var ifValidRefreshTokenRequest = refreshToken == user.RefreshToken &&
-                                             user.RefreshTokenExpires > DateTime.UtcNow;
+            // The refresh token is the jti of the bearer token, which must also still pass
+            // authorization (so it is unexpired).
+            var ifValidRefreshTokenRequest = user is not null && refreshToken == tokenData.RefreshToken;
 
             return ifValidRefreshTokenRequest
-                ? Ok(JwtTokenService.GetAuthToken(user))
+                ? Ok(JwtTokenService.GetAuthToken(user, tokenData.InstanceId, tokenData.RoleName == AppDefaultAuthorization.ChiefCashierRoleName))
                 : BadRequest("Refresh token is not valid");
         }
 
@@ -465,7 +465,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
                     UserName = client.Email,
                     FirstName = client.FirstName,
                     LastName = client.LastName,
-                    Role = RoleType.Main,
+                    Role = RoleType.Admin,
                     ClientId = client.Id,
                     IsActive = client.IsActive
                 };
@@ -532,13 +532,13 @@ namespace AltaLia.EReceipt.WebApi.Controllers
             LicenseStatus licenseStatus = await _licenseValidator.ValidateLicense(companyId);
             switch (licenseStatus)
             {
-                case LicenseStatus.Expired:
+                case LicenseStatus.DateExpared:
                     ModelState.AddModelError("LicenseExpared", "Термін ліцензії закінчився");
                     return false;
                 case LicenseStatus.HardwareIdInvalid:
                     ModelState.AddModelError("LicenseHardwareIdInvalid", "Некоректний ідентифікатор ліцензії");
                     return false;
-                case LicenseStatus.Invalid:
+                case LicenseStatus.InvalidLicense:
                     ModelState.AddModelError("LicenseInvalid", "Ліцензія не валідна");
                     return false;
 

@@ -25,7 +25,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
 		/// </summary>
 		protected string? CompanyId => GetCompanyId(Request)?.ToString();
 
-		protected BaseController(JwtTokenService jwtTokenService, FiscalServiceFactory fiscalServiceFactory)
+		protected BaseController(JwtTokenService jwtTokenService, FiscalServiceFactory fiscalServiceFactory = null)
 		{
 			FiscalServiceFactory = fiscalServiceFactory;
 			JwtTokenService = jwtTokenService;

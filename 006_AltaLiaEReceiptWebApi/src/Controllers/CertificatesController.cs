@@ -67,9 +67,9 @@ namespace AltaLia.EReceipt.WebApi.Controllers
 			var company = await _companyService.GetCompanyById(companyId);
 
 			var val = await _privateKeysService.ReadAndSave(new InternalCertificateCreateModel(keyCreateModel, privateKey, certificate), company);
-			if (val.Status == CertificateValidationTypes.ValidationStatus.Valid)
+			if (val.Status == CertificateValidationTypes.ValidationStatus.IsValid)
 				return NoContent();
-			if (val.Status == CertificateValidationTypes.ValidationStatus.InvalidPublicKey)
+			if (val.Status == CertificateValidationTypes.ValidationStatus.IsDigitalSignatureRoleMissed)
 				return StatusCode(418);
 			var statuses = val.PassValidationErrorsToString();
 			foreach (var (key, messages) in statuses)
@@ -98,7 +98,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
 			foreach (var active in checkouts)
 			{
 				var checkoutStatus = await _checkoutService.ChangeCheckOutStatus(active, false, company.Id.ToString(), company.EDRPOU);
-				if (checkoutStatus.Status != EReceipt.SharedModels.LicenseRequestModels.Enums.CheckOutStatus.Ok)
+				if (checkoutStatus.Status != EReceipt.SharedModels.LicenseRequestModels.Enums.CheckOutStatus.UnActive)
 				{
 					ModelState.AddModelError("DeletePrivateKeyError", "Помилка при видаленні ключа");
 					return BadRequest(ModelState);
@@ -194,7 +194,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
 							CertificateStatus = CertificateStatus.Ok
 						};
 						if (addCert.DateBegin > DateTime.Now || addCert.DateEnd < DateTime.Now)
-							addCert.CertificateStatus |= CertificateStatus.Expired;
+							addCert.CertificateStatus |= CertificateStatus.DateInvalid;
 						privateKeyList.Add(addCert);
 					}
 				}
@@ -217,7 +217,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
 			var certificate = await keyCreateModel.CertificatePart.ToByteArray();
 			var certificateCreate = new InternalCertificateCreateModel(keyCreateModel, privateKey, certificate);
 			var validationResult = _privateKeysService.ReadAndValidate(certificateCreate);
-			if (validationResult.Status != CertificateValidationTypes.ValidationStatus.Valid)
+			if (validationResult.Status != CertificateValidationTypes.ValidationStatus.IsValid)
 				return ConvertValidationResultToBadRequest(validationResult);
 			var businessUnits = await _privateKeysService.GetBusinessUnitsEntityFromPrivateKey(certificateCreate);
 			if (businessUnits.Any())

@@ -74,7 +74,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
             var certificate = await createCompanyModel.CertificatePart.ToByteArray();
             var internalCertificateCreateModel = new SharedModels.Certificates.Create.InternalCertificateCreateModel(createCompanyModel, privateKey, certificate);
             var validationResult = _privateKeysService.ReadAndValidate(internalCertificateCreateModel);
-            if (validationResult.Status != SharedModels.Certificates.Enums.CertificateValidationTypes.ValidationStatus.Ok)
+            if (validationResult.Status != SharedModels.Certificates.Enums.CertificateValidationTypes.ValidationStatus.IsValid)
             {
                 var statuses = validationResult.PassValidationErrorsToString();
                 foreach (var (key, messages) in statuses)

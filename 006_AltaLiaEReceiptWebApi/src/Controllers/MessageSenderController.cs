@@ -25,7 +25,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
 		[TokenAuthorizationFilter(TokenAuthorizationFilter.Action.ValidateToken)]
 		public async Task<IActionResult> SendReceiptByEmail([FromBody] ReceiptSendModel receipt)
 		{
-			var mailMessage = await _messageSenderService.GenerateMailAsync(receipt.Receipt, PaperWidth.Width80mm, string.IsNullOrWhiteSpace(CompanyId) ? receipt.CompanyId.ToString() : CompanyId);
+			var mailMessage = await _messageSenderService.GenerateMailAsync(receipt.Receipt, PaperWidth.Width80, string.IsNullOrWhiteSpace(CompanyId) ? receipt.CompanyId.ToString() : CompanyId);
 			if (mailMessage?.To == null || !mailMessage.To.Any() || mailMessage.From == null || string.IsNullOrEmpty(mailMessage.Subject) || string.IsNullOrEmpty(mailMessage.Body))
 			{
 				ModelState.AddModelError("MailMessage", "Некоректні дані для надсилання документа на електронну пошту");

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using AltaLia.EReceipt.Services;
-using AltaLia.EReceipt.SharedModels.Errors;
 using AltaLia.EReceipt.SharedModels.FilteringModels;
 using AltaLia.EReceipt.SharedModels.Receipt;
 using AltaLia.EReceipt.SharedModels.Support;

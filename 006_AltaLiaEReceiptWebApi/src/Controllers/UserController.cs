@@ -1,5 +1,3 @@
-using PasswordHashUtils = AltaLia.EReceipt.Utils.PasswordHash;
-using FiscalServiceFactory = AltaLia.EReceipt.Services.FiscalServiceFactory;
 using UserExtended = AltaLia.EReceipt.DataAccess.Identity.AppIdentityUser;
 using NickBuhro.Translit;
 using Microsoft.AspNetCore.Identity;
@@ -10,7 +8,6 @@ using AltaLia.EReceipt.SharedModels.Client;
 using AltaLia.EReceipt.SharedModels.Enums;
 using AltaLia.EReceipt.SharedModels.Identity;
 using AltaLia.EReceipt.SharedModels.LicenseRequestModels;
-using AltaLia.EReceipt.SharedModels.Models;
 using AltaLia.EReceipt.SharedModels.Receipt;
 using AltaLia.EReceipt.WebApi.Actions;
 using AltaLia.EReceipt.WebApi.Classes;
@@ -40,7 +37,8 @@ public class UserController : BaseController
         StoreSettingsStorage storeSettingsService,
         RestoreService backupService,
         LicenseService licenseService,
-        IProgramRegistrar programRegistrar) : base(jwtTokenService)
+        IProgramRegistrar programRegistrar,
+        FiscalServiceFactory fiscalServiceFactory) : base(jwtTokenService, fiscalServiceFactory)
     {
         _storeSettingsService = storeSettingsService;
         _userManager = userManager;
@@ -125,7 +123,7 @@ public class UserController : BaseController
             return BadRequest(ModelState);
         }
 
-        if (requestData.Role == RoleType.CASHIER)
+        if (requestData.Role == RoleType.Cashier)
         {
             var privateKeyEntity = await _privateKeysService.Get(requestData.PrivateKeySerialNumber, requestData.CompanyId.ToString());
 
@@ -208,10 +206,10 @@ public class UserController : BaseController
             return BadRequest(ModelState);
         }
 
-        if (user.Role == RoleType.ADMIN)
+        if (user.Role == RoleType.Admin)
         {
             int clientIdInfo = await _usersExtraService.GetClientId();
-            clientIdInfo = await _licenseService.CreateOrUpdateClient(new CreateClientModel
+            clientIdInfo = await _licenseService.CreateOrUpdateClient(new()
             {
                 Id = clientIdInfo,
                 FirstName = requestData.FirstName,
@@ -231,7 +229,7 @@ public class UserController : BaseController
         {
             if (requestData.IsActive && !user.IsActive)
             {
-                if (requestData.PrivateKeySerialNumber is null && user.PrivateKeySerialNumber is null && user.Role is not (RoleType.DIRECTOR or RoleType.OWNER))
+                if (requestData.PrivateKeySerialNumber is null && user.PrivateKeySerialNumber is null && user.Role is not (RoleType.Manager or RoleType.Support))
                 {
                     ModelState.AddModelError("UserNotHaveCertificate", "Користувач не має сертифікату");
                     return BadRequest(ModelState);
@@ -248,7 +246,7 @@ public class UserController : BaseController
         user.TinName = requestData.TinName ?? user.TinName;
         user.DefaultFiscalNumber = requestData.DefaultFiscalNumber;
 
-        if (requestData.PrivateKeySerialNumber is not null && user.Role is not RoleType.ADMIN and not RoleType.DIRECTOR and not RoleType.OWNER)
+        if (requestData.PrivateKeySerialNumber is not null && user.Role is not RoleType.Admin and not RoleType.Manager and not RoleType.Support)
         {
             var certificate = await _privateKeysService.Get(requestData.PrivateKeySerialNumber, user.CompanyId.ToString());
 
@@ -314,7 +312,7 @@ public class UserController : BaseController
             return BadRequest(ModelState);
         }
 
-        var firstCertificateInfo = await _licenseService.CreateOrUpdateClient(new CreateClientModel
+        var firstCertificateInfo = await _licenseService.CreateOrUpdateClient(new()
         {
             Email = createClientModel.Email,
             FirstName = createClientModel.FirstName,
@@ -343,7 +341,7 @@ public class UserController : BaseController
             UserName = createClientModel.Email,
             FirstName = createClientModel.FirstName,
             LastName = createClientModel.LastName,
-            Role = RoleType.ADMIN,
+            Role = RoleType.Admin,
             ClientId = firstCertificateInfo,
             IsActive = false
         }, createClientModel.Password);
@@ -443,7 +441,7 @@ public class UserController : BaseController
             return BadRequest(ModelState);
         }
 
-        clientInfo = await _licenseService.CreateOrUpdateClient(new CreateClientModel
+        clientInfo = await _licenseService.CreateOrUpdateClient(new()
         {
             Id = clientInfo,
             Email = resendMailModel.Email,
@@ -507,7 +505,7 @@ public class UserController : BaseController
             PrivateKeySerialNumber = getUserInfo.PrivateKeyId,
             FirstName = firstName,
             LastName = lastName,
-            Role = RoleType.CASHIER,
+            Role = RoleType.Cashier,
             TaxSymbols = storeSettings?.DefaultTaxSymbols
         };
 
