@@ -37,7 +37,12 @@ namespace AltaLia.EReceipt.WebUI
             // "client" is the Web API, "update" the service updater.
             services.AddHttpClient("client", client => client.BaseAddress = new Uri(configuration["ApiUrl"]!))
                 .AddHttpClientInterceptor();
-            services.AddHttpClient("update", client => client.BaseAddress = new Uri(configuration["UpdaterUrl"]!));
+            // The updater answers a bare string as text/plain unless JSON is asked for; its callers read JSON.
+            services.AddHttpClient("update", client =>
+            {
+                client.BaseAddress = new Uri(configuration["UpdaterUrl"]!);
+                client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
+            });
 
             services.AddScoped<AuthenticationStateProvider, CustomAuthStateProvider>();
             services.AddScoped<IErrorMessageHandlingService, ErrorMessageHandlingService>();

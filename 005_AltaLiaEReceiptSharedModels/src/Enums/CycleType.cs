@@ -7,7 +7,8 @@ public enum CycleType
 {
     Hours,
     Minutes,
-    Seconds
+    Seconds,
+    X
 }
 
 /// <summary>

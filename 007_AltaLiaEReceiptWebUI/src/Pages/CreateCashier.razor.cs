@@ -45,7 +45,7 @@ namespace AltaLia.EReceipt.WebUI.Pages
         /// <summary>
         /// Створюєма каса
         /// </summary>
-        protected ExtendedCreateCashierForm CreateCashierForm { get; set; }
+        protected ExtendedCreateCashierForm CreateCashierForm { get; set; } = new() { CashierModels = new() };
 
         /// <summary>
         /// Список регіонів
@@ -152,8 +152,6 @@ namespace AltaLia.EReceipt.WebUI.Pages
             var tokenS = await ProtectedBrowserStorage.GetAsync<TokenModel>("TokenModel");
 
             Certificates = (await CertHttpService.GetAll(tokenS.Value.AccessToken, AppState.SelectedCompany.Id.ToString())).ToList();
-            // CreateCashierForm has to exist before initialization, because it is not created
-            // here.
             CreateCashierForm.CompanyId = AppState.SelectedCompany.Id;
 
             // With exactly one certificate it is chosen automatically and the import is offered at

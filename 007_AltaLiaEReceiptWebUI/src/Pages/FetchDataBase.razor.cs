@@ -335,7 +335,7 @@ namespace AltaLia.EReceipt.WebUI.Pages
             // Z reports open in the report popup as a daily report. All other entries go to the
             // receipt page.
             if (registrarEntry.Head.IsZReport)
-                ShowReport(ReportType.ForDay, SelectedReceipt.RegistrarEntry);
+                ShowReport(ReportType.ZReport, SelectedReceipt.RegistrarEntry);
             else
                 GoToPage(registrarEntry.Head.FiscalNumber, registrarEntry.Head.FiscalrroNumber, registrarEntry.Head.IsZReport, receipt.Revoked);
         }
@@ -435,7 +435,7 @@ namespace AltaLia.EReceipt.WebUI.Pages
         {
             // A shift Z report needs From to be strictly earlier than To. Otherwise the tooltip
             // error is raised and the popup is not opened.
-            if (reportType == ReportType.ByShiftZ
+            if (reportType == ReportType.ZReport
                 && ReceiptFilterModel.From != null
                 && ReceiptFilterModel.To != null
                 && ReceiptFilterModel.From.Value >= ReceiptFilterModel.To.Value)
@@ -456,7 +456,7 @@ namespace AltaLia.EReceipt.WebUI.Pages
         protected void DownloadReport(ReportType reportType, IRegistrarEntry report)
         {
             // Same date check as ShowReport, here before the download popup is opened.
-            if (reportType == ReportType.ByShiftZ
+            if (reportType == ReportType.ZReport
                 && ReceiptFilterModel.From != null
                 && ReceiptFilterModel.To != null
                 && ReceiptFilterModel.From.Value >= ReceiptFilterModel.To.Value)

@@ -137,7 +137,7 @@ namespace AltaLia.EReceipt.WebUI.Pages
         private void UpdatingStatusChanged(bool status)
         {
             IsUpdating = status;
-            StateHasChanged();
+            InvokeAsync(StateHasChanged);
         }
 
         protected void ChangeLocation()

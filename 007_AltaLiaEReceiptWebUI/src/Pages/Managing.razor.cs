@@ -1,8 +1,5 @@
-using AltaLia.EReceipt.WebUI.Contract.CompanyService;
-using AltaLia.EReceipt.WebUI.Contract.ProcessManager;
 using AltaLia.EReceipt.WebUI.Shared;
 using AltaLia.EReceipt.WebUI.Shared.Popups;
-using AltaLia.EuSignCpWrapper.Helpers;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

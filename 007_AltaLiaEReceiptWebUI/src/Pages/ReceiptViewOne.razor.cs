@@ -17,7 +17,6 @@ using AltaLia.EReceipt.SharedModels.StoreSettings;
 using AltaLia.EReceipt.SharedModels.Utils;
 using AltaLia.EReceipt.WebUI.Shared;
 using AltaLia.EReceipt.WebUI.Shared.Popups;
-using AltaLia.EReceipt.WebUI.Utils;
 using AltaLia.Prro.Documents.Models.Receipt;
 
 using QRCoder;
@@ -535,10 +534,9 @@ namespace AltaLia.EReceipt.WebUI.Pages
                     builder.CloseElement();
                     builder.CloseElement();
                 }
-                // Both sums must have values, or neither row is shown. Boxing a nullable decimal
-                // that has a value boxes the plain decimal, so F2 applies. Example: NoRoundSum
-                // 100.04 and RoundSum 100.00 give two rows, 100.04 and 100.00.
-                if (total.NoRoundSum.HasValue && total.RoundSum.HasValue)
+                // The two rounding rows appear only for a rounded receipt. Example: NoRoundSum
+                // 100.04 and RoundSum 0.04 give two rows, 100.04 and 0.04.
+                if (total.RoundSum != 0)
                 {
                     builder.OpenElement(274, "div");
                     builder.AddAttribute(275, "class", "info-row");

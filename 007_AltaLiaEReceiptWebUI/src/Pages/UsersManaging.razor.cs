@@ -1,6 +1,4 @@
-using AltaLia.EReceipt.SharedModels.Extensions;
 using AltaLia.EReceipt.SharedModels.Identity;
-using AltaLia.EReceipt.SharedModels.Models;
 using AltaLia.EReceipt.WebUI.Services.Interfaces;
 using AltaLia.EReceipt.WebUI.Shared;
 using AltaLia.EReceipt.WebUI.Shared.Popups;

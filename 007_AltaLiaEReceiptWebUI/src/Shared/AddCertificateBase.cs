@@ -25,7 +25,7 @@ namespace AltaLia.EReceipt.WebUI.Shared
     /// hardware device with password, then either validates the key to list its business units or,
     /// when IsCompany is set, registers a company directly.
     /// </summary>
-    public class AddCertificateBase : ComponentBase
+    public class AddCertificateBase : ComponentBase, IDisposable
     {
         [Parameter]
         public bool IsCompany { get; set; } = false;

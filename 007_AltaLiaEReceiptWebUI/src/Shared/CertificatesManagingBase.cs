@@ -80,13 +80,13 @@ namespace AltaLia.EReceipt.WebUI.Shared
                 {
                     switch (flag)
                     {
-                        case CertificateStatus.LegallyValid:
+                        case CertificateStatus.Ok:
                             status = "active";
                             break;
-                        case CertificateStatus.CanBeUpdated :
+                        case CertificateStatus.LicenceUpdateRequired:
                             status = "licence-update";
                             break;
-                        case CertificateStatus.Invalid:
+                        case CertificateStatus.DateInvalid:
                             status = "inactive";
                             break;
                     }

@@ -166,19 +166,19 @@ namespace AltaLia.EReceipt.WebUI.Shared
 
         private void HandleChangeCheckOutStatusErrors(SharedModels.LicenseRequestModels.CheckOutStatusModel checkOutStatusModel)
         {
-            // A null model falls to the default branch; Success and DemoSuccessChanged show
+            // A null model falls to the default branch; Active and UnActive show
             // nothing.
             switch (checkOutStatusModel?.Status)
             {
-                case SharedModels.LicenseRequestModels.Enums.CheckOutStatus.Success:
-                case SharedModels.LicenseRequestModels.Enums.CheckOutStatus.DemoSuccessChanged:
+                case SharedModels.LicenseRequestModels.Enums.CheckOutStatus.Active:
+                case SharedModels.LicenseRequestModels.Enums.CheckOutStatus.UnActive:
                     break;
 
-                case SharedModels.LicenseRequestModels.Enums.CheckOutStatus.AlreadyActive:
+                case SharedModels.LicenseRequestModels.Enums.CheckOutStatus.CheckOutAlreadyActive:
                     ErrorMessageHandlingService?.Invoke($"{Localizer["checkOut_already_active"]} {checkOutStatusModel.HardwareId}");
                     break;
 
-                case SharedModels.LicenseRequestModels.Enums.CheckOutStatus.NumberOfActiveExceeded:
+                case SharedModels.LicenseRequestModels.Enums.CheckOutStatus.MaximumNumberOfActiveCheckOuts:
                     ErrorMessageHandlingService?.Invoke($"{Localizer["maximum_number_of_active_checkOuts"]} {checkOutStatusModel.MaxCheckOutCount}");
                     break;
 

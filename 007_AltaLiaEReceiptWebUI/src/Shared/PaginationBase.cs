@@ -69,7 +69,7 @@ namespace AltaLia.EReceipt.WebUI.Shared
             {
                 // Near the end, the window starts two pages before the current one. For example,
                 // page 9 of 10 gives 7, 8, 9.
-                for (var i = Page - 2; i < PagesCount; i++)
+                for (var i = Page - 2; i <= Page; i++)
                 {
                     PaginationPages.Add(i);
                 }

@@ -33,7 +33,7 @@ namespace AltaLia.EReceipt.WebUI.Shared
         protected IStringLocalizer<App> Localizer { get; set; }
 
         /// <summary>Получить/установить PaperWidth.</summary>
-        protected PaperWidth PaperWidth { get; set; } = PaperWidth.ThreeInchPrinter;
+        protected PaperWidth PaperWidth { get; set; } = PaperWidth.Width80;
 
         /// <summary>Получить/установить TooltipHoverClass.</summary>
         protected string? TooltipHoverClass { get; set; } = string.Empty;

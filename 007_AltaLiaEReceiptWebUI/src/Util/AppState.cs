@@ -11,7 +11,18 @@ namespace AltaLia.EReceipt.WebUI.Util
     {
         public static CompanyEntity SelectedCompany { get; private set; }
 
-        public static bool UpdatingStatus { get; set; }
+        private static bool _updatingStatus;
+
+        /// <summary>Whether an update runs; each change is told to the UpdatingStatusChanged listeners.</summary>
+        public static bool UpdatingStatus
+        {
+            get => _updatingStatus;
+            set
+            {
+                _updatingStatus = value;
+                UpdatingStatusChanged?.Invoke(value);
+            }
+        }
 
         public static Func<Task> OnChangeCompaniesList;
 

@@ -3,6 +3,7 @@ namespace AltaLia.Prro.Documents.Interfaces;
 /// <summary>
 /// A fiscal document of the register: a check or a Z report.
 /// </summary>
+[Newtonsoft.Json.JsonConverter(typeof(Utils.RegistrarEntryJsonConverter))]
 public interface IRegistrarEntry
 {
     IRegistrarEntryHead Head { get; }

@@ -10,6 +10,7 @@ using Xunit;
 namespace AltaLia.EReceipt.Tests.WebUI;
 
 /// <summary>Start page, sign-in, company choice, sign-out and first run, rendered in the UI's own layout.</summary>
+[Collection(nameof(AppState))]
 public class StartLoginTests
 {
     private static IRenderedComponent<MainLayout> RenderLayout(WebUiContext ctx, RenderFragment body) =>

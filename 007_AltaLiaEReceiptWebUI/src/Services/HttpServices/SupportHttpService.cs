@@ -273,8 +273,8 @@ namespace AltaLia.EReceipt.WebUI.Services.HttpServices
         }
 
         /// <summary>
-        /// Returns only whether the server accepted the change. The path has no trailing slash,
-        /// unlike the other actions in this class.
+        /// Returns whether the server accepted the change; a refusal goes to the error handler. The
+        /// path has no trailing slash, unlike the other actions in this class.
         /// </summary>
         public async Task<bool> ChangeDocumentsTimestamp(string accessToken, ChangeDocumentsTimestampModel model)
         {
@@ -285,6 +285,7 @@ namespace AltaLia.EReceipt.WebUI.Services.HttpServices
                 httpContent);
             if (response.IsSuccessStatusCode)
                 return true;
+            HandleErrorMessages(response);
             return false;
         }
     }

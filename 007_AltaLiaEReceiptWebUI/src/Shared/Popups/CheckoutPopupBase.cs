@@ -33,9 +33,9 @@ namespace AltaLia.EReceipt.WebUI.Shared.Popups
                 return;
             }
             var checkOutStatusModel = await CheckoutService.ChangeCheckOutStatus(CheckoutViewModel.FiscalNumber, !CheckoutViewModel.IsActive);
-            // Only the Открыт and НеAктивно results count as success; anything else, null
+            // Only the Active and UnActive results count as success; anything else, null
             // included, leaves IsActive unchanged.
-            var receiptAccessStatus = checkOutStatusModel?.Status == CheckOutStatus.Открыт || checkOutStatusModel?.Status == CheckOutStatus.НеAктивно;
+            var receiptAccessStatus = checkOutStatusModel?.Status == CheckOutStatus.Active || checkOutStatusModel?.Status == CheckOutStatus.UnActive;
             if (receiptAccessStatus) CheckoutViewModel.IsActive = !CheckoutViewModel.IsActive;
             // Runs even on success; those two statuses fall through without a message.
             HandleChangeCheckOutStatusErrors(checkOutStatusModel);
@@ -46,14 +46,14 @@ namespace AltaLia.EReceipt.WebUI.Shared.Popups
         {
             switch(checkOutStatusModel?.Status)
             {
-                case CheckOutStatus.НеAктивно:
-                case CheckOutStatus.Открыт:
+                case CheckOutStatus.UnActive:
+                case CheckOutStatus.Active:
                     break;
-                case CheckOutStatus.УжеАктивно:
+                case CheckOutStatus.CheckOutAlreadyActive:
                     // Appends the HardwareId from the response to the localized text.
                     ErrorMessageHandlingService?.Invoke($"{Localizer["checkOut_already_active"]} {checkOutStatusModel.HardwareId}");
                     break;
-                case CheckOutStatus.ПревышенМаксимум:
+                case CheckOutStatus.MaximumNumberOfActiveCheckOuts:
                     // Appends the MaxCheckOutCount limit to the localized text.
                     ErrorMessageHandlingService?.Invoke($"{Localizer["maximum_number_of_active_checkOuts"]} {checkOutStatusModel.MaxCheckOutCount}");
                     break;

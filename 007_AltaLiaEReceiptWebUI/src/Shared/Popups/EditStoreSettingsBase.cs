@@ -36,7 +36,7 @@ namespace AltaLia.EReceipt.WebUI.Shared.Popups
             'А', 'Б', 'В', 'Г', 'Ґ', 'Д', 'Е', 'Є', 'Ж', 'З', 'И', 'І', 'Ї', 'Й', 'К', 'Л', 'М', 'Н', 'О', 'П', 'Р', 'С', 'Т', 'У', 'Ф', 'Х', 'Ц',
             'Ч', 'Ш', 'Щ', 'Ь', 'Ю', 'Я'
         };
-        protected PaperWidth PaperWidth { get; set; } = PaperWidth.Num80;
+        protected PaperWidth PaperWidth { get; set; } = PaperWidth.Width80;
         protected List<Align> AlignValues { get; set; } = new List<Align>();
         protected Align HeaderAlign { get; set; }
         protected Align FooterAlign { get; set; }

@@ -46,7 +46,7 @@ public class GetPeriodicReportBase : ComponentBase
 	protected FileDownloadModel ReportFile { get; set; } = null!;
 	protected GetPeriodicReportModel GetPeriodicReportModel { get; set; } = null!;
 	protected List<string> FileFormatCollection { get; set; } = null!;
-	protected PaperWidth PaperWidth { get; set; } = PaperWidth.Width58mm;
+	protected PaperWidth PaperWidth { get; set; } = PaperWidth.Width53;
 	protected string SelectedFileFormat { get; set; } = string.Empty;
 	protected bool IsFileLoadEnable { get; set; }
 	protected bool IsFileLoading { get; set; }

@@ -53,7 +53,7 @@ public class LoadFileBase : ComponentBase
 	protected IReportService ReportService { get; set; } = null!;
 	protected FileDownloadModel ReportFile { get; set; } = null!;
 	protected List<string> FileFormatCollection { get; set; } = null!;
-	protected PaperWidth PaperWidth { get; set; } = PaperWidth.Width58mm;
+	protected PaperWidth PaperWidth { get; set; } = PaperWidth.Width53;
 	protected string SelectedFileFormat { get; set; } = string.Empty;
 	protected bool IsFileLoadEnable { get; set; }
 	protected bool IsFileLoading { get; set; }
@@ -64,7 +64,7 @@ public class LoadFileBase : ComponentBase
 	{
 		// Z and X reports read Report.Head, so without an entry the popup closes. Period reports
 		// need no entry. Execution still continues after Close.
-		if (Report is null && ReportType != ReportType.Period) Close();
+		if (Report is null && ReportType != ReportType.PeriodicReport) Close();
 		// Unlike the periodic popup, a missing "ReceiptsFileFormats" section throws here.
 		List<string> fileFormatCollection = Configuration.GetSection("ReceiptsFileFormats").Get<string[]>().ToList();
 		FileFormatCollection = fileFormatCollection;
@@ -112,7 +112,7 @@ public class LoadFileBase : ComponentBase
 		{
 			switch (ReportType)
 			{
-				case ReportType.Z:
+				case ReportType.ZReport:
 					var getTxtZReportModel = new GetReceiptVisualizationModel()
 					{
 						PaperWidth = PaperWidth,
@@ -127,7 +127,7 @@ public class LoadFileBase : ComponentBase
 						File = System.Text.Encoding.UTF8.GetBytes(zReport!)
 					};
 					break;
-				case ReportType.X:
+				case ReportType.XReport:
 					// X reports are requested by user and company. Report is still dereferenced
 					// below for the file name, so an X popup needs an entry too.
 					var getTxtXReportModel = new GetTxtXReportModel()
@@ -144,7 +144,7 @@ public class LoadFileBase : ComponentBase
 						File = System.Text.Encoding.UTF8.GetBytes(xReport!)
 					};
 					break;
-				case ReportType.Period:
+				case ReportType.PeriodicReport:
 					var getPeriodicReportModel = new GetFormattedPeriodicReportModel()
 					{
 						UserId = UserId,
@@ -173,7 +173,7 @@ public class LoadFileBase : ComponentBase
 		{
 			switch (ReportType)
 			{
-				case ReportType.Z:
+				case ReportType.ZReport:
 					var getJpgZReportModel = new GetReceiptVisualizationModel()
 					{
 						FiscalNumber = Report!.Head.FiscalNumber,
@@ -187,7 +187,7 @@ public class LoadFileBase : ComponentBase
 						File = zReport!
 					};
 					break;
-				case ReportType.X:
+				case ReportType.XReport:
 					var getJpgXReportModel = new GetJpgXReportModel()
 					{
 						PaperWidth = PaperWidth,
@@ -201,7 +201,7 @@ public class LoadFileBase : ComponentBase
 						File = xReport!
 					};
 					break;
-				case ReportType.Period:
+				case ReportType.PeriodicReport:
 					var getJpgPeriodicReportModel = new GetFormattedPeriodicReportModel()
 					{
 						UserId = UserId,

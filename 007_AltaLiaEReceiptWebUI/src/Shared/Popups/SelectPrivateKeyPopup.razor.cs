@@ -51,9 +51,8 @@ public class SelectPrivateKeyPopupBase : ComponentBase
 			Certificates = await CertificateService.GetAllCertificates() ;
 			if (Certificates.Count == 1)
 				SelectedSerialNumber = Certificates.First().SerialNumber;
+			StateHasChanged();
 		}
-		// The loaded list shows only after a later render, since no StateHasChanged is called
-		// here.
 		await base.OnAfterRenderAsync(firstRender);
 	}
 

@@ -24,7 +24,7 @@ public class SendEmailMessageBase : ComponentBase
     public ReceiptExtended Receipt { get; set; } = new ReceiptExtended();
 
     [Parameter]
-    public PaperWidth PaperWidth { get; set; } = PaperWidth.PW58;
+    public PaperWidth PaperWidth { get; set; } = PaperWidth.Width53;
 
     [Inject]
     protected IStringLocalizer<App> Localizer { get; set; }

@@ -43,7 +43,7 @@ public class ShowReportBase : ComponentBase
     [Parameter]
     public long? RegistrarFiscalNumber { get => _registrarFiscalNumber; set => _registrarFiscalNumber = value; }
 
-    protected PaperWidth PaperWidth { get; set; } = PaperWidth.PW58;
+    protected PaperWidth PaperWidth { get; set; } = PaperWidth.Width53;
     protected string ImageSRC { get; set; } = string.Empty;
     protected byte[] ReportFile { get; set; } = default;
 
@@ -67,7 +67,7 @@ public class ShowReportBase : ComponentBase
 
         // Without a stored token the popup always closes. Only a periodic report may be opened
         // without a Report entry.
-        if (token is null || (Report is null && ReportType != ReportType.PERIODIC))
+        if (token is null || (Report is null && ReportType != ReportType.PeriodicReport))
         {
             Close();
             return;
@@ -75,7 +75,7 @@ public class ShowReportBase : ComponentBase
 
         switch (ReportType)
         {
-            case ReportType.Z_REPORT:
+            case ReportType.ZReport:
                 // A Z report is fetched by the fiscal number of the given entry, for the selected
                 // company.
                 var getJpgZReportModel = new GetReceiptVisualizationModel()
@@ -88,7 +88,7 @@ public class ShowReportBase : ComponentBase
                 ReportFile = await ReportService.GetJpgZReport(getJpgZReportModel, token);
                 break;
 
-            case ReportType.X_REPORT:
+            case ReportType.XReport:
                 // An X report is built from the user and the selected company, not from a stored
                 // entry.
                 var getJpgXReportModel = new GetJpgXReportModel()
@@ -100,7 +100,7 @@ public class ShowReportBase : ComponentBase
 
                 ReportFile = await ReportService.GetJpgXReport(getJpgXReportModel, token);
                 break;
-            case ReportType.PERIODIC:
+            case ReportType.PeriodicReport:
 
                 // A missing date falls back to the current time. With both missing, the range
                 // starts and ends at the moment of the request.
