@@ -1,6 +1,8 @@
+using System.Data;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
+using Dapper;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -14,7 +16,12 @@ namespace AltaLia.EReceipt.Tests.Updater;
 /// <summary>
 /// The updater (003) through its own Program, against update files served by an in-process Kestrel on
 /// 127.0.0.1. Its database is ServiceUpdater.db in the working directory, removed before each test.
+/// Runs after and apart from the other classes: 004's SqLiteRepository sets Dapper's type handlers for the
+/// whole process (DateTime as Unix milliseconds), which the updater, a program of its own, never has, so
+/// Dapper's own DateTime handling is put back before each test.
 /// </summary>
+[CollectionDefinition(nameof(UpdateControllerTests), DisableParallelization = true)]
+[Collection(nameof(UpdateControllerTests))]
 public sealed class UpdateControllerTests : IAsyncLifetime
 {
     private readonly string _root = Directory.CreateTempSubdirectory("updater-").FullName;
@@ -28,6 +35,8 @@ public sealed class UpdateControllerTests : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
+        SqlMapper.ResetTypeHandlers();
+        SqlMapper.AddTypeMap(typeof(DateTime), DbType.DateTime);
         File.Delete("ServiceUpdater.db");
         WriteApi(Path("project", "API"), "1.0.0.0");
         Directory.CreateDirectory(Path("files"));
@@ -98,7 +107,8 @@ public sealed class UpdateControllerTests : IAsyncLifetime
     [Fact]
     public async Task UpdateServices_InstallsNewVersion_StoppingAndStartingTheService()
     {
-        const string unit = "renrevel-updater-test.service";
+        // Named per test process: the unit file and the stand-in's state are machine-wide, and other test runs may run at once.
+        var unit = $"renrevel-updater-test-{Environment.ProcessId}.service";
         File.WriteAllText("/etc/systemd/system/" + unit, "[Service]\nExecStart=/bin/sleep 300\n");
         try
         {
