@@ -360,6 +360,7 @@ namespace EUSignCP.Common.Ios
 			// parsing reports error code 2.
 			while (true)
 			{
+				result.Data = receivedByteData;
 				try
 				{
 					IEUSignCP.ParseCryptoHeader(receivedByteData, out emBlockHeader);

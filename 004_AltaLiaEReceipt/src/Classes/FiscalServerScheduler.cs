@@ -1,4 +1,5 @@
 #nullable enable
+using AltaLia.Prro.Core.Services;
 using Microsoft.Extensions.Logging;
 using Quartz;
 using Quartz.Impl;
@@ -9,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace AltaLia.EReceipt.Classes
 {
-	public class FiscalServerScheduler
+	public class FiscalServerScheduler : IOfflineModeScheduler
 	{
 		private readonly NameValueCollection _properties = new()
 		{
@@ -34,6 +35,9 @@ namespace AltaLia.EReceipt.Classes
 		}
 		
 		public bool IsStarted => _scheduler?.IsStarted ?? false;
+
+		public Action? OnBlock { get => _eventHandler.OnBlock; set => _eventHandler.OnBlock = value; }
+		public Action? OnUnblock { get => _eventHandler.OnUnblock; set => _eventHandler.OnUnblock = value; }
 
 		/// <summary>
 		/// Blocks until shutdown finishes and does not wait for running jobs.
@@ -78,6 +82,14 @@ namespace AltaLia.EReceipt.Classes
 				_logger?.LogError(e, e.Message);
 			}
 		}
+
+		/// <summary>
+		/// Blocks the offline mode begun at the given time when its time runs out: the session's
+		/// limit, or what is left of the month's when that is less.
+		/// </summary>
+		public Task ScheduleBlockOfflineMode(DateTime offlineBeganAt, long offlineMinutesThisMonth) =>
+			ScheduleBlockOfflineMode(offlineBeganAt.AddMinutes(Math.Min(ConstantVariables.MaxDurationOfflinesSessionAtOnceInHours * 60,
+				ConstantVariables.MaxDurationOfflinesSessionByMonthInHours * 60 - offlineMinutesThisMonth)));
 
 		public async Task ScheduleUnlockOfflineModePerMonth()
 		{

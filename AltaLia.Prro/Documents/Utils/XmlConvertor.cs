@@ -17,7 +17,7 @@ public static class XmlConvertor
         namespaces.Add("xsi", "http://www.w3.org/2001/XMLSchema-instance");
         using var stream = new MemoryStream();
         using (var writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true }))
-            new XmlSerializer(typeof(T)).Serialize(writer, document, namespaces);
+            new XmlSerializer(document?.GetType() ?? typeof(T)).Serialize(writer, document, namespaces);
         return Encoding.UTF8.GetString(stream.ToArray());
     }
 

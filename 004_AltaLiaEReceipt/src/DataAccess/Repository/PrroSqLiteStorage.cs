@@ -332,6 +332,16 @@ namespace AltaLia.EReceipt.DataAccess.Repository
                 connection, new { ShiftId = shiftId }))?.ToList();
         }
 
+        /// <summary>
+        /// The documents made offline and not yet sent, by their local numbers.
+        /// </summary>
+        public async Task<List<ReceiptEntity>> GetNotUploadedReceipts(long prroFiscalNumber)
+        {
+            using var connection = Transaction(_companyId);
+            return (await GetManyAsync<ReceiptEntity>("SELECT * FROM Receipts WHERE PrroFiscalNumber = @PrroFiscalNumber AND Uploaded = 0 ORDER BY OrderNumber",
+                connection, new { PrroFiscalNumber = prroFiscalNumber }))?.ToList() ?? new List<ReceiptEntity>();
+        }
+
         public async Task<IEnumerable<ReceiptEntity>> GetReceiptsByShiftServerId(string shiftServerId, long prroFiscalNumber)
         {
             using var connection = Transaction(_companyId);

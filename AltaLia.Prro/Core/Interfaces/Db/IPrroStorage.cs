@@ -21,8 +21,11 @@ public interface IPrroStorage
     Task<PrroStateEntity> GetPrroStateByFiscalNumber(long prroFiscalNumber);
     Task<bool> SaveOrUpdateShift(ShiftEntity shift);
     Task<ShiftEntity> GetLastShiftForPrro(long prroFiscalNumber);
+    Task<ShiftEntity> GetShiftByShiftServerId(int shiftServerId, long prroFiscalNumber);
+    Task<ShiftEntity> GetShiftByReceiptFiscalNumber(string receiptFiscalNumber);
     Task<IEnumerable<ReceiptEntity>> GetReceiptsByShift(Guid shiftId);
     ValueTask<bool> SaveReceipt(ReceiptEntity receipt);
     ValueTask<ReceiptEntity> GetReceiptByFiscalNumber(long prroFiscalNumber, string fiscalNumber);
+    Task<List<ReceiptEntity>> GetNotUploadedReceipts(long prroFiscalNumber);
     ValueTask<IEnumerable<ReceiptEntity>> GetReceiptsByFilter(FilterReceiptsModel filter);
 }

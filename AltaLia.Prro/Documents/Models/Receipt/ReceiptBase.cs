@@ -96,6 +96,12 @@ public class ReceiptHead : IRegistrarEntryHead
     [XmlElement("ORDERRETNUM")]
     public string RefundNumber { get; set; }
 
+    /// <summary>
+    /// Fiscal number of the document a storno cancels.
+    /// </summary>
+    [XmlElement("ORDERSTORNUM")]
+    public string StornoNumber { get; set; }
+
     [XmlElement("CASHIER")]
     public string CashierName { get; set; }
 
@@ -110,6 +116,12 @@ public class ReceiptHead : IRegistrarEntryHead
 
     [XmlElement("OFFLINE")]
     public bool Offline { get; set; }
+
+    /// <summary>
+    /// SHA-256 of the document before it in the offline session.
+    /// </summary>
+    [XmlElement("PREVDOCHASH")]
+    public string PreviousDocumentHash { get; set; }
 
     [XmlElement("TESTING")]
     public bool? TestMode { get; set; }

@@ -81,6 +81,9 @@ public class ZReportHead : IRegistrarEntryHead
     [XmlElement("OFFLINE")]
     public bool Offline { get; set; }
 
+    [XmlElement("PREVDOCHASH")]
+    public string PreviousDocumentHash { get; set; }
+
     [XmlElement("TESTING")]
     public bool? TestMode { get; set; }
 

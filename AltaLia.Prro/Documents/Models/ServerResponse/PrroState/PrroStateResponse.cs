@@ -8,6 +8,7 @@ namespace AltaLia.Prro.Documents.Models.ServerResponse.PrroState;
 public class PrroStateResponse
 {
     public ShiftState ShiftState { get; set; }
+    public long ShiftId { get; set; }
     public long NextLocalNum { get; set; }
     public bool OfflineSupported { get; set; }
     public long OfflineNextLocalNum { get; set; }
