@@ -44,7 +44,9 @@ builder.Services.AddAuthentication("Bearer").AddJwtBearer("Bearer", options => o
     IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes("YOUR_JWT_SIGNING_KEY_PLACEHOLDER"))
 });
 builder.Services.AddAuthorization();
-builder.Services.AddIdentityCore<AppIdentityUser>().AddUserStore<IdentityUserStorage>().AddDefaultTokenProviders();
+// Passwords keep the models' rules (length only): Identity's default composition rules would refuse what the forms accept.
+builder.Services.AddIdentityCore<AppIdentityUser>(o => o.Password = new PasswordOptions { RequireDigit = false, RequireLowercase = false, RequireUppercase = false, RequireNonAlphanumeric = false })
+    .AddUserStore<IdentityUserStorage>().AddDefaultTokenProviders();
 
 builder.Services.AddHttpClient("license", c => c.BaseAddress = new Uri(builder.Configuration["LicenseServer:Url"]!));
 builder.Services.AddHttpClient("updater", c => c.BaseAddress = new Uri(builder.Configuration["Updater:Url"]!));
@@ -55,6 +57,9 @@ builder.Services.AddSingleton<FiscalServiceFactory>();
 builder.Services.AddSingleton<ISessionHelperService, AltaLia.License.Validator.Services.SessionHelperService>();
 builder.Services.AddSingleton<ILoggerService, LoggerService>();
 builder.Services.AddTransient<IProgramRegistrar, ProgramRegistrar>();
+// One Quartz scheduler of a fixed name per process: offline mode is blocked when its time runs out and unblocked each month.
+builder.Services.AddSingleton<IOfflineModeScheduler>(sp => new FiscalServerScheduler(sp.GetRequiredService<ILogger<FiscalServerScheduler>>(), new FiscalServerEventHandler()));
+builder.Services.AddTransient<IServiceDocumentBuilder, ServiceDocumentBuilder>();
 builder.Services.AddTransient<IPrroStorage, PrroSqLiteStorage>();
 builder.Services.AddTransient<IDocumentStorage, DocumentsSqLiteStorage>();
 builder.Services.AddTransient<ILicenseManagerHelper, LicenseManagerHelper>();
@@ -67,7 +72,9 @@ foreach (var type in new[]
              typeof(JwtTokenService), typeof(DatabaseEditor), typeof(CompaniesSqLiteStorage), typeof(StoreSettingsStorage),
              typeof(BackupFromHiPos3SqLiteStorage), typeof(BackupFromHiPOS4SqLiteStorage), typeof(LicenseHttpService),
              typeof(UpdaterHttpService), typeof(LicenseService), typeof(LicenseValidator), typeof(UsersExtraService),
-             typeof(PrivateKeysService), typeof(CheckoutService), typeof(CompaniesService), typeof(RestoreService), typeof(ShiftExtraService)
+             typeof(PrivateKeysService), typeof(CheckoutService), typeof(CompaniesService), typeof(RestoreService), typeof(ShiftExtraService),
+             typeof(SupportSqLiteStorage), typeof(SupportService),
+             typeof(ReceiptExtraService), typeof(ReceiptExtensionsStorage), typeof(ReportService), typeof(PeriodicReportService)
          })
     builder.Services.AddTransient(type);
 

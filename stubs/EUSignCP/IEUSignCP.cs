@@ -677,6 +677,10 @@ namespace EUSignCP.ios
 			info.subjectType = info.subjCA ? SubjectType.CA : SubjectType.END_USER;
 			info.subjCountry = Value(certificate.SubjectDN, X509Name.C);
 			info.fingerprint = Convert.ToHexString(SHA1.HashData(certificate.GetEncoded()));
+			// The key's id: the certificate's subject key identifier, else made from the public key (RFC 5280, 4.2.1.2).
+			Asn1OctetString keyId = certificate.GetExtensionValue(X509Extensions.SubjectKeyIdentifier);
+			info.publicKeyID = Convert.ToHexString((keyId != null ? SubjectKeyIdentifier.GetInstance(X509ExtensionUtilities.FromExtensionValue(keyId))
+				: new Org.BouncyCastle.X509.Extension.SubjectKeyIdentifierStructure(publicKey)).GetKeyIdentifier());
 			return info;
 		}
 

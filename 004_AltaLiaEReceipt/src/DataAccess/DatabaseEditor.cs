@@ -145,7 +145,10 @@ CREATE TABLE Tickets (Id NVARCHAR(36) NOT NULL PRIMARY KEY, Type INT NOT NULL, R
             await CreateSqlServerDatabase(databaseName, true);
             using var sqLite = Transaction(GetSqLiteConnection(databaseName));
             using var sqlServer = Transaction(GetSqlConnection(databaseName));
-            await sqlServer.DbConnection.ExecuteAsync(schema);
+            // The main database's tables are already there when the program has started on SQL Server.
+            if (await sqlServer.DbConnection.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = @Name",
+                    new { Name = tables.First() }) == 0)
+                await sqlServer.DbConnection.ExecuteAsync(schema);
 
             foreach (var table in tables)
             {

@@ -167,9 +167,9 @@ namespace AltaLia.EReceipt.WebApi.Controllers
             }
 
             ModelState.AddModelError("ChangePrroWorkModeError",
-                Registrar.GetCurrentState().CurrentShiftState != ShiftState.Opened
-                    ? $"Неможливо змінити режим роботи прро {Registrar.CurrentRegistrarInfo.FiscalNumber}"
-                    : $"Неможливо змінити режим роботи прро {Registrar.CurrentRegistrarInfo.FiscalNumber}, зміна відкрита в {(switchOfflineMode.Enabled ? "фіскальному" : "тестовому")} режимі");
+                registrar.GetCurrentState().CurrentShiftState != ShiftState.Opened
+                    ? $"Неможливо змінити режим роботи прро {registrar.CurrentRegistrarInfo.FiscalNumber}"
+                    : $"Неможливо змінити режим роботи прро {registrar.CurrentRegistrarInfo.FiscalNumber}, зміна відкрита в {(switchOfflineMode.Enabled ? "фіскальному" : "тестовому")} режимі");
             return BadRequest(ModelState);
         }
     }

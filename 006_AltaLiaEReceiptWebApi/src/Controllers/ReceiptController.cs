@@ -421,12 +421,12 @@ namespace AltaLia.EReceipt.WebApi.Controllers
                         var shift = await ((PrroSqLiteStorage)_prroStorage).GetShiftByReceiptFiscalNumber(registrarEntry.Head.FiscalNumber);
                         var receiptsByShift = resultModel.Where(x => x.ShiftId == shift.Id && x.Type != XmlEntityType.ZReport).Select(r => r.ToRegistrarEntry())
                             .Cast<Prro.Documents.Models.Receipt.ReceiptBase>().ToList();
-                        html = reportBuilder.BuildReport(registrarEntry, shift, receiptsByShift, settings, PaperWidth.mm80, true, user.TinName);
+                        html = reportBuilder.BuildReport(registrarEntry, shift, receiptsByShift, settings, PaperWidth.Width80, true, user.TinName);
                     }
                     else
-                        html = builder.BuildReceipt(new ReceiptExtended { Receipt = registrarEntry }, settings, PaperWidth.mm80, user.TinName);
-                    var filePath = Path.Combine(destination, $"{receipt.FiscalNumber}-{receipt.CreatedAt:dd/MM/yyyy/HH/mm}.jpg");
-                    byte[] image = WkhtmltoxWrapper.CreateImage(PaperWidth.mm80, html, _logger);
+                        html = builder.BuildReceipt(new ReceiptExtended { Receipt = registrarEntry }, settings, PaperWidth.Width80, user.TinName);
+                    var filePath = Path.Combine(destination, $"{receipt.FiscalNumber}-{receipt.CreatedAt:dd.MM.yyyy.HH.mm}.jpg");
+                    byte[] image = WkhtmltoxWrapper.CreateImage(PaperWidth.Width80, html, _logger);
                     await System.IO.File.WriteAllBytesAsync(filePath, image);
                 }
 
@@ -509,7 +509,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
                     RecipientEmailAddress = createReceiptExtended.RecipientEmailAddress,
                     Receipt = await Registrar.GetReceiptByFiscalNumber(Registrar.CurrentRegistrarInfo.FiscalNumber,
                         receiptFiscalNumber)
-                }, PaperWidth.A4, CompanyId);
+                }, PaperWidth.Width53, CompanyId);
                 await _messageSenderService.SendEmail(mailMessage, CompanyId);
             }
 
@@ -536,7 +536,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
                     RecipientEmailAddress = refundReceiptExtended.RecipientEmailAddress,
                     Receipt = await Registrar.GetReceiptByFiscalNumber(Registrar.CurrentRegistrarInfo.FiscalNumber,
                         receiptFiscalNumber)
-                }, PaperWidth.A4, CompanyId);
+                }, PaperWidth.Width53, CompanyId);
                 await _messageSenderService.SendEmail(mailMessage, CompanyId);
             }
 

@@ -79,6 +79,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
         /// получение HardwareId сервера
         /// </summary>
         [HttpGet("HardwareId")]
+        [Produces("application/json")] // the UI reads it as a JSON string; with no Accept header a bare string would go as text/plain
         [ApiExplorerSettings(IgnoreApi = true)]
         public IActionResult HardwareId()
         {

@@ -4,6 +4,7 @@ namespace AltaLia.Prro.Documents.Interfaces;
 /// A fiscal document of the register: a check or a Z report.
 /// </summary>
 [Newtonsoft.Json.JsonConverter(typeof(Utils.RegistrarEntryJsonConverter))]
+[System.Text.Json.Serialization.JsonConverter(typeof(Utils.RegistrarEntrySystemJsonConverter))]
 public interface IRegistrarEntry
 {
     IRegistrarEntryHead Head { get; }

@@ -1,9 +1,12 @@
 using System.Net;
 using System.Net.Http.Json;
+using AltaLia.EReceipt.DataAccess.Identity;
 using AltaLia.EReceipt.SharedModels;
 using AltaLia.EReceipt.SharedModels.Enums;
 using AltaLia.EReceipt.SharedModels.Identity;
 using AltaLia.EReceipt.SharedModels.System;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace AltaLia.EReceipt.Tests.WebApi;
@@ -30,6 +33,16 @@ public class SessionTests : IClassFixture<ApiFixture>
         Assert.False(state!.InProgress);
         Assert.Equal(HttpStatusCode.NoContent, logout.StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, afterLogout.StatusCode);
+    }
+
+    [Fact]
+    public async Task UILogin_WithAPasswordOfLettersAndDigits_AsTheFormsAllow()
+    {
+        using var scope = _api.Factory.Services.CreateScope();
+        var users = scope.ServiceProvider.GetRequiredService<UserManager<AppIdentityUser>>();
+        Assert.True((await users.CreateAsync(new AppIdentityUser { UserName = "support-simple", Role = RoleType.Support, IsActive = true }, "password12")).Succeeded);
+
+        Assert.Equal(HttpStatusCode.OK, (await _api.UILogin("support-simple", "password12")).StatusCode);
     }
 
     [Fact]
@@ -77,7 +90,7 @@ public class SessionTests : IClassFixture<ApiFixture>
         var company = await _api.SaveCompany();
 
         var status = await _api.Client.GetFromJsonAsync<LicenceStatusModel>($"api/System/LicenseStatus/{company.Id}");
-        var hardwareId = await _api.Client.GetStringAsync("api/System/HardwareId");
+        var hardwareId = await _api.Client.GetFromJsonAsync<string>("api/System/HardwareId"); // JSON, as the UI reads it
         var isNeedMove = await _api.Client.GetFromJsonAsync<bool>("api/System/IsNeedMoveFromSqLiteToMsSql");
 
         Assert.False(status!.IsValid);

@@ -98,7 +98,8 @@ public class StartLoginTests
     {
         using var ctx = new WebUiContext();
         ctx.Api.Routes["GET api/User/CheckIfAdminAvailable"] = _ => (HttpStatusCode.OK, false);
-        ctx.Api.Routes["POST api/User/CreateClient"] = _ => (HttpStatusCode.BadRequest, new Dictionary<string, string[]> { ["CreateClientError"] = ["Помилка створення клієнта"] });
+        // The API's exception handler passes the licence server's refusal on as {text: [text]}.
+        ctx.Api.Routes["POST api/User/CreateClient"] = _ => (HttpStatusCode.BadRequest, new Dictionary<string, string[]> { [LicenseServer.Refusal] = [LicenseServer.Refusal] });
         var page = RenderStartPage(ctx);
         var errors = ctx.ShownErrors();
 
@@ -110,7 +111,7 @@ public class StartLoginTests
         page.Find("#confirmpassword").Change("password12");
         page.Find("form").Submit();
 
-        page.WaitForAssertion(() => Assert.Equal(["Помилка створення клієнта"], errors));
+        page.WaitForAssertion(() => Assert.Equal([LicenseServer.Refusal], errors));
         Assert.Contains("POST api/User/CreateClient/", ctx.Api.Calls);
         Assert.NotNull(page.Find("#register"));
     }

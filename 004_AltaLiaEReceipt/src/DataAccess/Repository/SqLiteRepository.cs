@@ -53,10 +53,13 @@ namespace AltaLia.EReceipt.DataAccess.Repository
             SqlMapper.AddTypeHandler(new GuidTypeHandler());
             SqlMapper.AddTypeHandler(new GuidNullTypeHandler());
             SqlMapper.AddTypeHandler(new TaxDefinitionsHandler());
+            SqlMapper.AddTypeHandler(new DecimalTypeHandler());
             SqlMapper.RemoveTypeMap(typeof(Guid));
             SqlMapper.RemoveTypeMap(typeof(Guid?));
             SqlMapper.RemoveTypeMap(typeof(List<TaxDefinition>));
             SqlMapper.RemoveTypeMap(typeof(ulong));
+            SqlMapper.RemoveTypeMap(typeof(decimal));
+            SqlMapper.RemoveTypeMap(typeof(decimal?));
         }
 
         /// <param name="companyId"> if null then main connection</param>

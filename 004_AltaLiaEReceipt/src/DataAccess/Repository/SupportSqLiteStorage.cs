@@ -145,6 +145,16 @@ namespace AltaLia.EReceipt.DataAccess.Repository
         }
 
         /// <summary>
+        /// Deletes a document of the register that is not sent yet; true when one was deleted.
+        /// </summary>
+        public async Task<bool> DeleteNotUploadedReceipt(string fiscalNumber, long prroFiscalNumber, string companyId)
+        {
+            using var connection = Transaction(companyId);
+            var sql = "DELETE FROM Receipts WHERE FiscalNumber = @FiscalNumber AND PrroFiscalNumber = @PrroFiscalNumber AND Uploaded = 0";
+            return await ExecuteNonQueryAsync(sql, connection, new {FiscalNumber = fiscalNumber, PrroFiscalNumber = prroFiscalNumber}) == 1;
+        }
+
+        /// <summary>
         /// Returns true only when exactly one receipt was reset.
         /// </summary>
         public async Task<bool> SetReceiptUploadedToFalse(string fiscalNumber, string companyId)

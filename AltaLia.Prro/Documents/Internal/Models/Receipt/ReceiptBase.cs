@@ -6,6 +6,7 @@ namespace AltaLia.Prro.Documents.Internal.Models.Receipt;
 /// A check document as read from its XML.
 /// </summary>
 [XmlRoot("CHECK")]
+[XmlType("InternalReceiptBase")]
 public class ReceiptBase : Documents.Models.Receipt.ReceiptBase
 {
 }

@@ -6,6 +6,7 @@ namespace AltaLia.Prro.Documents.Internal.Models.ZReport;
 /// A Z report as read from its XML.
 /// </summary>
 [XmlRoot("ZREP")]
+[XmlType("InternalZReportContent")]
 public class ZReportContent : Documents.Models.ZReport.ZReportContent
 {
 }

@@ -1,0 +1,171 @@
+extern alias WebApi;
+
+using System.Net;
+using System.Net.Http.Json;
+using AltaLia.EReceipt.DataAccess.Identity;
+using AltaLia.EReceipt.Exceptions;
+using AltaLia.EReceipt.Services;
+using AltaLia.EReceipt.SharedModels;
+using AltaLia.EReceipt.Tests.Signing;
+using AltaLia.EReceipt.Utils;
+using AltaLia.Prro.Core.Interfaces.Db;
+using AltaLia.Prro.Documents.Enums;
+using AltaLia.Prro.Documents.Models.Receipt;
+using AltaLia.Prro.Documents.Utils;
+using Dapper;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace AltaLia.EReceipt.Tests.WebApi;
+
+// The backup databases lie beside the binaries, where any API would find them, and the restore's progress is
+// process-wide: these tests run alone.
+[CollectionDefinition(nameof(RestoreTests), DisableParallelization = true)]
+public class RestoreCollection;
+
+/// <summary>
+/// Restore from the two older products' backup databases, made here in the layouts their storages read, into an
+/// API with an empty main database, the fiscal server and licence server stand-ins.
+/// </summary>
+[Collection(nameof(RestoreTests))]
+public class RestoreTests : IAsyncLifetime
+{
+    private const string KeyPassword = "Пароль-1";
+    private const long Prro = 4000000001;
+    private static readonly string Base = AppContext.BaseDirectory;
+    private readonly string _folder = Directory.CreateTempSubdirectory().FullName;
+    private readonly List<string> _files = new();
+    private WebApplication _fiscalServer = null!, _licenseServer = null!;
+    private WebApplicationFactory<WebApi::Program> _factory = null!;
+    private string _keyPath = null!;
+
+    public async Task InitializeAsync()
+    {
+        _fiscalServer = FiscalServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
+        _licenseServer = LicenseServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
+        await Task.WhenAll(_fiscalServer.StartAsync(), _licenseServer.StartAsync());
+        _factory = new WebApplicationFactory<WebApi::Program>().WithWebHostBuilder(b => b
+            .UseSetting("MainDatabaseName", Path.Combine(_folder, "companies_information"))
+            .UseSetting("LicenseServer:Url", _licenseServer.Urls.First())
+            .UseSetting("FiscalServer:Url", $"{_fiscalServer.Urls.First()}/fs"));
+        _keyPath = Path.Combine(_folder, "key.p12");
+        await File.WriteAllBytesAsync(_keyPath, TestKeys.Pkcs12("Іваненко Іван", "34554363", KeyPassword));
+    }
+
+    public async Task DisposeAsync()
+    {
+        var companies = (await _factory.Services.GetRequiredService<CompaniesService>().GetAllCompanies()).Select(c => c.Id).ToList();
+        _factory.Dispose();
+        await Task.WhenAll(_fiscalServer.DisposeAsync().AsTask(), _licenseServer.DisposeAsync().AsTask());
+        SqliteConnection.ClearAllPools();
+        _files.Concat(companies.Select(c => Path.Combine(Base, $"company_{c}_info.db"))).ToList().ForEach(File.Delete);
+        Directory.Delete(_folder, true);
+    }
+
+    private void Database(string name, string sql, object? rows = null)
+    {
+        var path = Path.Combine(Base, name);
+        _files.Add(path);
+        using var connection = new SqliteConnection($"Data Source={path}");
+        connection.Execute(sql, rows);
+    }
+
+    private static long Ms(DateTime time) => new DateTimeOffset(time).ToUnixTimeMilliseconds();
+
+    [Fact]
+    public async Task From4_StartedByCreateClient_RestoresCompanyUsersKeysAndReceipts()
+    {
+        var subjectKeyId = _factory.Services.GetRequiredService<PrivateKeysService>()
+            .GetCertificateByPrivateKey(PrivateKeyUtils.GetPrivateKeyInfo(_keyPath, KeyPassword, 1)).PublicKeyID;
+        var sale = new ReceiptBase
+        {
+            Head = new ReceiptHead
+            {
+                DocumentType = DocumentType.SaleGoods, DocumentSubType = CheckDocumentSubType.CheckGoods, Tin = "34554363", Date = DateTime.Today,
+                Time = DateTime.Today.AddHours(9), OrderNumber = 2, FiscalNumber = "3001", FiscalrroNumber = Prro, CashierName = "Іваненко Іван"
+            },
+            Total = new ReceiptTotal { TotalSum = 30 }
+        };
+        Database("main_info.db", @"
+CREATE TABLE Companies (Id INTEGER, Name TEXT, Edrpou TEXT, CompanyLicensePath TEXT);
+CREATE TABLE Users (Id INTEGER, Role INTEGER, CompanyId INTEGER, UserName TEXT, PasswordHash TEXT, PrivateKeyEntityId INTEGER, IsActive INTEGER, FirstName TEXT, LastName TEXT);
+INSERT INTO Companies VALUES (7001, 'ТОВ ""ТЕСТОВА ТОРГІВЛЯ""', '34554363', NULL);
+INSERT INTO Users VALUES (1, 0, 7001, 'admin-old', 'h', 0, 1, 'А', 'А'), (2, 2, 7001, 'manager-old', 'h', 0, 1, 'М', 'М'), (3, 4, 7001, 'kasyr-old', 'h', 0, 1, 'К', 'К');");
+        Database("company_7001_info.db", @"
+CREATE TABLE PrivateKeys (Id INTEGER, CertificateAuthorityId INTEGER, Path TEXT, Password TEXT, FullName TEXT, ValidFrom INTEGER, ValidTo INTEGER, CreatedAt INTEGER);
+CREATE TABLE Users (Id INTEGER, CompanyId INTEGER, CompanyUserId INTEGER, TinName TEXT, ProgramRegistrarFiscalNumber INTEGER, PrivateKeyEntityId INTEGER, TaxDefinitions TEXT);
+CREATE TABLE Checkouts (Id INTEGER, Name TEXT, FiscalNumber INTEGER, IsActive INTEGER, IsManualOffline INTEGER);
+CREATE TABLE PrroStates (Id INTEGER, PrroFiscalNumber INTEGER, JsonPrroState TEXT, CreatedAt INTEGER);
+CREATE TABLE Shifts (Id INTEGER, PrroShiftId INTEGER, InitialBalance INTEGER, FinishBalance INTEGER, OpenedAt INTEGER, ClosedAt INTEGER, PrroFiscalNumber INTEGER, IsTestingMode INTEGER);
+CREATE TABLE XmlEntities (Id INTEGER, FiscalNumber TEXT, Uploaded INTEGER, Type INTEGER, Xml TEXT, SignedXml BLOB, Hash TEXT, OfflineSessionId INTEGER, CreatedAt INTEGER);
+CREATE TABLE Receipts (Id INTEGER, XmlEntityId INTEGER, StorageShiftId INTEGER, CreateSubjectKeyId TEXT, CashierName TEXT, TotalSum REAL, IsTestingMode INTEGER, PrroFiscalNumber INTEGER);
+CREATE TABLE StoreSettings (StoreName TEXT, HeaderLines TEXT, FooterLines TEXT, HeaderAlign INTEGER, FooterAlign INTEGER, SmtpLogin TEXT, SmtpPassword TEXT, SmtpHost TEXT, SmtpPort INTEGER, DefaultTaxSymbols TEXT);
+INSERT INTO PrivateKeys VALUES (11, 1, @Key, @Password, 'Іваненко Іван', 0, 0, 0);
+INSERT INTO Users VALUES (1, 7001, 3, 'Іваненко Іван', @Prro, 11, '[]');
+INSERT INTO Checkouts VALUES (1, 'Каса 1', @Prro, 1, 0);
+INSERT INTO PrroStates VALUES (1, @Prro, '{""ShiftState"":0,""NextLocalNum"":4}', 0);
+INSERT INTO Shifts VALUES (21, 1, 0, 30, @Opened, @Closed, @Prro, 0);
+INSERT INTO XmlEntities VALUES (31, '3001', 1, 0, @Xml, x'00', 'hash', NULL, @Opened);
+INSERT INTO Receipts VALUES (41, 31, 21, @SubjectKeyId, 'Іваненко Іван', 30, 0, @Prro);
+INSERT INTO StoreSettings VALUES ('Магазин з архіву', 'Вітаємо', 'Дякуємо', 1, 1, NULL, NULL, NULL, NULL, '[]');",
+            new { Key = _keyPath, Password = KeyPassword, Prro, Opened = Ms(DateTime.Today.AddHours(8)), Closed = Ms(DateTime.Today.AddHours(20)), Xml = XmlConvertor.Serialize(sale), SubjectKeyId = subjectKeyId });
+        var client = _factory.CreateClient();
+
+        var started = await client.PostAsJsonAsync("api/User/CreateClient", new { Email = "owner@example.com", Password = "Passw0rd!", ConfirmPassword = "Passw0rd!", FirstName = "Власник", LastName = "Власник", Version = "1" });
+        ApiStateModel? state;
+        do state = await client.GetFromJsonAsync<ApiStateModel>("api/Auth/GetApiState");
+        while (state!.InProgress && await Task.Delay(200).ContinueWith(_ => true));
+
+        Assert.True(started.StatusCode == HttpStatusCode.BadRequest, await started.Content.ReadAsStringAsync());
+        Assert.Equal("Зачекайте відбувається відновлення даних", Assert.Single((await ApiFixture.Errors(started))["RestoringData"]));
+        Assert.True(state.Percent > 0);
+        var company = await _factory.Services.GetRequiredService<CompaniesService>().GetCompanyByEdrpou("34554363");
+        using var scope = _factory.Services.CreateScope();
+        var users = scope.ServiceProvider.GetRequiredService<UserManager<AppIdentityUser>>();
+        var cashier = await users.FindByNameAsync("kasyr-old");
+        Assert.NotNull(await users.FindByNameAsync("manager-old"));
+        Assert.Null(await users.FindByNameAsync("admin-old"));
+        Assert.Equal((company!.Id, Prro), (cashier!.CompanyId!.Value, cashier.ProgramRegistrarFiscalNumber!.Value));
+        Assert.Equal("Магазин з архіву", (await _factory.Services.GetRequiredService<AltaLia.EReceipt.DataAccess.Repository.StoreSettingsStorage>().Get(company.Id.ToString())).StoreName);
+        var storage = _factory.Services.GetRequiredService<IPrroStorage>();
+        storage.SetCompanyId(company.Id.ToString());
+        var receipt = await storage.GetReceiptByFiscalNumber(Prro, "3001");
+        Assert.Equal((2L, cashier.PrivateKeySerialNumber), (receipt.OrderNumber, receipt.PrivateKeySerialNumber));
+        Assert.Equal(4, (await storage.GetPrroStateByFiscalNumber(Prro)).NextLocalNumber);
+    }
+
+    [Fact]
+    public async Task From3_IntoTheCompanyCreatedBehindTheLicenceGate_RestoresKeysAndCashiers_ThenStopsAtTheLicence()
+    {
+        var company = new AltaLia.EReceipt.SharedModels.Company.CompanyEntity { Id = Guid.NewGuid(), Name = "ТОВ Тест", EDRPOU = "34554363" };
+        await _factory.Services.GetRequiredService<CompaniesService>().SaveCompany(company);
+        Database("first_instance_paymentInfo.db", @"
+CREATE TABLE PrivateKeys (Id INTEGER, CertificateAuthorityId INTEGER, Path TEXT, Password TEXT, FullName TEXT, ValidFrom INTEGER, ValidTo INTEGER, CreatedAt INTEGER);
+CREATE TABLE Checkouts (Id INTEGER, Name TEXT, FiscalNumber INTEGER, IsActive INTEGER, IsManualOffline INTEGER);
+CREATE TABLE Users (Id INTEGER, IsAdministrator INTEGER, Role INTEGER, UserName TEXT, PasswordHash TEXT, PrivateKeyEntityId INTEGER, IsActive INTEGER, FirstName TEXT, LastName TEXT, TaxDefinitions TEXT, ProgramRegistrarFiscalNumber INTEGER);
+INSERT INTO PrivateKeys VALUES (11, 1, @Key, @Password, 'Іваненко Іван', 0, 0, 0);
+INSERT INTO Checkouts VALUES (1, 'Каса 1', @Prro, 1, 0), (2, 'Каса 2', 4000000002, 0, 0);
+INSERT INTO Users VALUES (1, 1, 1, 'admin3', 'h', 0, 1, 'А', 'А', '[]', 0), (2, 0, 4, 'kasyr3', 'h', 11, 1, 'К', 'К', '[]', @Prro);",
+            new { Key = _keyPath, Password = KeyPassword, Prro });
+
+        // The licence is asked for last, and the stand-in refuses it.
+        var refusal = await Assert.ThrowsAsync<RestoreDataException>(() => _factory.Services.GetRequiredService<RestoreService>().RestoreData());
+
+        Assert.IsType<HttpResponseException>(refusal.InnerException);
+
+        using var scope = _factory.Services.CreateScope();
+        var cashier = await scope.ServiceProvider.GetRequiredService<UserManager<AppIdentityUser>>().FindByNameAsync("kasyr3");
+        Assert.Equal((company.Id, Prro), (cashier!.CompanyId!.Value, cashier.DefaultFiscalNumber!.Value));
+        var key = Assert.Single(await _factory.Services.GetRequiredService<PrivateKeysService>().GetAll(company.Id.ToString()));
+        Assert.Equal(key.SerialNumber, cashier.PrivateKeySerialNumber);
+        var storage = _factory.Services.GetRequiredService<IPrroStorage>();
+        storage.SetCompanyId(company.Id.ToString());
+        var registrars = (await storage.GetBusinessUnitByPrivateKeySerialNumber(key.SerialNumber)).SelectMany(b => b.PrroInfos);
+        Assert.Equal(new[] { (Prro, true), (4000000002L, false) }, registrars.Select(p => (p.FiscalNumber, p.IsActive)).OrderBy(p => p.FiscalNumber));
+    }
+}
