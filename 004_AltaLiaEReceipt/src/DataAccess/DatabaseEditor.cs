@@ -100,7 +100,7 @@ CREATE TABLE Tickets (Id NVARCHAR(36) NOT NULL PRIMARY KEY, Type INT NOT NULL, R
                 using var transaction = Transaction(companyId);
                 await ExecuteNonQueryAsync(ForCurrentEngine(CompanyDatabaseSchema), transaction);
 
-                var settings = new StoreSettingsModel { Id = Guid.NewGuid(), HeaderLines = string.Empty, FooterLines = string.Empty };
+                var settings = new StoreSettingsModel { Id = Guid.NewGuid(), HeaderLines = string.Empty, FooterLines = string.Empty, DefaultTaxSymbols = new() };
                 await ExecuteNonQueryAsync(GenerateSqlInsertFromObject(settings, "StoreSettings", nameof(StoreSettingsModel.CompanyId)),
                     transaction, settings);
                 return true;

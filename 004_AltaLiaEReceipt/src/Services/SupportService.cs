@@ -386,7 +386,7 @@ namespace AltaLia.EReceipt.Services
         /// control part made from the session's seed as the register makes it.
         /// </summary>
         private static string OfflineFiscalNumber(long offlineSessionId, long localNumber, long offlineSeed, long prroFiscalNumber, long orderNumber) =>
-            $"{offlineSessionId}.{localNumber}.{BitConverter.ToUInt32(SHA256.HashData(Encoding.UTF8.GetBytes($"{offlineSeed},{prroFiscalNumber},{orderNumber}"))) % 1000}";
+            $"{offlineSessionId}.{localNumber}.{ProgramRegistrar.OfflineControlNumber(offlineSeed, prroFiscalNumber, orderNumber)}";
 
         /// <summary>
         /// The register signed in with the user's key and set to the fiscal number given (it reads

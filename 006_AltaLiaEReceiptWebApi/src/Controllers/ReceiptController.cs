@@ -197,6 +197,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
         }
 
         [HttpPost("GetTxt")]
+        [Produces("application/json")] // the UI reads it as a JSON string; with no Accept header a bare string would go as text/plain
         [Authorize(AuthenticationSchemes = "Bearer")]
         [TokenAuthorizationFilter(TokenAuthorizationFilter.Action.ValidateToken)]
         public async Task<IActionResult> GetTxt([FromBody] GetVisualReceiptModel requestData)

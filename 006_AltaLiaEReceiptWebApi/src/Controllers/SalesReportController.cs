@@ -83,6 +83,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
 
         [HttpPost]
         [Route("GetTxtZReport")]
+        [Produces("application/json")] // the UI reads it as a JSON string; with no Accept header a bare string would go as text/plain
         [Authorize(AuthenticationSchemes = "Bearer")]
         [TokenAuthorizationFilter(TokenAuthorizationFilter.Action.ValidateToken)]
         public async Task<IActionResult> GetTxtZReport([FromBody] GetReceiptVisualizationModel requestData)
@@ -176,6 +177,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
 
         [HttpPost]
         [Route("GetTxtXReport")]
+        [Produces("application/json")] // the UI reads it as a JSON string; with no Accept header a bare string would go as text/plain
         [Authorize(AuthenticationSchemes = "Bearer")]
         [TokenAuthorizationFilter(TokenAuthorizationFilter.Action.ValidateToken)]
         public async Task<IActionResult> GetTxtXReport([FromBody] GetTxtXReportModel requestData)
@@ -238,6 +240,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
 
         [HttpPost]
         [Route("GetTxtPeriodicReport")]
+        [Produces("application/json")] // the UI reads it as a JSON string; with no Accept header a bare string would go as text/plain
         [Authorize(AuthenticationSchemes = "Bearer")]
         [TokenAuthorizationFilter(TokenAuthorizationFilter.Action.ValidateToken)]
         public async Task<IActionResult> GetTxtPeriodicReport([FromBody] GetFormattedPeriodicReportModel requestData)

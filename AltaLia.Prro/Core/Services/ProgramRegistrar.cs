@@ -765,7 +765,7 @@ public class ProgramRegistrar : IProgramRegistrar
     private async Task<(ReceiptEntity Receipt, XElement Ticket)> Send(IRegistrarEntry document, Guid shiftId, bool offline, string previousHash)
     {
         var orderNumber = _state.NextLocalNumber;
-        SetHead(document.Head, orderNumber, offline ? $"{_state.OfflineSessionId}.{_state.OfflineNextLocalNumber}.{OfflineControlNumber(orderNumber)}" : null,
+        SetHead(document.Head, orderNumber, offline ? $"{_state.OfflineSessionId}.{_state.OfflineNextLocalNumber}.{OfflineControlNumber(_state.OfflineSeed, _state.PrroFiscalNumber, orderNumber)}" : null,
             offline, previousHash);
         var xml = Encoding.UTF8.GetBytes(XmlConvertor.Serialize(document));
         var signedXml = Sign(xml);
@@ -807,8 +807,8 @@ public class ProgramRegistrar : IProgramRegistrar
     /// <summary>
     /// Control part of an offline fiscal number, made with the offline session's seed the server gave.
     /// </summary>
-    private long OfflineControlNumber(long orderNumber) =>
-        BitConverter.ToUInt32(SHA256.HashData(Encoding.UTF8.GetBytes($"{_state.OfflineSeed},{_state.PrroFiscalNumber},{orderNumber}"))) % 1000;
+    public static long OfflineControlNumber(long offlineSeed, long prroFiscalNumber, long orderNumber) =>
+        BitConverter.ToUInt32(SHA256.HashData(Encoding.UTF8.GetBytes($"{offlineSeed},{prroFiscalNumber},{orderNumber}"))) % 1000;
 
     private ReceiptEntity ToEntity(IRegistrarEntry document, Guid shiftId) => new()
     {

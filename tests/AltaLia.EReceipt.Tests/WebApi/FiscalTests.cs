@@ -104,7 +104,7 @@ public class FiscalTests : IAsyncLifetime
         var fiscalNumber = await OpenShiftAndSell();
         var request = new { PRROFiscalNumber = 4000000001, ReceiptFiscalNumber = fiscalNumber, PaperWidth = PaperWidth.Width80 };
 
-        var txt = await (await _client.PostAsJsonAsync("api/Receipt/GetTxt", request)).Content.ReadAsStringAsync();
+        var txt = await (await _client.PostAsJsonAsync("api/Receipt/GetTxt", request)).Content.ReadFromJsonAsync<string>();
         var jpg = await _client.PostAsJsonAsync("api/Receipt/GetJpg", request);
         var image = await jpg.Content.ReadAsByteArrayAsync();
 

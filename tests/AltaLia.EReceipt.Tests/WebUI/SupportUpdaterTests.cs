@@ -77,25 +77,21 @@ public class SupportUpdaterTests
     }
 
     [Fact]
-    public async Task ChangingTimestampsOfAnEmptyRangeShowsTheRefusalAndKeepsThePopup()
+    public async Task ChangingTimestampsOfAnEmptyRangeIsAcceptedAndClosesThePopup()
     {
         using var ctx = await SupportContext();
         string sent = null;
-        ctx.Api.Routes["POST api/Support/ChangeDocumentsTimestamp"] = r =>
-        {
-            sent = Body(r);
-            return (HttpStatusCode.BadRequest, new Dictionary<string, string[]> { ["UnknownError"] = [" Документи не знайдено. Cпробуйте знову."] });
-        };
+        // the Web API answers an order-number range holding no unsent document with 204, changing nothing
+        ctx.Api.Routes["POST api/Support/ChangeDocumentsTimestamp"] = r => { sent = Body(r); return (HttpStatusCode.NoContent, null); };
         var errors = ctx.ShownErrors();
         var closed = false;
         var popup = ctx.Render<SupportUpdateDateTime>(p => p.Add(x => x.PrroFiscalNum, 4000000001).Add(x => x.ClosePopup, () => closed = true));
 
         popup.Find("#change-timestamps").Click();
 
-        popup.WaitForAssertion(() => Assert.Equal([" Документи не знайдено. Cпробуйте знову."], errors));
+        popup.WaitForAssertion(() => Assert.True(closed));
         Assert.Contains("\"OrderNumberFrom\":0,\"OrderNumberTo\":0", sent);
-        Assert.False(closed);
-        Assert.NotNull(popup.Find("#change-timestamps"));
+        Assert.Empty(errors);
     }
 
     [Fact]

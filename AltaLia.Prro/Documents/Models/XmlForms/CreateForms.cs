@@ -12,8 +12,8 @@ public abstract class CreateFormBase
     public int DistrictCode { get; set; }
     public int DocumentNumberInPeriod { get; set; }
     public int DocumentCNT { get; set; }
-    public DocumentStan DocumentStan { get; set; }
-    public PeriodType PeriodType { get; set; }
+    public DocumentStan DocumentStan { get; set; } = DocumentStan.Report;
+    public PeriodType PeriodType { get; set; } = PeriodType.Month;
     public string TaxNumber { get; set; }
     public string CompanyName { get; set; }
     public string SenderEmail { get; set; }
