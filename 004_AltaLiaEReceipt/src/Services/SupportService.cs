@@ -164,7 +164,8 @@ namespace AltaLia.EReceipt.Services
         public async Task ChangeDocumentsTimestamp(ChangeDocumentsTimestampModel model)
         {
             var range = (await _supportStorage.GetNotUploadedDocumentsByFilter(model)).OrderBy(r => r.OrderNumber).ToList();
-            if (range.Count == 0) return;
+            if (range.Count == 0)
+                throw new Exception("Невідправлених документів у вказаному діапазоні не знайдено");
 
             var step = model.CycleType switch
             {

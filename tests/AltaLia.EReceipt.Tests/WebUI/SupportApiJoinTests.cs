@@ -59,7 +59,7 @@ public class SupportApiJoinTests : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task AnUnsentReceipt_IsEdited_AnEmptyTimestampRangeChangesNothing_AndASupportReceiptJoinsIt()
+    public async Task AnUnsentReceipt_IsEdited_AnEmptyTimestampRangeIsRefused_AndASupportReceiptJoinsIt()
     {
         var (company, cashierId, storage, ui, token) = await OfflineSale();
 
@@ -74,7 +74,7 @@ public class SupportApiJoinTests : IClassFixture<ApiFixture>
 
         // as SupportUpdateDateTime sends it with the order numbers left empty
         var before = (await storage.GetNotUploadedReceipts(Prro)).Select(r => r.CreatedAt).ToList();
-        Assert.True(await ui.ChangeDocumentsTimestamp(token, new ChangeDocumentsTimestampModel { CompanyId = company, PrroFiscalNumber = Prro, InitialTimestamp = DateTime.Today }));
+        Assert.False(await ui.ChangeDocumentsTimestamp(token, new ChangeDocumentsTimestampModel { CompanyId = company, PrroFiscalNumber = Prro, InitialTimestamp = DateTime.Today }));
         Assert.Equal(before, (await storage.GetNotUploadedReceipts(Prro)).Select(r => r.CreatedAt));
 
         // as SupportCreate sends a cash deposit into the sale's offline session

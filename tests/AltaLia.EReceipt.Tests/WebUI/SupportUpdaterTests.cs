@@ -77,21 +77,21 @@ public class SupportUpdaterTests
     }
 
     [Fact]
-    public async Task ChangingTimestampsOfAnEmptyRangeIsAcceptedAndClosesThePopup()
+    public async Task ChangingTimestampsOfAnEmptyRangeShowsTheRefusalAndKeepsThePopup()
     {
         using var ctx = await SupportContext();
         string sent = null;
-        // the Web API answers an order-number range holding no unsent document with 204, changing nothing
-        ctx.Api.Routes["POST api/Support/ChangeDocumentsTimestamp"] = r => { sent = Body(r); return (HttpStatusCode.NoContent, null); };
+        const string refusal = "Невідправлених документів у вказаному діапазоні не знайдено";
+        ctx.Api.Routes["POST api/Support/ChangeDocumentsTimestamp"] = r => { sent = Body(r); return (HttpStatusCode.BadRequest, new Dictionary<string, string[]> { ["UnknownError"] = [refusal] }); };
         var errors = ctx.ShownErrors();
         var closed = false;
         var popup = ctx.Render<SupportUpdateDateTime>(p => p.Add(x => x.PrroFiscalNum, 4000000001).Add(x => x.ClosePopup, () => closed = true));
 
         popup.Find("#change-timestamps").Click();
 
-        popup.WaitForAssertion(() => Assert.True(closed));
+        popup.WaitForAssertion(() => Assert.Contains(errors, e => e.Contains(refusal)));
         Assert.Contains("\"OrderNumberFrom\":0,\"OrderNumberTo\":0", sent);
-        Assert.Empty(errors);
+        Assert.False(closed);
     }
 
     [Fact]
