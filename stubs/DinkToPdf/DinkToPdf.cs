@@ -20,7 +20,7 @@ namespace DinkToPdf
 {
     public enum Orientation { Portrait, Landscape }
 
-    public enum Unit { Millimeters, Inches, Centimeters }
+    public enum Unit { Millimeters }
 
     public class PechkinPaperSize
     {
@@ -92,11 +92,10 @@ namespace DinkToPdf
                     args.AddRange(new[] { "--page-width", settings.PaperSize.Width, "--page-height", settings.PaperSize.Height });
                 if (!string.IsNullOrEmpty(settings.DocumentTitle))
                     args.AddRange(new[] { "--title", settings.DocumentTitle });
-                var unit = settings.Margins.Unit switch { Unit.Inches => "in", Unit.Centimeters => "cm", _ => "mm" };
-                AddMargin(args, "--margin-left", settings.Margins.Left, unit);
-                AddMargin(args, "--margin-right", settings.Margins.Right, unit);
-                AddMargin(args, "--margin-top", settings.Margins.Top, unit);
-                AddMargin(args, "--margin-bottom", settings.Margins.Bottom, unit);
+                AddMargin(args, "--margin-left", settings.Margins.Left);
+                AddMargin(args, "--margin-right", settings.Margins.Right);
+                AddMargin(args, "--margin-top", settings.Margins.Top);
+                AddMargin(args, "--margin-bottom", settings.Margins.Bottom);
                 if (settings.DPI != null)
                     args.AddRange(new[] { "--dpi", settings.DPI.ToString() });
                 args.Add(settings.Outline == true ? "--outline" : "--no-outline");
@@ -135,10 +134,10 @@ namespace DinkToPdf
             }
         }
 
-        private static void AddMargin(List<string> args, string name, double? value, string unit)
+        private static void AddMargin(List<string> args, string name, double? value)
         {
             if (value != null)
-                args.AddRange(new[] { name, value.Value.ToString(CultureInfo.InvariantCulture) + unit });
+                args.AddRange(new[] { name, value.Value.ToString(CultureInfo.InvariantCulture) + "mm" });
         }
     }
 }

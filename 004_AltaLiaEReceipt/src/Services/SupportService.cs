@@ -16,7 +16,6 @@ using AltaLia.Prro.Core.Interfaces.Db;
 using AltaLia.Prro.Core.Models;
 using AltaLia.Prro.Core.Services;
 using AltaLia.Prro.Core.Utils;
-using AltaLia.Prro.Documents.Enums;
 using AltaLia.Prro.Documents.Interfaces;
 using AltaLia.Prro.Documents.Models.Receipt;
 using AltaLia.Prro.Documents.Models.ZReport;
@@ -104,20 +103,8 @@ namespace AltaLia.EReceipt.Services
             var unsent = await _supportStorage.GetNotUploadedReceiptByPrroFiscalNumber(prroFiscalNumber, companyId);
             var shiftId = model.ShiftId ?? unsent.LastOrDefault(r => r.OfflineSessionId == model.OfflineSessionId)?.ShiftId
                 ?? (await Storage(companyId).GetLastShiftForPrro(prroFiscalNumber))?.Id ?? Guid.Empty;
-            var receipt = new ReceiptEntity
-            {
-                Id = Guid.NewGuid(),
-                ShiftId = shiftId,
-                Type = TypeOf(model.RegistrarEntry),
-                FiscalNumber = model.RegistrarEntry.Head.FiscalNumber,
-                PrroFiscalNumber = prroFiscalNumber,
-                OrderNumber = model.RegistrarEntry.Head.OrderNumber,
-                Xml = XmlConvertor.Serialize(model.RegistrarEntry),
-                TotalSum = model.RegistrarEntry is ReceiptBase { Total: { } total } ? total.TotalSum : (model.RegistrarEntry as ZReportContent)?.Sales?.Sum ?? decimal.Zero,
-                OfflineSessionId = model.OfflineSessionId,
-                PrivateKeySerialNumber = user.PrivateKeySerialNumber,
-                CreatedAt = model.RegistrarEntry.Head.Date.Date + model.RegistrarEntry.Head.Time.TimeOfDay
-            };
+            var receipt = ProgramRegistrar.ToEntity(model.RegistrarEntry, shiftId, user.PrivateKeySerialNumber);
+            receipt.OfflineSessionId = model.OfflineSessionId;
             if (!await Storage(companyId).SaveReceipt(receipt))
                 throw new Exception($"Помилка збереження документа {receipt.FiscalNumber}");
 
@@ -261,37 +248,10 @@ namespace AltaLia.EReceipt.Services
             if (zReport == null) return false;
 
             var report = (ZReportContent)zReport.ToRegistrarEntry();
-            var checks = receipts.Where(r => r.Type is XmlEntityType.Receipt or XmlEntityType.RefundReceipt or XmlEntityType.ServiceDeposit or XmlEntityType.ServiceIssue)
-                .Select(r => (ReceiptBase)r.ToRegistrarEntry()).ToList();
-            report.Sales = Totals(checks.Where(c => c.Head.DocumentSubType == CheckDocumentSubType.CheckGoods));
-            report.Refunds = Totals(checks.Where(c => c.Head.DocumentSubType == CheckDocumentSubType.ReturnGoods));
-            report.Body ??= new ZReportBody();
-            report.Body.ServiceInput = checks.Where(c => c.Head.DocumentSubType == CheckDocumentSubType.ServiceDeposit).Sum(c => c.Total?.TotalSum ?? decimal.Zero);
-            report.Body.ServiceOutput = checks.Where(c => c.Head.DocumentSubType == CheckDocumentSubType.ServiceIssue).Sum(c => c.Total?.TotalSum ?? decimal.Zero);
+            ProgramRegistrar.SetTotals(report, receipts);
             if (!isForce && XmlConvertor.Serialize(report) == zReport.Xml) return false;
 
             return await Resign(companyId, zReport.PrroFiscalNumber, zReport.FiscalNumber, documents => documents[0].Entry = report);
-        }
-
-        private static ZReportPay Totals(IEnumerable<ReceiptBase> checks)
-        {
-            var list = checks.ToList();
-            return new ZReportPay
-            {
-                Sum = list.Sum(c => c.Total?.TotalSum ?? decimal.Zero),
-                RoundSum = list.Sum(c => c.Total?.RoundSum ?? decimal.Zero),
-                NoRoundSum = list.Sum(c => c.Total?.NoRoundSum ?? decimal.Zero),
-                OrdersCount = (uint)list.Count,
-                PayForms = list.SelectMany(c => c.Pay ?? new List<ReceiptPayItem>()).GroupBy(p => (p.Code, p.Name))
-                    .Select((g, i) => new ZReportPayForm { RowNumber = i + 1, Code = g.Key.Code, Name = g.Key.Name, Sum = g.Sum(p => p.Sum) }).ToList(),
-                Taxes = list.SelectMany(c => c.Tax ?? new List<ReceiptTaxItem>()).GroupBy(t => (t.Type, t.Name, t.Letter, t.Percent, t.Sign))
-                    .Select((g, i) => new ZReportTax
-                    {
-                        RowNumber = i + 1, Type = g.Key.Type, Name = g.Key.Name, Letter = g.Key.Letter, Percent = g.Key.Percent, Sign = g.Key.Sign,
-                        Turnover = g.Sum(t => t.Turnover), TurnoverDiscount = g.Sum(t => t.TurnoverDiscount),
-                        SourceSum = g.Sum(t => t.SourceSum), Sum = g.Sum(t => t.Sum)
-                    }).ToList()
-            };
         }
 
         #endregion
@@ -425,24 +385,6 @@ namespace AltaLia.EReceipt.Services
 
         private static List<SupportReceiptModel> ToSupportReceipts(IEnumerable<ReceiptEntity> receipts) =>
             receipts.Select(r => new SupportReceiptModel { Document = r.ToRegistrarEntry(), Uploaded = r.Uploaded, ShiftId = r.ShiftId, CreatedAt = r.CreatedAt }).ToList();
-
-        private static XmlEntityType TypeOf(IRegistrarEntry entry) => entry is not ReceiptBase check
-            ? XmlEntityType.ZReport
-            : check.Head.DocumentType switch
-            {
-                DocumentType.CashWithdrawal => XmlEntityType.CashWithdrawal,
-                DocumentType.OpenShift => XmlEntityType.OpenShift,
-                DocumentType.CloseShift => XmlEntityType.CloseShift,
-                DocumentType.OfflineBegin => XmlEntityType.OfflineBegin,
-                DocumentType.OfflineEnd => XmlEntityType.OfflineEnd,
-                _ => check.Head.DocumentSubType switch
-                {
-                    CheckDocumentSubType.ReturnGoods => XmlEntityType.RefundReceipt,
-                    CheckDocumentSubType.ServiceDeposit => XmlEntityType.ServiceDeposit,
-                    CheckDocumentSubType.ServiceIssue => XmlEntityType.ServiceIssue,
-                    _ => XmlEntityType.Receipt
-                }
-            };
 
         private class SupportDocument
         {

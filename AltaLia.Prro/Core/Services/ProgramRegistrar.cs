@@ -323,12 +323,8 @@ public class ProgramRegistrar : IProgramRegistrar
         if (_state?.CurrentShiftState != ShiftState.Opened || CurrentShift == null)
             throw new ShiftStateException("Зміну не відкрито");
 
-        var checks = (await Storage.GetReceiptsByShift(CurrentShift.Id))
-            .Where(r => !r.Canceled && r.Type is XmlEntityType.Receipt or XmlEntityType.RefundReceipt or XmlEntityType.ServiceDeposit or XmlEntityType.ServiceIssue)
-            .Select(r => (ReceiptBase)r.ToRegistrarEntry()).ToList();
         var head = NewHead(DocumentType.SaleGoods, CheckDocumentSubType.CheckGoods);
-
-        return new ZReportContent
+        var report = new ZReportContent
         {
             Head = new ZReportHead
             {
@@ -343,15 +339,26 @@ public class ProgramRegistrar : IProgramRegistrar
                 FiscalrroNumber = head.FiscalrroNumber,
                 CashierName = head.CashierName,
                 TestMode = head.TestMode
-            },
-            Sales = GetTotals(checks.Where(c => c.Head.DocumentSubType == CheckDocumentSubType.CheckGoods).ToList()),
-            Refunds = GetTotals(checks.Where(c => c.Head.DocumentSubType == CheckDocumentSubType.ReturnGoods).ToList()),
-            Body = new ZReportBody
-            {
-                ServiceInput = checks.Where(c => c.Head.DocumentSubType == CheckDocumentSubType.ServiceDeposit).Sum(c => c.Total.TotalSum),
-                ServiceOutput = checks.Where(c => c.Head.DocumentSubType == CheckDocumentSubType.ServiceIssue).Sum(c => c.Total.TotalSum)
             }
         };
+        SetTotals(report, (await Storage.GetReceiptsByShift(CurrentShift.Id)).Where(r => !r.Canceled));
+        return report;
+    }
+
+    /// <summary>
+    /// Puts the totals of the shift's checks into its Z report: sales, refunds, service deposits
+    /// and issues.
+    /// </summary>
+    public static void SetTotals(ZReportContent report, IEnumerable<ReceiptEntity> receipts)
+    {
+        var checks = receipts
+            .Where(r => r.Type is XmlEntityType.Receipt or XmlEntityType.RefundReceipt or XmlEntityType.ServiceDeposit or XmlEntityType.ServiceIssue)
+            .Select(r => (ReceiptBase)r.ToRegistrarEntry()).ToList();
+        report.Sales = GetTotals(checks.Where(c => c.Head.DocumentSubType == CheckDocumentSubType.CheckGoods));
+        report.Refunds = GetTotals(checks.Where(c => c.Head.DocumentSubType == CheckDocumentSubType.ReturnGoods));
+        report.Body ??= new ZReportBody();
+        report.Body.ServiceInput = checks.Where(c => c.Head.DocumentSubType == CheckDocumentSubType.ServiceDeposit).Sum(c => c.Total?.TotalSum ?? decimal.Zero);
+        report.Body.ServiceOutput = checks.Where(c => c.Head.DocumentSubType == CheckDocumentSubType.ServiceIssue).Sum(c => c.Total?.TotalSum ?? decimal.Zero);
     }
 
     public async Task<IRegistrarEntry> GetReceiptByFiscalNumber(long prroFiscalNumber, string fiscalNumber) =>
@@ -565,7 +572,8 @@ public class ProgramRegistrar : IProgramRegistrar
             OpenedAt = entry.Head.Time,
             IsTestingMode = entry.Head.TestMode == true
         };
-        var receipt = ToEntity(entry, shift?.Id ?? Guid.Empty);
+        var receipt = ToEntity(entry, shift?.Id ?? Guid.Empty, PrivateKeySerialNumber);
+        receipt.Uploaded = true;
         if (stored != null)
             (receipt.Id, receipt.SignedXml, receipt.Hash, receipt.Canceled) = (stored.Id, stored.SignedXml, stored.Hash, stored.Canceled);
 
@@ -656,11 +664,11 @@ public class ProgramRegistrar : IProgramRegistrar
             }).ToList();
     }
 
-    private static ZReportPay GetTotals(List<ReceiptBase> checks) => Sum(checks.Select(c => new ZReportPay
+    private static ZReportPay GetTotals(IEnumerable<ReceiptBase> checks) => Sum(checks.Select(c => new ZReportPay
     {
-        Sum = c.Total.TotalSum,
-        RoundSum = c.Total.RoundSum,
-        NoRoundSum = c.Total.NoRoundSum,
+        Sum = c.Total?.TotalSum ?? decimal.Zero,
+        RoundSum = c.Total?.RoundSum ?? decimal.Zero,
+        NoRoundSum = c.Total?.NoRoundSum ?? decimal.Zero,
         OrdersCount = 1,
         PayForms = c.Pay?.Select(p => new ZReportPayForm { Code = p.Code, Name = p.Name, Sum = p.Sum }).ToList(),
         Taxes = c.Tax?.Select(t => new ZReportTax
@@ -776,7 +784,7 @@ public class ProgramRegistrar : IProgramRegistrar
             SetHead(document.Head, orderNumber, (string)ticket.Element("ORDERTAXNUM"), false, null);
         }
 
-        var receipt = ToEntity(document, shiftId);
+        var receipt = ToEntity(document, shiftId, PrivateKeySerialNumber);
         receipt.SignedXml = signedXml;
         receipt.Hash = Convert.ToHexString(SHA256.HashData(xml)).ToLowerInvariant();
         receipt.OfflineSessionId = offline ? _state.OfflineSessionId : null;
@@ -810,39 +818,43 @@ public class ProgramRegistrar : IProgramRegistrar
     public static long OfflineControlNumber(long offlineSeed, long prroFiscalNumber, long orderNumber) =>
         BitConverter.ToUInt32(SHA256.HashData(Encoding.UTF8.GetBytes($"{offlineSeed},{prroFiscalNumber},{orderNumber}"))) % 1000;
 
-    private ReceiptEntity ToEntity(IRegistrarEntry document, Guid shiftId) => new()
+    /// <summary>
+    /// The stored form of a document, in the shift given, not yet signed nor sent.
+    /// </summary>
+    public static ReceiptEntity ToEntity(IRegistrarEntry document, Guid shiftId, string privateKeySerialNumber) => new()
     {
         Id = Guid.NewGuid(),
         ShiftId = shiftId,
-        Type = document is ReceiptBase check ? TypeOf(check.Head) : XmlEntityType.ZReport,
+        Type = TypeOf(document),
         FiscalNumber = document.Head.FiscalNumber,
         PrroFiscalNumber = document.Head.FiscalrroNumber,
         OrderNumber = document.Head.OrderNumber,
         Xml = XmlConvertor.Serialize(document),
         TotalSum = document is ReceiptBase { Total: { } total } ? total.TotalSum : (document as ZReportContent)?.Sales?.Sum ?? decimal.Zero,
-        PrivateKeySerialNumber = PrivateKeySerialNumber,
-        Uploaded = true,
-        CreatedAt = document.Head.Time
+        PrivateKeySerialNumber = privateKeySerialNumber,
+        CreatedAt = document.Head.Date.Date + document.Head.Time.TimeOfDay
     };
 
     /// <summary>
-    /// Kind of a stored check; a storno is kept as a check.
+    /// Kind of a stored document; a storno is kept as a check.
     /// </summary>
-    private static XmlEntityType TypeOf(ReceiptHead head) => head.DocumentType switch
-    {
-        DocumentType.CashWithdrawal => XmlEntityType.CashWithdrawal,
-        DocumentType.OpenShift => XmlEntityType.OpenShift,
-        DocumentType.CloseShift => XmlEntityType.CloseShift,
-        DocumentType.OfflineBegin => XmlEntityType.OfflineBegin,
-        DocumentType.OfflineEnd => XmlEntityType.OfflineEnd,
-        _ => head.DocumentSubType switch
+    public static XmlEntityType TypeOf(IRegistrarEntry document) => document is not ReceiptBase { Head: var head }
+        ? XmlEntityType.ZReport
+        : head.DocumentType switch
         {
-            CheckDocumentSubType.ReturnGoods => XmlEntityType.RefundReceipt,
-            CheckDocumentSubType.ServiceDeposit => XmlEntityType.ServiceDeposit,
-            CheckDocumentSubType.ServiceIssue => XmlEntityType.ServiceIssue,
-            _ => XmlEntityType.Receipt
-        }
-    };
+            DocumentType.CashWithdrawal => XmlEntityType.CashWithdrawal,
+            DocumentType.OpenShift => XmlEntityType.OpenShift,
+            DocumentType.CloseShift => XmlEntityType.CloseShift,
+            DocumentType.OfflineBegin => XmlEntityType.OfflineBegin,
+            DocumentType.OfflineEnd => XmlEntityType.OfflineEnd,
+            _ => head.DocumentSubType switch
+            {
+                CheckDocumentSubType.ReturnGoods => XmlEntityType.RefundReceipt,
+                CheckDocumentSubType.ServiceDeposit => XmlEntityType.ServiceDeposit,
+                CheckDocumentSubType.ServiceIssue => XmlEntityType.ServiceIssue,
+                _ => XmlEntityType.Receipt
+            }
+        };
 
     private async Task SaveState()
     {
