@@ -10,6 +10,7 @@ using AltaLia.EReceipt.SharedModels.Company;
 using AltaLia.EReceipt.SharedModels.Enums;
 using AltaLia.EReceipt.SharedModels.Identity;
 using AltaLia.EReceipt.Tests.Signing;
+using AltaLia.EReceipt.WebUI;
 using WebApi::AltaLia.EReceipt.WebApi.Classes;
 using AltaLia.Prro.Core.Enums;
 using AltaLia.Prro.Core.Interfaces.Db;
@@ -20,6 +21,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -86,6 +88,21 @@ public sealed class ApiFixture : IAsyncLifetime
         var client = Factory.CreateClient();
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token!.AccessToken);
         return client;
+    }
+
+    // A support user of its own, signed in.
+    public async Task<HttpClient> Support() => await SignedIn((await CreateUser("support-" + Guid.NewGuid(), RoleType.Support)).UserName);
+
+    // The UI's services as its program joins them, their "client" answered by this API.
+    public IServiceProvider Ui()
+    {
+        var services = new ServiceCollection();
+        services.AddUiServices(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["ApiUrl"] = Client.BaseAddress!.ToString(), ["UpdaterUrl"] = "http://127.0.0.1:9/"
+        }).Build());
+        services.AddHttpClient("client").ConfigurePrimaryHttpMessageHandler(() => Factory.Server.CreateHandler());
+        return services.BuildServiceProvider().CreateScope().ServiceProvider;
     }
 
     /// <summary>

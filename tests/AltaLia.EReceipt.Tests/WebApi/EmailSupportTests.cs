@@ -62,8 +62,6 @@ public class EmailSupportTests : IClassFixture<ApiFixture>, IDisposable
         Pay = new List<ReceiptPayItem> { new() { Name = "ГОТІВКА", Sum = sum, Provided = sum } }
     };
 
-    private async Task<HttpClient> Support() => await _api.SignedIn((await _api.CreateUser("support-" + Guid.NewGuid(), RoleType.Support)).UserName);
-
     private IPrroStorage Storage(Guid companyId)
     {
         var storage = _api.Factory.Services.GetRequiredService<IPrroStorage>();
@@ -148,7 +146,7 @@ public class EmailSupportTests : IClassFixture<ApiFixture>, IDisposable
         using var smtp = SmtpServer.Start("--port", "0", "--folder", mail);
         var company = await _api.SaveCompany();
         await MailSettings(company.Id, smtp.Port);
-        var client = await Support();
+        var client = await _api.Support();
 
         var response = await client.PostAsync("api/MessageSender/SendReceiptByEmail", Body(new ReceiptSendModel
         {
@@ -189,7 +187,7 @@ public class EmailSupportTests : IClassFixture<ApiFixture>, IDisposable
     {
         var company = await _api.SaveCompany();
         await MailSettings(company.Id, 2525);
-        var client = await Support();
+        var client = await _api.Support();
 
         var response = await client.PostAsync("api/MessageSender/SendReceiptByEmail", Body(new ReceiptSendModel
         {
@@ -204,7 +202,7 @@ public class EmailSupportTests : IClassFixture<ApiFixture>, IDisposable
     public async Task Support_CreatesUpdatesAndDeletesAnUnsentReceipt_SigningTheChainAgain()
     {
         var (company, cashier, _) = await OfflineSession();
-        var client = await Support();
+        var client = await _api.Support();
         var storage = (PrroSqLiteStorage)Storage(company);
 
         var created = await client.PostAsync("api/Support/Create", Body(new CreateSupportReceiptModel
@@ -230,7 +228,7 @@ public class EmailSupportTests : IClassFixture<ApiFixture>, IDisposable
     public async Task Support_ChangesTheTimesOfUnsentDocuments_StepByStep()
     {
         var (company, _, _) = await OfflineSession();
-        var client = await Support();
+        var client = await _api.Support();
         var first = DateTime.Today.AddHours(9).AddSeconds(90);
 
         var response = await client.PostAsJsonAsync("api/Support/ChangeDocumentsTimestamp", new ChangeDocumentsTimestampModel
@@ -250,7 +248,7 @@ public class EmailSupportTests : IClassFixture<ApiFixture>, IDisposable
     public async Task Support_UpdatesTheZReport_ToTheShiftsChecks()
     {
         var (company, _, shift) = await OfflineSession();
-        var client = await Support();
+        var client = await _api.Support();
 
         var response = await client.PostAsJsonAsync("api/Support/UpdateZReport", new UpdateZReportModel { ShiftId = shift.Id, CompanyId = company.ToString() });
 
@@ -263,7 +261,7 @@ public class EmailSupportTests : IClassFixture<ApiFixture>, IDisposable
     public async Task Support_SetsTheCashiersManualOffline()
     {
         var (company, cashier, _) = await OfflineSession();
-        var client = await Support();
+        var client = await _api.Support();
 
         var response = await client.PostAsJsonAsync("api/Support/SetManualOffline", new SetManualOffline { UserId = cashier.Id.ToString(), IsOffline = true, CompanyId = company });
 
@@ -276,7 +274,7 @@ public class EmailSupportTests : IClassFixture<ApiFixture>, IDisposable
     public async Task Support_ListsTheUnsentOfflineSessions()
     {
         var (company, _, _) = await OfflineSession();
-        var client = await Support();
+        var client = await _api.Support();
 
         var response = await client.PostAsJsonAsync("api/Support/GetOfflineSessions", new GetOfflineSessionsModel { FiscalNumber = Prro, CompanyId = company, OnlyNotUploaded = true });
 
@@ -287,7 +285,7 @@ public class EmailSupportTests : IClassFixture<ApiFixture>, IDisposable
     public async Task Support_ListsTheShiftsWithUnsentDocuments()
     {
         var (company, _, shift) = await OfflineSession();
-        var client = await Support();
+        var client = await _api.Support();
 
         var response = await client.PostAsJsonAsync("api/Support/GetAllShifts", new GetShiftsModel { FiscalNumber = Prro, CompanyId = company });
 
@@ -298,7 +296,7 @@ public class EmailSupportTests : IClassFixture<ApiFixture>, IDisposable
     public async Task Support_ReadsTheStoredRegisterState()
     {
         var (company, _, _) = await OfflineSession();
-        var client = await Support();
+        var client = await _api.Support();
 
         var response = await client.PostAsJsonAsync("api/Support/GetPRROStateFromStorage", new GetPrroState { FiscalNumberPrro = Prro, CompanyId = company });
 

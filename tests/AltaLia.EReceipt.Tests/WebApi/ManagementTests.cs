@@ -18,8 +18,7 @@ public class ManagementTests : IClassFixture<ApiFixture>
     public async Task Users_AreCreated_Listed_Read_Updated_AndDeleted()
     {
         var company = await _api.SaveCompany();
-        await _api.CreateUser("support-users", RoleType.Support);
-        var client = await _api.SignedIn("support-users");
+        var client = await _api.Support();
 
         var create = await client.PostAsJsonAsync("api/User/Create", new
         {
@@ -43,8 +42,7 @@ public class ManagementTests : IClassFixture<ApiFixture>
     public async Task Companies_AreListed_FoundByIdAndEdrpou_AndDeleted()
     {
         var company = await _api.SaveCompany();
-        await _api.CreateUser("support-companies", RoleType.Support);
-        var client = await _api.SignedIn("support-companies");
+        var client = await _api.Support();
 
         var all = await client.GetFromJsonAsync<List<CompanyEntity>>("api/Company/GetAll");
         var byId = await client.GetFromJsonAsync<CompanyEntity>($"api/Company/GetById/{company.Id}");
@@ -63,8 +61,7 @@ public class ManagementTests : IClassFixture<ApiFixture>
     {
         // The administrator (a licence-server client) that company creation is made for.
         await _api.CreateUser("admin@example.com", RoleType.Admin, clientId: 7);
-        await _api.CreateUser("support-create", RoleType.Support);
-        var client = await _api.SignedIn("support-create");
+        var client = await _api.Support();
         var form = new MultipartFormDataContent
         {
             { new ByteArrayContent(TestKeys.Pkcs12("Іваненко Іван", "87654321", "пароль-1")), "PrivatePart", "key.p12" },

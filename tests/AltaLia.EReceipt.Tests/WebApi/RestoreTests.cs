@@ -1,5 +1,3 @@
-extern alias WebApi;
-
 using System.Net;
 using System.Net.Http.Json;
 using AltaLia.EReceipt.DataAccess.Identity;
@@ -13,10 +11,7 @@ using AltaLia.Prro.Documents.Enums;
 using AltaLia.Prro.Documents.Models.Receipt;
 using AltaLia.Prro.Documents.Utils;
 using Dapper;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Identity;
-using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -38,33 +33,21 @@ public class RestoreTests : IAsyncLifetime
     private const string KeyPassword = "Пароль-1";
     private const long Prro = 4000000001;
     private static readonly string Base = AppContext.BaseDirectory;
-    private readonly string _folder = Directory.CreateTempSubdirectory().FullName;
+    private readonly ApiFixture _api = new();
     private readonly List<string> _files = new();
-    private WebApplication _fiscalServer = null!, _licenseServer = null!;
-    private WebApplicationFactory<WebApi::Program> _factory = null!;
-    private string _keyPath = null!;
+    private readonly string _keyPath = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.p12");
 
     public async Task InitializeAsync()
     {
-        _fiscalServer = FiscalServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
-        _licenseServer = LicenseServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
-        await Task.WhenAll(_fiscalServer.StartAsync(), _licenseServer.StartAsync());
-        _factory = new WebApplicationFactory<WebApi::Program>().WithWebHostBuilder(b => b
-            .UseSetting("MainDatabaseName", Path.Combine(_folder, "companies_information"))
-            .UseSetting("LicenseServer:Url", _licenseServer.Urls.First())
-            .UseSetting("FiscalServer:Url", $"{_fiscalServer.Urls.First()}/fs"));
-        _keyPath = Path.Combine(_folder, "key.p12");
+        await _api.InitializeAsync();
         await File.WriteAllBytesAsync(_keyPath, TestKeys.Pkcs12("Іваненко Іван", "34554363", KeyPassword));
     }
 
     public async Task DisposeAsync()
     {
-        var companies = (await _factory.Services.GetRequiredService<CompaniesService>().GetAllCompanies()).Select(c => c.Id).ToList();
-        _factory.Dispose();
-        await Task.WhenAll(_fiscalServer.DisposeAsync().AsTask(), _licenseServer.DisposeAsync().AsTask());
-        SqliteConnection.ClearAllPools();
-        _files.Concat(companies.Select(c => Path.Combine(Base, $"company_{c}_info.db"))).ToList().ForEach(File.Delete);
-        Directory.Delete(_folder, true);
+        var companies = (await _api.Factory.Services.GetRequiredService<CompaniesService>().GetAllCompanies()).Select(c => c.Id).ToList();
+        await _api.DisposeAsync();
+        _files.Concat(companies.Select(c => Path.Combine(Base, $"company_{c}_info.db"))).Append(_keyPath).ToList().ForEach(File.Delete);
     }
 
     private void Database(string name, string sql, object? rows = null)
@@ -80,7 +63,7 @@ public class RestoreTests : IAsyncLifetime
     [Fact]
     public async Task From4_StartedByCreateClient_RestoresCompanyUsersKeysAndReceipts()
     {
-        var subjectKeyId = _factory.Services.GetRequiredService<PrivateKeysService>()
+        var subjectKeyId = _api.Factory.Services.GetRequiredService<PrivateKeysService>()
             .GetCertificateByPrivateKey(PrivateKeyUtils.GetPrivateKeyInfo(_keyPath, KeyPassword, 1)).PublicKeyID;
         var sale = new ReceiptBase
         {
@@ -114,25 +97,24 @@ INSERT INTO XmlEntities VALUES (31, '3001', 1, 0, @Xml, x'00', 'hash', NULL, @Op
 INSERT INTO Receipts VALUES (41, 31, 21, @SubjectKeyId, 'Іваненко Іван', 30, 0, @Prro);
 INSERT INTO StoreSettings VALUES ('Магазин з архіву', 'Вітаємо', 'Дякуємо', 1, 1, NULL, NULL, NULL, NULL, '[]');",
             new { Key = _keyPath, Password = KeyPassword, Prro, Opened = Ms(DateTime.Today.AddHours(8)), Closed = Ms(DateTime.Today.AddHours(20)), Xml = XmlConvertor.Serialize(sale), SubjectKeyId = subjectKeyId });
-        var client = _factory.CreateClient();
 
-        var started = await client.PostAsJsonAsync("api/User/CreateClient", new { Email = "owner@example.com", Password = "Passw0rd!", ConfirmPassword = "Passw0rd!", FirstName = "Власник", LastName = "Власник", Version = "1" });
+        var started = await _api.Client.PostAsJsonAsync("api/User/CreateClient", new { Email = "owner@example.com", Password = "Passw0rd!", ConfirmPassword = "Passw0rd!", FirstName = "Власник", LastName = "Власник", Version = "1" });
         ApiStateModel? state;
-        do state = await client.GetFromJsonAsync<ApiStateModel>("api/Auth/GetApiState");
+        do state = await _api.Client.GetFromJsonAsync<ApiStateModel>("api/Auth/GetApiState");
         while (state!.InProgress && await Task.Delay(200).ContinueWith(_ => true));
 
         Assert.True(started.StatusCode == HttpStatusCode.BadRequest, await started.Content.ReadAsStringAsync());
         Assert.Equal("Зачекайте відбувається відновлення даних", Assert.Single((await ApiFixture.Errors(started))["RestoringData"]));
         Assert.True(state.Percent > 0);
-        var company = await _factory.Services.GetRequiredService<CompaniesService>().GetCompanyByEdrpou("34554363");
-        using var scope = _factory.Services.CreateScope();
+        var company = await _api.Factory.Services.GetRequiredService<CompaniesService>().GetCompanyByEdrpou("34554363");
+        using var scope = _api.Factory.Services.CreateScope();
         var users = scope.ServiceProvider.GetRequiredService<UserManager<AppIdentityUser>>();
         var cashier = await users.FindByNameAsync("kasyr-old");
         Assert.NotNull(await users.FindByNameAsync("manager-old"));
         Assert.Null(await users.FindByNameAsync("admin-old"));
         Assert.Equal((company!.Id, Prro), (cashier!.CompanyId!.Value, cashier.ProgramRegistrarFiscalNumber!.Value));
-        Assert.Equal("Магазин з архіву", (await _factory.Services.GetRequiredService<AltaLia.EReceipt.DataAccess.Repository.StoreSettingsStorage>().Get(company.Id.ToString())).StoreName);
-        var storage = _factory.Services.GetRequiredService<IPrroStorage>();
+        Assert.Equal("Магазин з архіву", (await _api.Factory.Services.GetRequiredService<AltaLia.EReceipt.DataAccess.Repository.StoreSettingsStorage>().Get(company.Id.ToString())).StoreName);
+        var storage = _api.Factory.Services.GetRequiredService<IPrroStorage>();
         storage.SetCompanyId(company.Id.ToString());
         var receipt = await storage.GetReceiptByFiscalNumber(Prro, "3001");
         Assert.Equal((2L, cashier.PrivateKeySerialNumber), (receipt.OrderNumber, receipt.PrivateKeySerialNumber));
@@ -143,7 +125,7 @@ INSERT INTO StoreSettings VALUES ('Магазин з архіву', 'Вітає�
     public async Task From3_IntoTheCompanyCreatedBehindTheLicenceGate_RestoresKeysAndCashiers_ThenStopsAtTheLicence()
     {
         var company = new AltaLia.EReceipt.SharedModels.Company.CompanyEntity { Id = Guid.NewGuid(), Name = "ТОВ Тест", EDRPOU = "34554363" };
-        await _factory.Services.GetRequiredService<CompaniesService>().SaveCompany(company);
+        await _api.Factory.Services.GetRequiredService<CompaniesService>().SaveCompany(company);
         Database("first_instance_paymentInfo.db", @"
 CREATE TABLE PrivateKeys (Id INTEGER, CertificateAuthorityId INTEGER, Path TEXT, Password TEXT, FullName TEXT, ValidFrom INTEGER, ValidTo INTEGER, CreatedAt INTEGER);
 CREATE TABLE Checkouts (Id INTEGER, Name TEXT, FiscalNumber INTEGER, IsActive INTEGER, IsManualOffline INTEGER);
@@ -154,16 +136,16 @@ INSERT INTO Users VALUES (1, 1, 1, 'admin3', 'h', 0, 1, 'А', 'А', '[]', 0), (2
             new { Key = _keyPath, Password = KeyPassword, Prro });
 
         // The licence is asked for last, and the stand-in refuses it.
-        var refusal = await Assert.ThrowsAsync<RestoreDataException>(() => _factory.Services.GetRequiredService<RestoreService>().RestoreData());
+        var refusal = await Assert.ThrowsAsync<RestoreDataException>(() => _api.Factory.Services.GetRequiredService<RestoreService>().RestoreData());
 
         Assert.IsType<HttpResponseException>(refusal.InnerException);
 
-        using var scope = _factory.Services.CreateScope();
+        using var scope = _api.Factory.Services.CreateScope();
         var cashier = await scope.ServiceProvider.GetRequiredService<UserManager<AppIdentityUser>>().FindByNameAsync("kasyr3");
         Assert.Equal((company.Id, Prro), (cashier!.CompanyId!.Value, cashier.DefaultFiscalNumber!.Value));
-        var key = Assert.Single(await _factory.Services.GetRequiredService<PrivateKeysService>().GetAll(company.Id.ToString()));
+        var key = Assert.Single(await _api.Factory.Services.GetRequiredService<PrivateKeysService>().GetAll(company.Id.ToString()));
         Assert.Equal(key.SerialNumber, cashier.PrivateKeySerialNumber);
-        var storage = _factory.Services.GetRequiredService<IPrroStorage>();
+        var storage = _api.Factory.Services.GetRequiredService<IPrroStorage>();
         storage.SetCompanyId(company.Id.ToString());
         var registrars = (await storage.GetBusinessUnitByPrivateKeySerialNumber(key.SerialNumber)).SelectMany(b => b.PrroInfos);
         Assert.Equal(new[] { (Prro, true), (4000000002L, false) }, registrars.Select(p => (p.FiscalNumber, p.IsActive)).OrderBy(p => p.FiscalNumber));

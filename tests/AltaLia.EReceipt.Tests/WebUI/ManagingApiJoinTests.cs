@@ -1,12 +1,9 @@
 using AltaLia.EReceipt.SharedModels.Documents;
-using AltaLia.EReceipt.SharedModels.Enums;
 using AltaLia.EReceipt.SharedModels.Identity;
 using AltaLia.EReceipt.Tests.WebApi;
-using AltaLia.EReceipt.WebUI;
 using AltaLia.EReceipt.WebUI.Services.HttpServices;
 using AltaLia.Prro.Core.Models;
 using AltaLia.Prro.Documents.Models.XmlForms;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -22,23 +19,12 @@ public class ManagingApiJoinTests : IClassFixture<ApiFixture>
 
     public ManagingApiJoinTests(ApiFixture api) => _api = api;
 
-    private IServiceProvider Ui()
-    {
-        var services = new ServiceCollection();
-        services.AddUiServices(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["ApiUrl"] = _api.Client.BaseAddress!.ToString(), ["UpdaterUrl"] = "http://127.0.0.1:9/"
-        }).Build());
-        services.AddHttpClient("client").ConfigurePrimaryHttpMessageHandler(() => _api.Factory.Server.CreateHandler());
-        return services.BuildServiceProvider().CreateScope().ServiceProvider;
-    }
-
     [Fact]
     public async Task ANewCompanysStoreSettings_TakeATaxGroup()
     {
         var company = await _api.SaveCompany();
-        var token = new TokenModel { AccessToken = (await _api.SignedIn((await _api.CreateUser("support-" + Guid.NewGuid(), RoleType.Support)).UserName)).DefaultRequestHeaders.Authorization!.Parameter! };
-        var storeSettings = Ui().GetRequiredService<StoreSettingsHttpService>();
+        var token = new TokenModel { AccessToken = (await _api.Support()).DefaultRequestHeaders.Authorization!.Parameter! };
+        var storeSettings = _api.Ui().GetRequiredService<StoreSettingsHttpService>();
 
         // the list TaxGroup adds to
         var settings = await storeSettings.Get(company.Id, token);
@@ -53,7 +39,7 @@ public class ManagingApiJoinTests : IClassFixture<ApiFixture>
     public async Task AManuallyFilledCashierForm_IsRegisteredAsAMonthlyReport_AndOpensAsPdf()
     {
         var (_, _, user) = await _api.Cashier();
-        var documents = Ui().GetRequiredService<DocumentsHttpService>();
+        var documents = _api.Ui().GetRequiredService<DocumentsHttpService>();
 
         Assert.True(await documents.RegisterCashierForm(new ExtendedCreateCashierForm
         {

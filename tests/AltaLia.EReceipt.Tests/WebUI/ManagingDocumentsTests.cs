@@ -15,6 +15,7 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using static AltaLia.EReceipt.Tests.WebUI.WebUiContext;
 
 namespace AltaLia.EReceipt.Tests.WebUI;
 
@@ -47,8 +48,6 @@ public class ManagingDocumentsTests
         ctx.Api.Routes["GET api/System/HardwareId/"] = _ => (HttpStatusCode.OK, "HW-1");
         return ctx;
     }
-
-    private static string Body(HttpRequestMessage request) => request.Content!.ReadAsStringAsync().Result;
 
     private static void ChooseKey(IRenderedComponent<Settings> page, string ca, bool withFile)
     {
@@ -217,5 +216,23 @@ public class ManagingDocumentsTests
 
         page.WaitForAssertion(() => Assert.Equal(["26590012345678J1316604.PDF", Convert.ToBase64String("%PDF"u8.ToArray())],
             ctx.JSInterop.VerifyInvoke("PRRO.SaveAsFile").Arguments));
+    }
+
+    [Fact]
+    public async Task TicketsAreListedAndFetchedFromTheTaxServiceWithAKey()
+    {
+        using var ctx = await Context();
+        ctx.Api.Routes["POST api/Documents/GetTicketsByFilter/"] = _ => (HttpStatusCode.OK, new[] { new Ticket { Number = "1", Response = "Прийнято" } });
+        ctx.Api.Routes["GET api/Certificates/GetAll/"] = _ => (HttpStatusCode.OK, new[] { Key });
+        string asked = null;
+        ctx.Api.Routes["GET api/Documents/GetTickets/"] = r => { asked = r.RequestUri!.AbsolutePath; return (HttpStatusCode.OK, new[] { new Ticket { Number = "2", Response = "Зареєстровано" } }); };
+        var page = ctx.Render<Tickets>();
+        page.WaitForAssertion(() => Assert.Contains("Прийнято", page.Find("table").TextContent));
+
+        page.Find("#get-tickets").Click();
+        page.WaitForElement(".custom-popup__footer .primary").Click();
+
+        page.WaitForAssertion(() => Assert.Contains("Зареєстровано", page.Find("table").TextContent));
+        Assert.Equal($"/api/Documents/GetTickets/{Company.Id}/{Key.SerialNumber}", asked);
     }
 }

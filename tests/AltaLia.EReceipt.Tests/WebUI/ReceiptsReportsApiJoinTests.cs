@@ -4,12 +4,10 @@ using AltaLia.EReceipt.SharedModels.Enums;
 using AltaLia.EReceipt.SharedModels.Receipt;
 using AltaLia.EReceipt.SharedModels.SalesReport;
 using AltaLia.EReceipt.Tests.WebApi;
-using AltaLia.EReceipt.WebUI;
 using AltaLia.EReceipt.WebUI.Services.HttpServices;
 using AltaLia.Prro.Documents.Enums;
 using AltaLia.Prro.Core.Models.Receipt;
 using AltaLia.Prro.Documents.Models.ZReport;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -36,14 +34,8 @@ public class ReceiptsReportsApiJoinTests : IClassFixture<ApiFixture>
             Products = new List<FiscalProduct> { new() { Code = "1", Name = "Хліб", Quantity = 1, Price = 30m, TotalPrice = 30m, TaxLetters = "А" } },
             PaymentInfos = new List<FiscalPayment> { new() { Type = PaymentType.Cash, Name = "Готівка", Paid = 30m } }
         })).Content.ReadAsStringAsync();
-        var token = (await _api.SignedIn((await _api.CreateUser("support-" + Guid.NewGuid(), RoleType.Support)).UserName)).DefaultRequestHeaders.Authorization!.Parameter!;
-        var services = new ServiceCollection();
-        services.AddUiServices(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["ApiUrl"] = _api.Client.BaseAddress!.ToString(), ["UpdaterUrl"] = "http://127.0.0.1:9/"
-        }).Build());
-        services.AddHttpClient("client").ConfigurePrimaryHttpMessageHandler(() => _api.Factory.Server.CreateHandler());
-        var ui = services.BuildServiceProvider().CreateScope().ServiceProvider;
+        var token = (await _api.Support()).DefaultRequestHeaders.Authorization!.Parameter!;
+        var ui = _api.Ui();
 
         var txt = await ui.GetRequiredService<ReceiptHttpService>().GetTxt(new GetVisualReceiptModel
         {

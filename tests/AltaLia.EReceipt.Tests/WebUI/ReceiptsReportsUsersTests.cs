@@ -21,6 +21,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Xunit;
+using static AltaLia.EReceipt.Tests.WebUI.WebUiContext;
 
 namespace AltaLia.EReceipt.Tests.WebUI;
 
@@ -57,8 +58,6 @@ public class ReceiptsReportsUsersTests
 
     /// <summary>The body as the Web API writes it: each document under its own type.</summary>
     private static JsonElement Json(object value) => JsonDocument.Parse(JsonConvert.SerializeObject(value)).RootElement;
-
-    private static string Body(HttpRequestMessage request) => request.Content!.ReadAsStringAsync().Result;
 
     private static ReceiptBase Receipt(string fiscalNumber, CheckDocumentSubType subType = CheckDocumentSubType.CheckGoods) => new()
     {

@@ -1,11 +1,10 @@
 using System.Net;
 using AltaLia.EReceipt.SharedModels.Company;
 using AltaLia.EReceipt.SharedModels.Identity;
-using AltaLia.EReceipt.WebUI.Shared;
 using AltaLia.EReceipt.WebUI.Util;
 using Bunit;
-using Microsoft.AspNetCore.Components;
 using Xunit;
+using static AltaLia.EReceipt.Tests.WebUI.WebUiContext;
 
 namespace AltaLia.EReceipt.Tests.WebUI;
 
@@ -13,26 +12,13 @@ namespace AltaLia.EReceipt.Tests.WebUI;
 [Collection(nameof(AppState))]
 public class StartLoginTests
 {
-    private static IRenderedComponent<MainLayout> RenderLayout(WebUiContext ctx, RenderFragment body) =>
-        ctx.Render<MainLayout>(p => p.Add(l => l.Body, body));
-
-    private static IRenderedComponent<MainLayout> RenderStartPage(WebUiContext ctx) =>
-        RenderLayout(ctx, b => { b.OpenComponent<AltaLia.EReceipt.WebUI.Pages.Index>(0); b.CloseComponent(); });
-
-    private static void SignIn(IRenderedComponent<MainLayout> page, string password)
-    {
-        page.WaitForElement("#username").Change("admin@example.com");
-        page.Find("#password").Change(password);
-        page.Find("form").Submit();
-    }
-
     [Fact]
     public async Task SignInWithTheRightPasswordStoresTheTokenAndShowsTheSignedInView()
     {
         using var ctx = new WebUiContext();
         ctx.Api.Routes["GET api/User/CheckIfAdminAvailable"] = _ => (HttpStatusCode.OK, true);
         ctx.Api.Routes["POST api/Auth/UIlogin"] = _ => (HttpStatusCode.OK, WebUiContext.Token());
-        var page = RenderStartPage(ctx);
+        var page = ctx.RenderStartPage();
 
         SignIn(page, "password1");
 
@@ -47,7 +33,7 @@ public class StartLoginTests
         using var ctx = new WebUiContext();
         ctx.Api.Routes["GET api/User/CheckIfAdminAvailable"] = _ => (HttpStatusCode.OK, true);
         ctx.Api.Routes["POST api/Auth/UIlogin"] = _ => (HttpStatusCode.BadRequest, new Dictionary<string, string[]> { ["UserNotFound"] = ["Користувача не знайдено"] });
-        var page = RenderStartPage(ctx);
+        var page = ctx.RenderStartPage();
         var errors = ctx.ShownErrors();
 
         SignIn(page, "wrongpass");
@@ -66,7 +52,7 @@ public class StartLoginTests
         ctx.Api.Routes["GET api/Company/GetAll"] = _ => (HttpStatusCode.OK, new[] { first, second });
         ctx.Api.Routes["GET api/Company/GetById/"] = r => (HttpStatusCode.OK, r.RequestUri!.AbsolutePath.EndsWith(second.Id.ToString()) ? second : first);
         await ctx.Storage.SetAsync("TokenModel", WebUiContext.Token());
-        var layout = RenderLayout(ctx, b => { });
+        var layout = ctx.RenderLayout(b => { });
 
         layout.WaitForAssertion(() => Assert.Equal(2, layout.FindAll("#company option").Count));
         Assert.Equal(first.Id, AppState.SelectedCompany.Id);
@@ -83,7 +69,7 @@ public class StartLoginTests
         ctx.Api.Routes["GET api/Company/GetAll"] = _ => (HttpStatusCode.OK, Array.Empty<CompanyEntity>());
         ctx.Api.Routes["POST api/Auth/logout"] = _ => (HttpStatusCode.OK, true);
         await ctx.Storage.SetAsync("TokenModel", WebUiContext.Token());
-        var layout = RenderLayout(ctx, b => { });
+        var layout = ctx.RenderLayout(b => { });
 
         layout.WaitForElement(".header__user button").Click();
         layout.WaitForElement(".custom-popup__footer .primary").Click();
@@ -100,7 +86,7 @@ public class StartLoginTests
         ctx.Api.Routes["GET api/User/CheckIfAdminAvailable"] = _ => (HttpStatusCode.OK, false);
         // The API's exception handler passes the licence server's refusal on as {text: [text]}.
         ctx.Api.Routes["POST api/User/CreateClient"] = _ => (HttpStatusCode.BadRequest, new Dictionary<string, string[]> { [LicenseServer.Refusal] = [LicenseServer.Refusal] });
-        var page = RenderStartPage(ctx);
+        var page = ctx.RenderStartPage();
         var errors = ctx.ShownErrors();
 
         page.WaitForElement("#register");

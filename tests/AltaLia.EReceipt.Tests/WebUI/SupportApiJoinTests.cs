@@ -1,8 +1,6 @@
-using AltaLia.EReceipt.SharedModels.Enums;
 using AltaLia.EReceipt.SharedModels.FilteringModels;
 using AltaLia.EReceipt.SharedModels.Support;
 using AltaLia.EReceipt.Tests.WebApi;
-using AltaLia.EReceipt.WebUI;
 using AltaLia.EReceipt.WebUI.Services.HttpServices;
 using AltaLia.Prro.Core.Enums;
 using AltaLia.Prro.Core.Interfaces.Db;
@@ -47,15 +45,8 @@ public class SupportApiJoinTests : IClassFixture<ApiFixture>
 
         var storage = _api.Factory.Services.GetRequiredService<IPrroStorage>();
         storage.SetCompanyId(cashier.CompanyId.ToString());
-        var support = await _api.SignedIn((await _api.CreateUser("support-" + Guid.NewGuid(), RoleType.Support)).UserName);
-        var services = new ServiceCollection();
-        services.AddUiServices(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["ApiUrl"] = _api.Client.BaseAddress!.ToString(), ["UpdaterUrl"] = "http://127.0.0.1:9/"
-        }).Build());
-        services.AddHttpClient("client").ConfigurePrimaryHttpMessageHandler(() => _api.Factory.Server.CreateHandler());
-        var ui = services.BuildServiceProvider().CreateScope().ServiceProvider;
-        return (cashier.CompanyId!.Value, cashier.Id.ToString(), storage, ui.GetRequiredService<SupportHttpService>(), support.DefaultRequestHeaders.Authorization!.Parameter!);
+        var support = await _api.Support();
+        return (cashier.CompanyId!.Value, cashier.Id.ToString(), storage, _api.Ui().GetRequiredService<SupportHttpService>(), support.DefaultRequestHeaders.Authorization!.Parameter!);
     }
 
     [Fact]

@@ -10,6 +10,7 @@ using AltaLia.Prro.Documents.Models.Receipt;
 using AltaLia.Prro.Dto.Enums;
 using Bunit;
 using Xunit;
+using static AltaLia.EReceipt.Tests.WebUI.WebUiContext;
 
 namespace AltaLia.EReceipt.Tests.WebUI;
 
@@ -24,8 +25,6 @@ public class SupportUpdaterTests
         AppState.SetCurrentCompany(new CompanyEntity { Id = Guid.NewGuid(), Name = "ТОВ Перша", EDRPOU = "12345678" });
         return ctx;
     }
-
-    private static string Body(HttpRequestMessage request) => request.Content!.ReadAsStringAsync().Result;
 
     [Fact]
     public async Task EditingAReceiptNotYetUploadedSavesIt()
@@ -107,11 +106,9 @@ public class SupportUpdaterTests
         ctx.Api.Routes["POST api/Update/UpdateServices/"] = _ => { release.Wait(TimeSpan.FromSeconds(10)); current = "1.1.0.0"; return (HttpStatusCode.OK, true); };
         string reported = null;
         ctx.Api.Routes["POST api/User/UpdateVersion/"] = r => { reported = Body(r); return (HttpStatusCode.OK, true); };
-        var page = ctx.Render<MainLayout>(p => p.Add(l => l.Body, b => { b.OpenComponent<AltaLia.EReceipt.WebUI.Pages.Index>(0); b.CloseComponent(); }));
+        var page = ctx.RenderStartPage();
 
-        page.WaitForElement("#username").Change("admin@example.com");
-        page.Find("#password").Change("password1");
-        page.Find("form").Submit();
+        SignIn(page, "password1");
         page.WaitForElement(".custom-popup__footer .primary").Click();
 
         page.WaitForAssertion(() => Assert.Equal("1.1.0.0", page.Find("#last-version").TextContent));

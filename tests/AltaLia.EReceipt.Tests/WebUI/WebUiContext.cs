@@ -3,8 +3,10 @@ using System.Net.Http.Json;
 using AltaLia.EReceipt.SharedModels.Identity;
 using AltaLia.EReceipt.WebUI;
 using AltaLia.EReceipt.WebUI.Services.Interfaces;
+using AltaLia.EReceipt.WebUI.Shared;
 using Bunit;
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Server.ProtectedBrowserStorage;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.Extensions.Configuration;
@@ -46,6 +48,20 @@ public sealed class WebUiContext : BunitContext
         UserName = "admin@example.com", FirstName = "Олена", LastName = "Коваль", Role = role,
         Issued = DateTime.UtcNow, Expires = DateTime.UtcNow.AddHours(1),
     };
+
+    public IRenderedComponent<MainLayout> RenderLayout(RenderFragment body) => Render<MainLayout>(p => p.Add(l => l.Body, body));
+
+    public IRenderedComponent<MainLayout> RenderStartPage() =>
+        RenderLayout(b => { b.OpenComponent<AltaLia.EReceipt.WebUI.Pages.Index>(0); b.CloseComponent(); });
+
+    public static void SignIn(IRenderedComponent<MainLayout> page, string password)
+    {
+        page.WaitForElement("#username").Change("admin@example.com");
+        page.Find("#password").Change(password);
+        page.Find("form").Submit();
+    }
+
+    public static string Body(HttpRequestMessage request) => request.Content!.ReadAsStringAsync().Result;
 
     public ProtectedLocalStorage Storage => Services.GetRequiredService<ProtectedLocalStorage>();
 

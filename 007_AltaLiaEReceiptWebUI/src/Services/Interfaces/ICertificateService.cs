@@ -3,7 +3,6 @@ using AltaLia.EReceipt.SharedModels.Certificates.Enums;
 using AltaLia.EReceipt.SharedModels.Certificates.View;
 using AltaLia.EuSignCpWrapper.Entities.Models;
 using AltaLia.Prro.Dto.BusinessUnit;
-using AltaLia.Prro.Dto.PrivateKey;
 
 namespace AltaLia.EReceipt.WebUI.Services.Interfaces
 {
@@ -16,7 +15,6 @@ namespace AltaLia.EReceipt.WebUI.Services.Interfaces
         Task<List<BusinessUnitEntity>> GetBusinessUnitsFromPrivateKey(CertificateCreateSendModel createCertificateModel);
         Task<CertificateValidationTypes.ValidationStatus> ValidateCertificate(CertificateCreateSendModel certificate);
         Task<List<CertificateViewModel>> GetAllCertificates();
-        Task<PrivateKeyEntity> GetCertificate(string serialNumber);
         Task<bool> DeleteCertificate(string serialNumber);
         Task<List<CASettings>> GetCmpInfo();
         Task<List<KeyProvider>> GetHardwareKeyProviders();
