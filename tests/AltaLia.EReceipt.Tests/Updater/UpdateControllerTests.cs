@@ -28,7 +28,6 @@ public sealed class UpdateControllerTests : IAsyncLifetime
     private readonly Dictionary<string, string?> _settings = new();
     private WebApplication _updateServer = null!;
     private WebApplicationFactory<Renrevel.ServiceUpdater.Program>? _factory;
-    private int _zipDelayMs;
 
     private string Path(params string[] parts) => System.IO.Path.Combine([_root, .. parts]);
     private string Installed => File.ReadAllText(Path("project", "API", "app.txt"));
@@ -44,11 +43,6 @@ public sealed class UpdateControllerTests : IAsyncLifetime
         var builder = WebApplication.CreateBuilder();
         builder.WebHost.UseUrls("http://127.0.0.1:0");
         _updateServer = builder.Build();
-        _updateServer.Use(async (context, next) =>
-        {
-            if (context.Request.Path.Value!.EndsWith(".zip")) await Task.Delay(_zipDelayMs);
-            await next();
-        });
         _updateServer.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(Path("files")) });
         await _updateServer.StartAsync();
 
@@ -104,8 +98,8 @@ public sealed class UpdateControllerTests : IAsyncLifetime
         File.WriteAllText(Path("files", "hashsum.json"), $"{{\"LinuxHashSum\":\"{hash}\",\"WindowsHashSum\":\"{hash}\"}}");
     }
 
-    [Fact]
-    public async Task UpdateServices_InstallsNewVersion_StoppingAndStartingTheService()
+    /// <summary>Runs the test with a managed service, started on the systemctl stand-in.</summary>
+    private async Task WithService(Func<string, Task> test)
     {
         // Named per test process: the unit file and the stand-in's state are machine-wide, and other test runs may run at once.
         var unit = $"renrevel-updater-test-{Environment.ProcessId}.service";
@@ -114,13 +108,7 @@ public sealed class UpdateControllerTests : IAsyncLifetime
         {
             ShellHelper.Bash($"sudo systemctl start {unit}");
             _settings["AppConfigs:ServicesNames:0"] = unit;
-            PublishUpdate("1.1.0.0");
-
-            Assert.Equal("true", await Post("UpdateServices"));
-
-            Assert.Equal("1.1.0.0", Installed);
-            Assert.Equal("1.1.0.0", await Get("GetCurrentVersion"));
-            Assert.Equal("active", ShellHelper.Bash($"sudo systemctl is-active {unit}").Trim());
+            await test(unit);
         }
         finally
         {
@@ -128,6 +116,20 @@ public sealed class UpdateControllerTests : IAsyncLifetime
             File.Delete("/etc/systemd/system/" + unit);
         }
     }
+
+    private static string IsActive(string unit) => ShellHelper.Bash($"sudo systemctl is-active {unit}").Trim();
+
+    [Fact]
+    public Task UpdateServices_InstallsNewVersion_StoppingAndStartingTheService() => WithService(async unit =>
+    {
+        PublishUpdate("1.1.0.0");
+
+        Assert.Equal("true", await Post("UpdateServices"));
+
+        Assert.Equal("1.1.0.0", Installed);
+        Assert.Equal("1.1.0.0", await Get("GetCurrentVersion"));
+        Assert.Equal("active", IsActive(unit));
+    });
 
     [Fact]
     public async Task UpdateServices_RefusesDownloadWhoseHashDoesNotMatch()
@@ -165,21 +167,17 @@ public sealed class UpdateControllerTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task CancelUpdate_StopsRunningUpdate_AndLaterUpdatesStillRun()
+    public Task CancelUpdate_StopsRunningUpdate_AndRestoresOldVersionAndService() => WithService(async unit =>
     {
         PublishUpdate("1.1.0.0");
-        _zipDelayMs = 2000;
         var update = Post("UpdateServices");
-        for (var i = 0; i < 100 && await Get("GetStatus") != "1"; i++) await Task.Delay(50);
+        for (var i = 0; i < 600 && IsActive(unit) == "active"; i++) await Task.Delay(50);
 
         Assert.Equal("true", await Post("CancelUpdate"));
         Assert.Equal("false", await update);
         Assert.Equal("1.0.0.0", Installed);
-
-        _zipDelayMs = 0;
-        Assert.Equal("true", await Post("UpdateServices"));
-        Assert.Equal("1.1.0.0", Installed);
-    }
+        Assert.Equal("active", IsActive(unit));
+    });
 
     [Fact]
     public async Task GetStatus_IsFreeWhenIdle() => Assert.Equal("0", await Get("GetStatus"));

@@ -34,7 +34,7 @@ namespace Renrevel.ServiceUpdater.Services.Implementation
             _jobService = jobService;
             _configuration = configuration;
             _appConfig = appConfig;
-            // CancelUpdate refreshes it again once the cancelled job has ended.
+            // CancelUpdate refreshes it as soon as it has cancelled the running job's token.
             RefreshCancellationToken();
         }
         private void RefreshCancellationToken()
@@ -233,6 +233,9 @@ namespace Renrevel.ServiceUpdater.Services.Implementation
                 }
 
                 _cts.Cancel();
+                // The running job keeps the cancelled token; the restore that follows it, and
+                // every later job, gets a new one.
+                RefreshCancellationToken();
 
                 // Polls every 5 seconds until the running job's finally block clears InProcess;
                 // this never ends if that job ignores the token and never returns.
@@ -241,7 +244,6 @@ namespace Renrevel.ServiceUpdater.Services.Implementation
                     await Task.Delay(5 * 1000);
                 }
 
-                RefreshCancellationToken();
                 return true;
             }
             catch (Exception ex)
