@@ -122,10 +122,10 @@ public class ReportService
 		{
 			return Array.Empty<byte>();
 		}
-		// Only sale and return checks are kept. They feed the per-receipt tax totals and the
+		// Only sale and return checks that were not cancelled are kept. They feed the per-receipt tax totals and the
 		// last-fiscal-check lines, so other entry types must not get in.
 		List<ReceiptBase> shiftReceipts = (from f in shiftReceiptEntities
-			where f.Type == XmlEntityType.Receipt || f.Type == XmlEntityType.RefundReceipt
+			where (f.Type == XmlEntityType.Receipt || f.Type == XmlEntityType.RefundReceipt) && !f.Canceled
 			select (ReceiptBase)f.ToRegistrarEntry()).ToList();
 		ReportBuilder templateBuilder = new ReportBuilder();
 		string content = templateBuilder.BuildReport(lastShiftReceipt, shift, shiftReceipts, storeSettings, paperWidth, isZReport, tinName);
@@ -146,7 +146,7 @@ public class ReportService
 			return string.Empty;
 		}
 		List<ReceiptBase> shiftReceipts = (from f in list
-			where f.Type == XmlEntityType.Receipt || f.Type == XmlEntityType.RefundReceipt
+			where (f.Type == XmlEntityType.Receipt || f.Type == XmlEntityType.RefundReceipt) && !f.Canceled
 			select (ReceiptBase)f.ToRegistrarEntry()).ToList();
 		StringBuilder res = new StringBuilder();
 		// The text layout is a fixed number of characters per line: 80 for PaperWidth.Width80 and 53

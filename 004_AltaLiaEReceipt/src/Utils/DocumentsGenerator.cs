@@ -1,4 +1,5 @@
 using System.IO;
+using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using AltaLia.EReceipt.Models.DocumentsBuilder;
@@ -51,6 +52,9 @@ public class DocumentsGenerator : IDocumentsGenerator
             TIN = (string)data.TaxNumber,
             Name = data.CompanyName,
             Number = data.DocumentNumber.ToString(),
+            Cashiers = TemplateBuilder.Generate("<p>{0}</p>", data.Cashiers?.Select(c => WebUtility.HtmlEncode(
+                $"Касир: {c.ResponsiblePersonName}, податковий номер: {c.ResponsiblePersonTaxNumber}, " +
+                $"ідентифікатор ключа: {c.ResponsiblePersonPrivateKeyIdentifier}, роль: {c.ResponsiblePersonRole}")) ?? Array.Empty<string>()),
             IsIndividual = IsIndividual(data),
             IsEntities = IsEntities(data),
             SigningDate = data.SigningDate.ToString(),
@@ -87,6 +91,8 @@ public class DocumentsGenerator : IDocumentsGenerator
             IPN = data.Ipn,
             KATOTTG = data.KATOTTG,
             PaymentSystemName = (string)data.PaymentSystemName,
+            PrroItems = "<p>" + WebUtility.HtmlEncode($"ПРРО: {data.CheckoutName}, локальний номер: {data.PrroLocalNumber}, " +
+                $"фіскальний номер: {data.PrroFiscalNumber}") + "</p>",
             IsCancelRegistration = data.ActionType == CreatePrroFormActionType.CancelRegistrationWork
                 ? "checked"
                 : string.Empty,
@@ -111,21 +117,21 @@ public class DocumentsGenerator : IDocumentsGenerator
 
     private string IsEntities(RegisterCashierBody body)
     {
-        return body.SignerChoiceType is SubscriberType.Entities ? string.Empty : "checked";
+        return body.SignerChoiceType is SubscriberType.Entities ? "checked" : string.Empty;
     }
 
     private string IsIndividual(RegisterCashierBody body)
     {
-        return body.SignerChoiceType is SubscriberType.Individual ? string.Empty : "checked";
+        return body.SignerChoiceType is SubscriberType.Individual ? "checked" : string.Empty;
     }
 
     private string IsEntities(RegisterPrroBody body)
     {
-        return body.SignerChoiceType is SignerType.Entities ? string.Empty : "checked";
+        return body.SignerChoiceType is SignerType.Entities ? "checked" : string.Empty;
     }
 
     private string IsIndividual(RegisterPrroBody body)
     {
-        return body.SignerChoiceType is SignerType.Individual ? string.Empty : "checked";
+        return body.SignerChoiceType is SignerType.Individual ? "checked" : string.Empty;
     }
 }

@@ -44,7 +44,9 @@ namespace AltaLia.EReceipt.Utils
                 var total = entry.Total ?? new ReceiptTotal();
                 viewModel = new RegularReceiptProperties
                 {
-                    ReceiptItems = TemplateBuilder.Generate("{0}", entry.Body?.Select(s =>
+                    ReceiptItems = (head.DocumentSubType == CheckDocumentSubType.ReturnGoods
+                        ? $"<div class=\"text-center bold\">ПОВЕРНЕННЯ ЗА ЧЕКОМ № {head.RefundNumber}</div>" : string.Empty) +
+                        TemplateBuilder.Generate("{0}", entry.Body?.Select(s =>
                         $"<div class=\"row\"><p>{WebUtility.HtmlEncode(s.Name)}</p></div>" +
                         $"<div class=\"row\"><p>{s.Amount.ToStringInvariant("0.000")} x {s.Price.ToStringInvariant("N2")}</p><p>{s.Cost.ToStringInvariant("N2")} {s.Letters}</p></div>" +
                         (s.DiscountSum > 0 ? $"<div class=\"row\"><p>Знижка</p><p>-{s.DiscountSum.ToStringInvariant("N2")}</p></div>" : string.Empty))

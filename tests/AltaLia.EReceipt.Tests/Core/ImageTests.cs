@@ -2,6 +2,10 @@ using AltaLia.EReceipt.SharedModels.Enums;
 using AltaLia.EReceipt.SharedModels.Receipt;
 using AltaLia.EReceipt.SharedModels.StoreSettings;
 using AltaLia.EReceipt.Utils;
+using AltaLia.PDFHelper.Models;
+using AltaLia.PDFHelper.PDFConverter;
+using AltaLia.Prro.Documents.Internal.Models.XmlForms.Body;
+using AltaLia.Prro.Documents.Models.XmlForms;
 using AltaLia.Prro.Documents.Enums;
 using AltaLia.Prro.Documents.Models.Receipt;
 using AltaLia.Prro.Documents.Models.ZReport;
@@ -40,6 +44,55 @@ namespace AltaLia.EReceipt.Tests.Core
 
             Assert.DoesNotMatch(@"\{[A-Za-z]+\}", html);
             Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF }, image.Take(3));
+        }
+
+        [Fact]
+        public void Refund_IsMarkedAsARefundOnItsImage()
+        {
+            var refund = new ReceiptBase
+            {
+                Head = new ReceiptHead { DocumentType = DocumentType.SaleGoods, DocumentSubType = CheckDocumentSubType.ReturnGoods, RefundNumber = "1001" },
+                Body = Sale.Body
+            };
+
+            var html = new ReceiptJpgBuilder().BuildReceipt(new ReceiptExtended { Receipt = refund }, Settings, PaperWidth.Width80, "ЄДРПОУ");
+
+            Assert.Contains("ПОВЕРНЕННЯ ЗА ЧЕКОМ № 1001", html);
+        }
+
+        /// <summary>Keeps the HTML that would be converted.</summary>
+        private sealed class FormHtml : IPdfConverter
+        {
+            public string Html = string.Empty;
+
+            public PdfFileInfo Convert(string fileName, string template)
+            {
+                Html = template;
+                return new PdfFileInfo();
+            }
+        }
+
+        [Fact]
+        public async Task RegistrationForms_ListTheCashiersAndTheRegister_AndTickTheSignersType()
+        {
+            var cashierForm = new FormHtml();
+            var prroForm = new FormHtml();
+
+            await new DocumentsGenerator(cashierForm).GetCashierForm(new RegisterCashierBody
+            {
+                SignerChoiceType = SubscriberType.Entities,
+                Cashiers = [new CashierModel { ResponsiblePersonName = "Коваль Олена", ResponsiblePersonTaxNumber = "2345678901" }, new CashierModel { ResponsiblePersonName = "Бондар <Іван>" }]
+            }, "1");
+            await new DocumentsGenerator(prroForm).GetPrroForm(new RegisterPrroBody
+            {
+                SignerChoiceType = SignerType.Individual, UnitAddress = "Київ", CheckoutName = "Каса 3", PrroLocalNumber = 3, PrroFiscalNumber = 4000000003
+            }, "1");
+
+            Assert.Contains("Коваль Олена, податковий номер: 2345678901", cashierForm.Html);
+            Assert.Contains("Бондар &lt;Іван&gt;", cashierForm.Html);
+            Assert.Contains("<input type=\"checkbox\" checked> юридична особа &nbsp; <input type=\"checkbox\" > фізична особа", cashierForm.Html);
+            Assert.Contains("ПРРО: Каса 3, локальний номер: 3, фіскальний номер: 4000000003", prroForm.Html);
+            Assert.Contains("<input type=\"checkbox\" > юридична особа &nbsp; <input type=\"checkbox\" checked> фізична особа", prroForm.Html);
         }
 
         [Fact]

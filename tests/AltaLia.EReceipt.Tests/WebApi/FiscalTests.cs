@@ -85,6 +85,21 @@ public class FiscalTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task TxtXReport_LeavesACancelledReceiptOutOfTheTaxByReceipts()
+    {
+        await OpenShiftAndSell();
+        var storno = new HttpRequestMessage(HttpMethod.Post, "api/Receipt/Storno");
+        storno.Headers.Add("fiscalNumber", await (await _client.PostAsJsonAsync("api/Receipt/Create/v2", Sale())).Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.OK, (await _client.SendAsync(storno)).StatusCode);
+
+        var txt = await (await _client.PostAsJsonAsync("api/SalesReport/GetTxtXReport", new { PaperWidth = PaperWidth.Width80 })).Content.ReadFromJsonAsync<string>();
+        string[] Sums(string line) => txt!.Split('\n').Where(l => l.StartsWith(line)).Select(l => l.Split(' ').Last()).ToArray();
+
+        Assert.Equal(["20.00", "2.40"], Sums("СУМА ПОДАТКУ ВІД ОБОР"));
+        Assert.Equal(Sums("СУМА ПОДАТКУ ВІД ОБОР"), Sums("СУМА ПОДАТКУ ПО ЧЕКАХ"));
+    }
+
+    [Fact]
     public async Task CashIn_ThenCashOut_ChangeTheTill()
     {
         await _client.GetAsync("api/Shift/Open");
