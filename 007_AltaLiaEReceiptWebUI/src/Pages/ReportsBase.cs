@@ -10,6 +10,7 @@ using AltaLia.EReceipt.WebUI.Services.Interfaces;
 using AltaLia.EReceipt.WebUI.Util;
 using AltaLia.Prro.Core.Enums;
 using AltaLia.Prro.Core.Models;
+using AltaLia.Prro.Core.Utils;
 using AltaLia.Prro.Documents.Interfaces;
 
 namespace AltaLia.EReceipt.WebUI.Pages
@@ -141,6 +142,8 @@ namespace AltaLia.EReceipt.WebUI.Pages
                 return false;
             }
 
+            // The date input gives the chosen day at 00:00; the range takes that whole day.
+            ReportFilterModel.EndDate = DateTimeUtils.EndOfDay(ReportFilterModel.EndDate);
             return true;
         }
 

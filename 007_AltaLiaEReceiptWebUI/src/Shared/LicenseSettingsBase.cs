@@ -3,6 +3,8 @@ using Microsoft.Extensions.Localization;
 using AltaLia.EReceipt.WebUI.Services;
 using AltaLia.EReceipt.WebUI.Services.Interfaces;
 using Microsoft.AspNetCore.Components.Server.ProtectedBrowserStorage;
+using AltaLia.EReceipt.SharedModels.System;
+using AltaLia.EReceipt.WebUI.Util;
 
 namespace AltaLia.EReceipt.WebUI.Shared
 {
@@ -34,6 +36,13 @@ namespace AltaLia.EReceipt.WebUI.Shared
 
         #region Properties
         protected bool IsNeedToAddLicence { get; set; }
+
+        /// <summary>
+        /// The licence request: the checkout count asked for the selected company
+        /// </summary>
+        protected LicenseForm LicenseForm { get; set; } = new LicenseForm();
+
+        protected string ErrorMessage { get; set; } = string.Empty;
 
         /// <summary>
         /// Unique hardware Id
@@ -82,6 +91,15 @@ namespace AltaLia.EReceipt.WebUI.Shared
         {
             IsNeedToAddLicence = !IsNeedToAddLicence;
             StateHasChanged();
+        }
+
+        protected async Task SendLicenseRequest()
+        {
+            LicenseForm.CompanyId = AppState.SelectedCompany.Id;
+            var result = await SystemService.UploadLicense(LicenseForm);
+            // A refusal of the licence server keeps the dialog open and shows it there.
+            ErrorMessage = result ? string.Empty : Localizer["ErrorChangeLicense"].Value;
+            LicenceImporeted(result);
         }
 
         protected void LicenceImporeted(bool result)

@@ -4,6 +4,7 @@ using AltaLia.EReceipt.SharedModels.Certificates.View;
 using AltaLia.EReceipt.SharedModels.Company;
 using AltaLia.EReceipt.SharedModels.StoreSettings;
 using AltaLia.EReceipt.WebUI.Pages;
+using AltaLia.EReceipt.WebUI.Shared;
 using AltaLia.EReceipt.WebUI.Util;
 using AltaLia.EuSignCpWrapper.Entities.Models;
 using AltaLia.Prro.Core.Models;
@@ -234,5 +235,24 @@ public class ManagingDocumentsTests
 
         page.WaitForAssertion(() => Assert.Contains("Зареєстровано", page.Find("table").TextContent));
         Assert.Equal($"/api/Documents/GetTickets/{Company.Id}/{Key.SerialNumber}", asked);
+    }
+
+    [Fact]
+    public async Task TheLicenceRequestSendsTheCheckoutCountAndShowsTheRefusal()
+    {
+        using var ctx = await Context();
+        string sent = null;
+        // the Web API's answer when the licence server stand-in refuses the request
+        const string refusal = "Licence server stand-in: every request is refused.";
+        ctx.Api.Routes["POST api/System/UploadLicense/"] = r => { sent = Body(r); return (HttpStatusCode.BadRequest, new Dictionary<string, string[]> { [refusal] = [refusal] }); };
+        var block = ctx.Render<LicenseSettings>();
+
+        block.Find("#license-request").Click();
+        block.Find("#checkout-count").Change("3");
+        block.Find(".custom-popup form").Submit();
+
+        block.WaitForAssertion(() => Assert.Equal("Помилка під час оновлення ліцензії", block.Find(".custom-popup .management-error-message").TextContent));
+        Assert.Contains("name=CheckoutCount\r\n\r\n3", sent);
+        Assert.Contains($"name=CompanyId\r\n\r\n{Company.Id}", sent);
     }
 }

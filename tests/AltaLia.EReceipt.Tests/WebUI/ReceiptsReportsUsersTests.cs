@@ -10,6 +10,7 @@ using AltaLia.EReceipt.SharedModels.StoreSettings;
 using AltaLia.EReceipt.WebUI.Pages;
 using AltaLia.EReceipt.WebUI.Shared;
 using AltaLia.EReceipt.WebUI.Util;
+using AltaLia.Prro.Core.Models;
 using AltaLia.Prro.Documents.Enums;
 using AltaLia.Prro.Documents.Interfaces;
 using AltaLia.Prro.Documents.Models.Receipt;
@@ -172,6 +173,25 @@ public class ReceiptsReportsUsersTests
     }
 
     [Fact]
+    public async Task APeriodicReportEndingTodayTakesTheWholeDay()
+    {
+        using var ctx = await Context();
+        string? sent = null;
+        ctx.Api.Routes["GET api/CheckOut/GetAll/"] = _ => (HttpStatusCode.OK, new[] { new CheckoutViewModel { FiscalNumber = Register, IsActive = true } });
+        ctx.Api.Routes["POST api/SalesReport/GetJpgPeriodicReport/"] = r => { sent = Body(r); return (HttpStatusCode.OK, "JPG"); };
+        var page = ctx.Render<Reports>(p => p.Add(x => x.Page, 1));
+
+        page.WaitForElement(".user-select-form select").Change(Manager.Id.ToString());
+        page.Find("input[name='ReportFilterModel.StartDate']").Change(DateTime.Today.ToString("yyyy-MM-dd"));
+        page.Find("input[name='ReportFilterModel.EndDate']").Change(DateTime.Today.ToString("yyyy-MM-dd"));
+        page.FindAll(".periodic-report-block select").Last().Change(Register.ToString());
+        page.Find(".zoom__button").Click();
+
+        page.WaitForAssertion(() => Assert.Contains($"\"EndDate\":\"{DateTime.Today:yyyy-MM-dd}T23:59:59.9999999\"", sent));
+        Assert.Contains($"\"StartDate\":\"{DateTime.Today:yyyy-MM-dd}T00:00:00\"", sent);
+    }
+
+    [Fact]
     public async Task TheUserListShowsTheCompanysUsers()
     {
         using var ctx = await Context();
@@ -241,5 +261,37 @@ public class ReceiptsReportsUsersTests
         page.WaitForAssertion(() => Assert.Empty(page.FindAll(".custom-popup")));
         Assert.Contains("\"Password\":\"newpass12\"", sent);
         Assert.Contains("\"UserName\":\"kasyr\"", sent);
+    }
+
+    [Fact]
+    public async Task EditingAUserKeepsItsKeyAndRegisterRefusesAnEmptyNameAndDeletingAsksFirst()
+    {
+        using var ctx = await Context();
+        string? sent = null;
+        ctx.Api.Routes["GET api/User/Get/" + Cashier.Id] = _ => (HttpStatusCode.OK, new UserViewModel
+        {
+            Id = Cashier.Id, UserName = "kasyr", FirstName = "Іван", LastName = "Петренко", RoleName = "CASHIER", IsActive = true,
+            CertificateId = "58E2D9E7", DefaultFiscalNumber = Register, TaxSymbols = [new TaxDefinition { Letter = 'А', Name = "ПДВ", Percent = 20 }],
+        });
+        ctx.Api.Routes["PATCH api/User/Update/" + Cashier.Id] = r => { sent = Body(r); return (HttpStatusCode.OK, true); };
+        ctx.Api.Routes["DELETE api/User/Delete/" + Cashier.Id] = _ => (HttpStatusCode.NoContent, "");
+        var page = ctx.Render<EditUser>(p => p.Add(x => x.UserId, Cashier.Id));
+
+        page.WaitForElement("#firstname").Change("");
+        page.Find("form").Submit();
+        Assert.Equal("Поле обов'язкове", page.Find(".validation-errors").TextContent.Trim());
+        page.Find("#firstname").Change("Петро");
+        page.Find("#isactive").Change(false);
+        page.Find("form").Submit();
+
+        page.WaitForAssertion(() => Assert.EndsWith("/usersmanagement", ctx.Services.GetRequiredService<NavigationManager>().Uri));
+        Assert.Contains("\"FirstName\":\"Петро\"", sent);
+        Assert.Contains("\"IsActive\":false", sent);
+        Assert.Contains("\"PrivateKeySerialNumber\":\"58E2D9E7\"", sent);
+        Assert.Contains("\"TaxSymbols\":[{\"Letter\":\"А\"", sent);
+        Assert.Contains($"\"DefaultFiscalNumber\":{Register}", sent);
+        page.Find(".button.danger").Click();
+        page.Find(".custom-popup .button.danger").Click();
+        page.WaitForAssertion(() => Assert.Contains("DELETE api/User/Delete/" + Cashier.Id, ctx.Api.Calls));
     }
 }
