@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using AltaLia.EReceipt.DataAccess.Repository;
 using AltaLia.EReceipt.SharedModels.StoreSettings;
+using AltaLia.EReceipt.Utils;
 using Dapper;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
@@ -123,21 +124,42 @@ CREATE TABLE Tickets (Id NVARCHAR(36) NOT NULL PRIMARY KEY, Type INT NOT NULL, R
 
         /// <summary>
         /// Copies the main database and every company's database from SQLite to SQL Server, then
-        /// renames the SQLite main database so the move is not offered again.
+        /// renames the SQLite main database so the move is not offered again. ApiState shows the move
+        /// in progress, its percent after each company and a message when it fails.
         /// </summary>
         public async Task MoveSqLiteToSqlServer()
         {
-            var mainFilePath = GetSqLiteFilePath(MainDatabaseNameTemplate);
-            await MoveDatabase(MainDatabaseNameTemplate, MainDatabaseSchema, MainTables);
+            try
+            {
+                ApiState.SetActionInProgress(true);
+                ApiState.SetPercent(0);
+                ApiState.SetMessages(null);
+                var mainFilePath = GetSqLiteFilePath(MainDatabaseNameTemplate);
+                await MoveDatabase(MainDatabaseNameTemplate, MainDatabaseSchema, MainTables);
 
-            IEnumerable<string> companies;
-            using (var sqLite = Transaction(GetSqLiteConnection(MainDatabaseNameTemplate)))
-                companies = (await sqLite.DbConnection.QueryAsync<string>("SELECT Id FROM Companies")).ToList();
+                List<string> companies;
+                using (var sqLite = Transaction(GetSqLiteConnection(MainDatabaseNameTemplate)))
+                    companies = (await sqLite.DbConnection.QueryAsync<string>("SELECT Id FROM Companies")).ToList();
 
-            foreach (var companyId in companies)
-                await MoveDatabase($"company_{companyId}_info", CompanyDatabaseSchema, CompanyTables);
+                // Company files are named with the lower-case id, as CompaniesService makes them.
+                for (var i = 0; i < companies.Count; i++)
+                {
+                    await MoveDatabase($"company_{companies[i].ToLowerInvariant()}_info", CompanyDatabaseSchema, CompanyTables);
+                    ApiState.SetPercent((i + 1) * 100 / companies.Count);
+                }
 
-            File.Move(mainFilePath, mainFilePath + ".moved");
+                File.Move(mainFilePath, mainFilePath + ".moved");
+            }
+            catch (Exception e)
+            {
+                _logger.LogError(e, e.Message);
+                ApiState.SetMessages($"Помилка перенесення даних до SQL Server: {e.Message}");
+                throw;
+            }
+            finally
+            {
+                ApiState.SetActionInProgress(false);
+            }
         }
 
         private async Task MoveDatabase(string databaseName, string schema, IEnumerable<string> tables)

@@ -262,12 +262,16 @@ namespace AltaLia.EReceipt.Services
             (await _supportStorage.GetOfflineSessions(model)).Select(id => new OfflineSession { OfflineSessionId = id }).ToList();
 
         /// <summary>
-        /// The user's manual offline flag. User ids are kept in upper case.
+        /// The user's manual offline flag, and the manual offline mode of the user's register: the live
+        /// registrar given for it switches at once, else the register takes the stored mode at its start.
+        /// User ids are kept in upper case.
         /// </summary>
-        public Task<bool> SetManualOffline(SetManualOffline model)
+        public async Task<bool> SetManualOffline(SetManualOffline model, Func<long?, IProgramRegistrar> liveRegistrar = null)
         {
             model.UserId = model.UserId?.ToUpperInvariant();
-            return _supportStorage.SetManualOffline(model);
+            var registrar = liveRegistrar?.Invoke((await _userManager.FindByIdAsync(model.UserId))?.ProgramRegistrarFiscalNumber);
+            if (registrar != null) await registrar.SetManualOfflineMode(model.IsOffline);
+            return await _supportStorage.SetManualOffline(model);
         }
 
         public async Task<List<ShiftEntity>> GetAllShifts(long fiscalNumber, string companyId) =>
@@ -280,12 +284,12 @@ namespace AltaLia.EReceipt.Services
         }
 
         /// <summary>
-        /// The register's state as the fiscal server tells it (it is also stored).
+        /// The register's state as the fiscal server tells it, asked whatever the register's mode.
         /// </summary>
         public async Task<PrroStateEntity> GetPRROStateFromTax(GetPrroState model)
         {
             using var registrar = await Registrar(model.UserId, model.FiscalNumberPrro);
-            return registrar.GetCurrentState();
+            return await registrar.GetStateFromServer();
         }
 
         #endregion

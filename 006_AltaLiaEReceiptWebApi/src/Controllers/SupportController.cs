@@ -19,8 +19,8 @@ namespace AltaLia.EReceipt.WebApi.Controllers
     {
         private readonly SupportService _supportService;
 
-        public SupportController(JwtTokenService jwtTokenService, SupportService supportService)
-            : base(jwtTokenService, null)
+        public SupportController(JwtTokenService jwtTokenService, SupportService supportService, FiscalServiceFactory fiscalServiceFactory)
+            : base(jwtTokenService, fiscalServiceFactory)
         {
             _supportService = supportService;
         }
@@ -155,7 +155,7 @@ namespace AltaLia.EReceipt.WebApi.Controllers
         [TokenAuthorizationFilter(TokenAuthorizationFilter.Action.ValidateToken)]
         public async Task<IActionResult> SetManualOffline([FromBody] SetManualOffline setManualOffline)
         {
-            var resultModel = await _supportService.SetManualOffline(setManualOffline);
+            var resultModel = await _supportService.SetManualOffline(setManualOffline, FiscalServiceFactory.Get);
 
             return Ok(resultModel);
         }

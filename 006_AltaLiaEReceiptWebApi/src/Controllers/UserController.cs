@@ -104,6 +104,7 @@ public class UserController : BaseController
                 CompanyId = user.CompanyId?.ToString(),
                 DefaultFiscalNumber = user.DefaultFiscalNumber,
                 TaxSymbols = user.TaxDefinitions,
+                IsManualOffline = user.IsManualOffline,
             };
 
             return userModel;

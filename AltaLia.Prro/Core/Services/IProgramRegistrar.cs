@@ -35,6 +35,7 @@ public interface IProgramRegistrar : IDisposable
     Task Initialize(ProgramRegistrarInitParameters parameters);
 
     PrroStateEntity GetCurrentState();
+    Task<PrroStateEntity> GetStateFromServer();
     Task<decimal> GetCashCurrentValue();
     bool SetTestingMode(bool isTestingMode);
     Task SetManualOfflineMode(bool isOffline);

@@ -435,22 +435,25 @@ public class ProgramRegistrar : IProgramRegistrar
     /// <summary>
     /// Takes the server's state of the register: shift, next local number and the offline session
     /// prepared for it. A shift the server has open and this database lacks is added (its opening
-    /// time is set when its documents are restored).
+    /// time is set when its documents are restored). Not to be stored, it is read into a copy and the
+    /// register's own state stays.
     /// </summary>
-    private async Task ReadServerState()
+    private async Task<PrroStateEntity> ReadServerState(bool store = true)
     {
         var server = await SendCommand<PrroStateResponse>(StateCommand);
-        _state.CurrentShiftState = server.ShiftState;
-        _state.NextLocalNumber = server.NextLocalNum;
-        _state.OfflineSupported = server.OfflineSupported;
-        _state.OfflineNextLocalNumber = server.OfflineNextLocalNum;
-        _state.OfflineSeed = server.OfflineSeed;
-        _state.OfflineSessionId = server.OfflineSessionId;
-        _state.OfflineSessionDuration = server.OfflineSessionDuration;
-        _state.OfflineSessionsMonthlyDuration = server.OfflineSessionsMonthlyDuration;
+        var state = store ? _state : new PrroStateEntity { Id = _state.Id, PrroFiscalNumber = _state.PrroFiscalNumber };
+        state.CurrentShiftState = server.ShiftState;
+        state.NextLocalNumber = server.NextLocalNum;
+        state.OfflineSupported = server.OfflineSupported;
+        state.OfflineNextLocalNumber = server.OfflineNextLocalNum;
+        state.OfflineSeed = server.OfflineSeed;
+        state.OfflineSessionId = server.OfflineSessionId;
+        state.OfflineSessionDuration = server.OfflineSessionDuration;
+        state.OfflineSessionsMonthlyDuration = server.OfflineSessionsMonthlyDuration;
+        if (!store) return state;
         await SaveState();
 
-        if (server.ShiftState != ShiftState.Opened || CurrentShift?.ShiftId == server.ShiftId) return;
+        if (server.ShiftState != ShiftState.Opened || CurrentShift?.ShiftId == server.ShiftId) return state;
         CurrentShift = new ShiftEntity
         {
             Id = Guid.NewGuid(),
@@ -461,7 +464,14 @@ public class ProgramRegistrar : IProgramRegistrar
             IsTestingMode = IsTestingMode
         };
         await SaveShift(CurrentShift);
+        return state;
     }
+
+    /// <summary>
+    /// The register's state as the fiscal server tells it, whatever the work mode: nothing is sent
+    /// (no offline package) nor stored.
+    /// </summary>
+    public Task<PrroStateEntity> GetStateFromServer() => ReadServerState(false);
 
     private object StateCommand => new { Command = "TransactionsRegistrarState", NumFiscal = CurrentRegistrarInfo.FiscalNumber };
 

@@ -4,10 +4,11 @@ namespace AltaLia.Prro.Dto.Receipt;
 
 /// <summary>
 /// A stored fiscal document: its XML, the signed bytes sent to the server and its fiscal number.
+/// A document made without an Id gets its own, so saving it adds it beside the others.
 /// </summary>
 public class ReceiptEntity
 {
-    public Guid Id { get; set; }
+    public Guid Id { get; set; } = Guid.NewGuid();
     public Guid ShiftId { get; set; }
     public XmlEntityType Type { get; set; }
     public string FiscalNumber { get; set; }

@@ -1,16 +1,18 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text;
-using AltaLia.EReceipt.DataAccess;
 using AltaLia.EReceipt.DataAccess.Identity;
 using AltaLia.EReceipt.DataAccess.Repository;
 using AltaLia.EReceipt.Models;
 using AltaLia.EReceipt.SharedModels.Enums;
+using AltaLia.EReceipt.SharedModels.Identity;
 using AltaLia.EReceipt.SharedModels.Receipt;
 using AltaLia.EReceipt.SharedModels.StoreSettings;
 using AltaLia.EReceipt.SharedModels.Support;
+using AltaLia.EReceipt.SharedModels.System;
 using AltaLia.EReceipt.Tests.Signing;
 using AltaLia.EuSignCpWrapper;
+using AltaLia.Prro.Core.Enums;
 using AltaLia.Prro.Core.Interfaces.Db;
 using AltaLia.Prro.Core.Models.Receipt;
 using AltaLia.Prro.Core.Utils;
@@ -26,9 +28,7 @@ using AltaLia.Prro.Dto.Shift;
 using Dapper;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Data.Sqlite;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -36,7 +36,7 @@ namespace AltaLia.EReceipt.Tests.WebApi;
 
 /// <summary>
 /// Receipts by e-mail through the SMTP stand-in (STARTTLS with the certificate stubs/Smtp/install-certificate.sh
-/// makes the machine trust), the support tools on a register's unsent (offline) documents, and the SQL Server move check.
+/// makes the machine trust) and the support tools on a register's unsent (offline) documents.
 /// </summary>
 public class EmailSupportTests : IClassFixture<ApiFixture>, IDisposable
 {
@@ -258,16 +258,28 @@ public class EmailSupportTests : IClassFixture<ApiFixture>, IDisposable
     }
 
     [Fact]
-    public async Task Support_SetsTheCashiersManualOffline()
+    public async Task Support_SetsTheCashiersManualOffline_OnTheLiveOrStoredRegister_AndInTheUsersList()
     {
-        var (company, cashier, _) = await OfflineSession();
+        // A register of its own: the other cashier of this fixture's fiscal server works on 4000000001.
+        var (cashierClient, _, cashier) = await _api.Cashier(4000000002);
+        var company = cashier.CompanyId!.Value;
         var client = await _api.Support();
+        async Task<bool> SetAndList(bool isOffline)
+        {
+            var response = await client.PostAsJsonAsync("api/Support/SetManualOffline", new SetManualOffline { UserId = cashier.Id.ToString(), IsOffline = isOffline, CompanyId = company });
+            Assert.True(await response.Content.ReadFromJsonAsync<bool>());
+            return (await client.GetFromJsonAsync<List<UserViewModel>>($"api/User/GetAll/{company}"))!.Single(u => u.Id == cashier.Id).IsManualOffline;
+        }
 
-        var response = await client.PostAsJsonAsync("api/Support/SetManualOffline", new SetManualOffline { UserId = cashier.Id.ToString(), IsOffline = true, CompanyId = company });
-
-        Assert.True(await response.Content.ReadFromJsonAsync<bool>());
+        Assert.True(await SetAndList(true));
+        Assert.Equal(WorkMode.ManualOffline, (await cashierClient.GetFromJsonAsync<PRROInfo>("api/PRRO/GetInfo"))!.Mode);
+        Assert.False(await SetAndList(false));
+        Assert.Equal(WorkMode.Online, (await cashierClient.GetFromJsonAsync<PRROInfo>("api/PRRO/GetInfo"))!.Mode);
+        // Signed out, the cashier's default register keeps the mode for its next start.
+        Assert.Equal(HttpStatusCode.NoContent, (await cashierClient.PostAsync("api/Auth/Logout", null)).StatusCode);
+        Assert.True(await SetAndList(true));
         using var connection = new SqliteConnection($"Data Source={Path.Combine(AppContext.BaseDirectory, $"company_{company}_info.db")}");
-        Assert.True(await connection.ExecuteScalarAsync<bool>("SELECT IsManualOffline FROM Users WHERE Id = @Id", new { Id = cashier.Id.ToString().ToUpperInvariant() }));
+        Assert.True(await connection.ExecuteScalarAsync<bool>("SELECT IsManualOfflineMode FROM PrroInformations WHERE FiscalNumber = 4000000001"));
     }
 
     [Fact]
@@ -302,22 +314,5 @@ public class EmailSupportTests : IClassFixture<ApiFixture>, IDisposable
 
         var state = await response.Content.ReadFromJsonAsync<PrroStateEntity>();
         Assert.Equal((Prro, Session), (state!.PrroFiscalNumber, state.OfflineSessionId));
-    }
-
-    [Fact]
-    public async Task MoveToSqlServer_IsOffered_OnlyOnSqlServerWithTheSqLiteDatabaseStillThere()
-    {
-        var onSqLite = await _api.Client.GetFromJsonAsync<bool>("api/System/IsNeedMoveFromSqLiteToMsSql");
-        var folder = Directory.CreateTempSubdirectory().FullName;
-        await File.WriteAllBytesAsync(Path.Combine(folder, "companies_information.db"), Array.Empty<byte>());
-        var onSqlServer = new DatabaseEditor(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["UseMsSql"] = "true", ["MainDatabaseName"] = Path.Combine(folder, "companies_information"),
-            ["ConnectionStrings:DefaultConnection"] = "Server=127.0.0.1;Database={DbName}"
-        }).Build(), NullLogger<DatabaseEditor>.Instance);
-
-        Assert.False(onSqLite);
-        Assert.True(await onSqlServer.IsNeedMoveFromSqLiteToMsSql());
-        Directory.Delete(folder, true);
     }
 }

@@ -6,11 +6,14 @@ using AltaLia.EReceipt.Models.BackwardCompatibility;
 using AltaLia.EReceipt.SharedModels.Enums;
 using AltaLia.EReceipt.SharedModels.System;
 using AltaLia.EReceipt.SharedModels.Receipt.Filters;
+using AltaLia.EReceipt.SharedModels.Support;
 using AltaLia.Prro.Core.Enums;
 using AltaLia.Prro.Core.Models;
 using AltaLia.Prro.Core.Models.Receipt;
 using AltaLia.Prro.Documents.Enums;
 using AltaLia.Prro.Documents.Models.Receipt;
+using AltaLia.Prro.Dto.Enums;
+using AltaLia.Prro.Dto.PrroState;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -25,12 +28,13 @@ public class FiscalTests : IAsyncLifetime
     private readonly ApiFixture _api = new();
     private HttpClient _client = null!;
     private Guid _companyId;
+    private string _userId = null!;
 
     public async Task InitializeAsync()
     {
         await _api.InitializeAsync();
         (_client, _, var user) = await _api.Cashier();
-        _companyId = user.CompanyId!.Value;
+        (_companyId, _userId) = (user.CompanyId!.Value, user.Id.ToString());
     }
 
     public Task DisposeAsync() => _api.DisposeAsync();
@@ -153,15 +157,23 @@ public class FiscalTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task OfflineMode_IsSwitchedOn_AndBack()
+    public async Task OfflineMode_IsSwitchedOn_SupportAsksTheServersState_AndBack()
     {
         var offline = await _client.PostAsync("api/PRRO/Offline", null);
         var offlineInfo = await _client.GetFromJsonAsync<PRROInfo>("api/PRRO/GetInfo");
+        // A shift opened offline is open here, and on the server only once the offline package is sent.
+        await _client.GetAsync("api/Shift/Open");
+        var support = await _api.Support();
+        var query = new GetPrroState { UserId = _userId, FiscalNumberPrro = 4000000001 };
+        var fromTax = await (await support.PostAsJsonAsync("api/Support/GetPRROStateFromTax", query)).Content.ReadFromJsonAsync<PrroStateEntity>();
+        var stored = await (await support.PostAsJsonAsync("api/Support/GetPRROStateFromStorage", query)).Content.ReadFromJsonAsync<PrroStateEntity>();
         var online = await _client.PostAsync("api/PRRO/Online", null);
         var onlineInfo = await _client.GetFromJsonAsync<PRROInfo>("api/PRRO/GetInfo");
 
         Assert.Equal(HttpStatusCode.NoContent, offline.StatusCode);
         Assert.Equal(WorkMode.ManualOffline, offlineInfo!.Mode);
+        Assert.Equal((ShiftState.Closed, ShiftState.Opened), (fromTax!.CurrentShiftState, stored!.CurrentShiftState));
+        Assert.True(fromTax.NextLocalNumber < stored.NextLocalNumber);
         Assert.Equal(HttpStatusCode.NoContent, online.StatusCode);
         Assert.Equal(WorkMode.Online, onlineInfo!.Mode);
     }

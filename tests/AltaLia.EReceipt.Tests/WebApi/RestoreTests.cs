@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
+using AltaLia.EReceipt.DataAccess;
 using AltaLia.EReceipt.DataAccess.Identity;
 using AltaLia.EReceipt.Exceptions;
 using AltaLia.EReceipt.Services;
@@ -7,25 +8,28 @@ using AltaLia.EReceipt.SharedModels;
 using AltaLia.EReceipt.Tests.Signing;
 using AltaLia.EReceipt.Utils;
 using AltaLia.Prro.Core.Interfaces.Db;
+using AltaLia.Prro.Core.Models.Receipt;
 using AltaLia.Prro.Documents.Enums;
 using AltaLia.Prro.Documents.Models.Receipt;
 using AltaLia.Prro.Documents.Utils;
 using Dapper;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace AltaLia.EReceipt.Tests.WebApi;
 
-// The backup databases lie beside the binaries, where any API would find them, and the restore's progress is
-// process-wide: these tests run alone.
+// The backup databases lie beside the binaries, where any API would find them, and the restore's progress (the
+// move to SQL Server's too) is process-wide: these tests run alone.
 [CollectionDefinition(nameof(RestoreTests), DisableParallelization = true)]
 public class RestoreCollection;
 
 /// <summary>
 /// Restore from the two older products' backup databases, made here in the layouts their storages read, into an
-/// API with an empty main database, the fiscal server and licence server stand-ins.
+/// API with an empty main database, the fiscal server and licence server stand-ins; and the move to SQL Server.
 /// </summary>
 [Collection(nameof(RestoreTests))]
 public class RestoreTests : IAsyncLifetime
@@ -79,6 +83,9 @@ CREATE TABLE Companies (Id INTEGER, Name TEXT, Edrpou TEXT, CompanyLicensePath T
 CREATE TABLE Users (Id INTEGER, Role INTEGER, CompanyId INTEGER, UserName TEXT, PasswordHash TEXT, PrivateKeyEntityId INTEGER, IsActive INTEGER, FirstName TEXT, LastName TEXT);
 INSERT INTO Companies VALUES (7001, 'ТОВ ""ТЕСТОВА ТОРГІВЛЯ""', '34554363', NULL);
 INSERT INTO Users VALUES (1, 0, 7001, 'admin-old', 'h', 0, 1, 'А', 'А'), (2, 2, 7001, 'manager-old', 'h', 0, 1, 'М', 'М'), (3, 4, 7001, 'kasyr-old', 'h', 0, 1, 'К', 'К');");
+        // Two documents of the shift: each keeps its own row.
+        var xml = XmlConvertor.Serialize(sale);
+        (sale.Head.FiscalNumber, sale.Head.OrderNumber) = ("3002", 3);
         Database("company_7001_info.db", @"
 CREATE TABLE PrivateKeys (Id INTEGER, CertificateAuthorityId INTEGER, Path TEXT, Password TEXT, FullName TEXT, ValidFrom INTEGER, ValidTo INTEGER, CreatedAt INTEGER);
 CREATE TABLE Users (Id INTEGER, CompanyId INTEGER, CompanyUserId INTEGER, TinName TEXT, ProgramRegistrarFiscalNumber INTEGER, PrivateKeyEntityId INTEGER, TaxDefinitions TEXT);
@@ -93,10 +100,10 @@ INSERT INTO Users VALUES (1, 7001, 3, 'Іваненко Іван', @Prro, 11, '[
 INSERT INTO Checkouts VALUES (1, 'Каса 1', @Prro, 1, 0);
 INSERT INTO PrroStates VALUES (1, @Prro, '{""ShiftState"":0,""NextLocalNum"":4}', 0);
 INSERT INTO Shifts VALUES (21, 1, 0, 30, @Opened, @Closed, @Prro, 0);
-INSERT INTO XmlEntities VALUES (31, '3001', 1, 0, @Xml, x'00', 'hash', NULL, @Opened);
-INSERT INTO Receipts VALUES (41, 31, 21, @SubjectKeyId, 'Іваненко Іван', 30, 0, @Prro);
+INSERT INTO XmlEntities VALUES (31, '3001', 1, 0, @Xml, x'00', 'hash', NULL, @Opened), (32, '3002', 1, 0, @Xml2, x'00', 'hash', NULL, @Opened);
+INSERT INTO Receipts VALUES (41, 31, 21, @SubjectKeyId, 'Іваненко Іван', 30, 0, @Prro), (42, 32, 21, @SubjectKeyId, 'Іваненко Іван', 30, 0, @Prro);
 INSERT INTO StoreSettings VALUES ('Магазин з архіву', 'Вітаємо', 'Дякуємо', 1, 1, NULL, NULL, NULL, NULL, '[]');",
-            new { Key = _keyPath, Password = KeyPassword, Prro, Opened = Ms(DateTime.Today.AddHours(8)), Closed = Ms(DateTime.Today.AddHours(20)), Xml = XmlConvertor.Serialize(sale), SubjectKeyId = subjectKeyId });
+            new { Key = _keyPath, Password = KeyPassword, Prro, Opened = Ms(DateTime.Today.AddHours(8)), Closed = Ms(DateTime.Today.AddHours(20)), Xml = xml, Xml2 = XmlConvertor.Serialize(sale), SubjectKeyId = subjectKeyId });
 
         var started = await _api.Client.PostAsJsonAsync("api/User/CreateClient", new { Email = "owner@example.com", Password = "Passw0rd!", ConfirmPassword = "Passw0rd!", FirstName = "Власник", LastName = "Власник", Version = "1" });
         ApiStateModel? state;
@@ -118,6 +125,7 @@ INSERT INTO StoreSettings VALUES ('Магазин з архіву', 'Вітає�
         storage.SetCompanyId(company.Id.ToString());
         var receipt = await storage.GetReceiptByFiscalNumber(Prro, "3001");
         Assert.Equal((2L, cashier.PrivateKeySerialNumber), (receipt.OrderNumber, receipt.PrivateKeySerialNumber));
+        Assert.Equal(new[] { "3001", "3002" }, (await storage.GetReceiptsByFilter(new FilterReceiptsModel { Take = 10 })).Select(r => r.FiscalNumber).Order());
         Assert.Equal(4, (await storage.GetPrroStateByFiscalNumber(Prro)).NextLocalNumber);
     }
 
@@ -149,5 +157,29 @@ INSERT INTO Users VALUES (1, 1, 1, 'admin3', 'h', 0, 1, 'А', 'А', '[]', 0), (2
         storage.SetCompanyId(company.Id.ToString());
         var registrars = (await storage.GetBusinessUnitByPrivateKeySerialNumber(key.SerialNumber)).SelectMany(b => b.PrroInfos);
         Assert.Equal(new[] { (Prro, true), (4000000002L, false) }, registrars.Select(p => (p.FiscalNumber, p.IsActive)).OrderBy(p => p.FiscalNumber));
+    }
+
+    [Fact]
+    public async Task MoveToSqlServer_IsOffered_OnlyOnSqlServerWithTheSqLiteDatabaseStillThere_AndShowsItsFailure()
+    {
+        var onSqLite = await _api.Client.GetFromJsonAsync<bool>("api/System/IsNeedMoveFromSqLiteToMsSql");
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        await File.WriteAllBytesAsync(Path.Combine(folder, "companies_information.db"), Array.Empty<byte>());
+        var onSqlServer = new DatabaseEditor(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["UseMsSql"] = "true", ["MainDatabaseName"] = Path.Combine(folder, "companies_information"),
+            ["ConnectionStrings:DefaultConnection"] = "Server=127.0.0.1;Database={DbName};Connect Timeout=1"
+        }).Build(), NullLogger<DatabaseEditor>.Instance);
+        var offered = await onSqlServer.IsNeedMoveFromSqLiteToMsSql();
+
+        // No SQL Server here: the move stops at the main database, and the state the UI polls tells so.
+        await Assert.ThrowsAnyAsync<Exception>(onSqlServer.MoveSqLiteToSqlServer);
+        var state = await _api.Client.GetFromJsonAsync<ApiStateModel>("api/Auth/GetApiState");
+
+        Assert.False(onSqLite);
+        Assert.True(offered);
+        Assert.False(state!.InProgress);
+        Assert.StartsWith("Помилка перенесення даних до SQL Server", state.Message);
+        Directory.Delete(folder, true);
     }
 }

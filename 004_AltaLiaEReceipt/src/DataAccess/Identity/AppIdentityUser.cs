@@ -38,9 +38,11 @@ namespace AltaLia.EReceipt.DataAccess.Identity
 
         public long? DefaultFiscalNumber { get; set; }
 
+        public bool IsManualOffline { get; set; }
+
         /// <summary>
-        /// Merges data from another user record: TinName and IsShiftOpen are always taken from the
-        /// argument, while the other fields fill in only where this instance has null.
+        /// Merges data from another user record: TinName, IsShiftOpen and IsManualOffline are always
+        /// taken from the argument, while the other fields fill in only where this instance has null.
         /// </summary>
         public void WithExtendedUserInfo(AppIdentityUser user)
         {
@@ -48,6 +50,7 @@ namespace AltaLia.EReceipt.DataAccess.Identity
             // "ЄДРПОУ" default.
             this.TinName = user?.TinName;
             this.IsShiftOpen = user?.IsShiftOpen ?? false;
+            this.IsManualOffline = user?.IsManualOffline ?? false;
             this.ProgramRegistrarFiscalNumber = this.ProgramRegistrarFiscalNumber ?? user?.ProgramRegistrarFiscalNumber;
             this.PrivateKeySerialNumber = this.PrivateKeySerialNumber ?? user?.PrivateKeySerialNumber;
             this.TaxDefinitions = this.TaxDefinitions ?? user?.TaxDefinitions;

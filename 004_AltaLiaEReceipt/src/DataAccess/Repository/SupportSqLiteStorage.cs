@@ -219,6 +219,8 @@ namespace AltaLia.EReceipt.DataAccess.Repository
         {
             using var connection = Transaction(setManualOffline.CompanyId.ToString());
             var sql = $"UPDATE Users SET IsManualOffline = @IsOffline WHERE Id = @UserId";
+            await ExecuteNonQueryAsync("UPDATE PrroInformations SET IsManualOfflineMode = @IsOffline WHERE FiscalNumber = " +
+                "(SELECT COALESCE(ProgramRegistrarFiscalNumber, DefaultFiscalNumber) FROM Users WHERE Id = @UserId)", connection, setManualOffline);
             return await ExecuteNonQueryAsync(sql, connection, setManualOffline) == 1;
         }
 
