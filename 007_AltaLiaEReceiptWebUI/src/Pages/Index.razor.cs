@@ -201,7 +201,7 @@ namespace AltaLia.EReceipt.WebUI.Pages
 					break;
 				}
 
-				if (status.Percent != ApiStateModel.Percent || !status.Message.Equals(ApiStateModel.Message))
+				if (status.Percent != ApiStateModel.Percent || status.Message != ApiStateModel.Message)
 				{
 					ApiStateModel = status;
 					StateHasChanged();
