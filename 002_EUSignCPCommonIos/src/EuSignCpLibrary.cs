@@ -328,21 +328,27 @@ namespace EUSignCP.Common.Ios
 			IEUSignCP.EU_SENDER_INFO senderInfo;
 			TransportContainer result = new TransportContainer { ReceiptNumber = 0, SenderInfo = new List<SignInfo>(), SignInfo = new List<SignInfo>() };
 
+			bool previousMode;
+			RaiseErrorIfNeeded(IEUSignCP.GetModeSettings(out previousMode));
 			SetOffline(false);
 
 			try
 			{
-				RaiseErrorIfNeeded(IEUSignCP.ParseTransportHeader(receivedByteData, out emTsHeader));
-
-				// A transport header with no crypto payload yields null rather than an empty
-				// container.
-				if (emTsHeader.cryptoData == null)
+				int headerError = IEUSignCP.ParseTransportHeader(receivedByteData, out emTsHeader);
+				if (headerError != 33)
 				{
-					return null;
-				}
+					RaiseErrorIfNeeded(headerError);
 
-				result.ReceiptNumber = emTsHeader.receiptNumber;
-				receivedByteData = emTsHeader.cryptoData;
+					// A transport header with no crypto payload yields null rather than an empty
+					// container.
+					if (emTsHeader.cryptoData == null)
+					{
+						return null;
+					}
+
+					result.ReceiptNumber = emTsHeader.receiptNumber;
+					receivedByteData = emTsHeader.cryptoData;
+				}
 			}
 			catch (IEUSignCP.EUSignCPException ex)
 			{
@@ -363,7 +369,12 @@ namespace EUSignCP.Common.Ios
 				result.Data = receivedByteData;
 				try
 				{
-					IEUSignCP.ParseCryptoHeader(receivedByteData, out emBlockHeader);
+					int blockError = IEUSignCP.ParseCryptoHeader(receivedByteData, out emBlockHeader);
+					if (blockError == 2)
+					{
+						break;
+					}
+					RaiseErrorIfNeeded(blockError);
 				}
 				catch (IEUSignCP.EUSignCPException ex)
 				{
@@ -408,9 +419,9 @@ namespace EUSignCP.Common.Ios
 				receivedByteData = pNextBlock;
 			}
 
-			// Offline mode is restored only on this path. The early returns and any thrown
+			// The previous mode is restored only on this path. The early returns and any thrown
 			// exception leave the library in online mode.
-			SetOffline(true);
+			SetOffline(previousMode);
 
 			return result;
 		}
@@ -853,11 +864,16 @@ namespace EUSignCP.Common.Ios
 		}
 
 		/// <summary>
-		/// Fails with an exception if the native time is all zeros, because a month or day of 0 is
+		/// An all-zero native time maps to DateTime.MinValue, because a month or day of 0 is
 		/// out of range for DateTime.
 		/// </summary>
 		private static DateTime ToDateTime(IEUSignCP.SYSTEMTIME time)
 		{
+			if (time.wYear == 0 && time.wMonth == 0 && time.wDay == 0)
+			{
+				return DateTime.MinValue;
+			}
+
 			return new DateTime(time.wYear, time.wMonth, time.wDay, time.wHour, time.wMinute, time.wSecond, time.wMilliseconds);
 		}
 
