@@ -129,9 +129,9 @@ namespace Renrevel.ServiceUpdater.DataAccess.DataControllers.Tasks
                 // order the table yields.
                 var query = @"SELECT * FROM Task WHERE JobId = @JobId ORDER BY Id ASC";
 
-                var tasks = db.QueryAsync<TaskModel>(query, parameters);
+                var tasks = db.Query<TaskModel>(query, parameters);
 
-                return tasks;
+                return Task.FromResult(tasks);
             }
             catch (Exception e)
             {
