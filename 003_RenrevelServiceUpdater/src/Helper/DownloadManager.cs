@@ -70,6 +70,7 @@ namespace Renrevel.ServiceUpdater.Helper
                 {
                     using var headResponse = await _httpClient.GetAsync(_downloadUrl,
                         HttpCompletionOption.ResponseHeadersRead);
+                    headResponse.EnsureSuccessStatusCode();
                     // Total length is null when the server omits Content-Length; progress then has
                     // no percentage.
                     _totalFileSize = headResponse.Content.Headers.ContentLength;
@@ -97,8 +98,8 @@ namespace Renrevel.ServiceUpdater.Helper
             _fileSize = GetFileSize();
 
             var request = new HttpRequestMessage { RequestUri = _downloadUrl };
-            // Requests bytes from the resume offset to the end; the write offset in
-            // ProcessContentStream assumes the server honours this range.
+            // Requests bytes from the resume offset to the end; a reply that is not partial
+            // content resets the write offset in ProcessContentStream to 0.
             request.Headers.Range = new RangeHeaderValue(_fileSize, null);
             using var response = await _httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
             return await DownloadFileFromHttpResponseMessage(response);
@@ -112,6 +113,10 @@ namespace Renrevel.ServiceUpdater.Helper
                 // A failed ranged request counts as success only when the local size already
                 // equals the reported length, e.g. a finished file asked for past its end.
                 return _fileSize == _totalFileSize;
+            }
+            if (response.StatusCode != System.Net.HttpStatusCode.PartialContent)
+            {
+                _fileSize = 0;
             }
             await using var contentStream = await response.Content.ReadAsStreamAsync();
             return await ProcessContentStream(_totalFileSize, contentStream);
