@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using Dapper;
 
 namespace IxdaFen.ServiceUpdater.DataAccess.Handlers
@@ -14,11 +15,11 @@ namespace IxdaFen.ServiceUpdater.DataAccess.Handlers
         }
 
         /// <summary>
-        /// Reads the stored value back by parsing its text form, not by converting seconds.
+        /// Reads the stored value back by converting seconds since 1970-01-01, matching SetValue.
         /// </summary>
         public override DateTime Parse(object value)
         {
-            var parse = DateTime.Parse(value.ToString());
+            var parse = new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(Convert.ToDouble(value, CultureInfo.InvariantCulture));
             return parse;
         }
     }
