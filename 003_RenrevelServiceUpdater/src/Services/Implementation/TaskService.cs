@@ -456,13 +456,22 @@ namespace Renrevel.ServiceUpdater.Services.Implementation
                 foreach (var element in _appConfig.ProcessesNames)
                 {
                     Log.Warning(element);
-                    // There is no attempt limit here. A process that keeps running, or restarts,
-                    // keeps this step looping for as long as it runs. Task.Delay waits without
-                    // blocking the thread.
-                    while (CommandHelper.ProcessesRunning(element))
+                    // Attempts are capped as in DisableAllServices. A process that keeps running,
+                    // or restarts, fails the step once the attempts run out. Task.Delay waits
+                    // without blocking the thread.
+                    var attempts = 0;
+                    while (CommandHelper.ProcessesRunning(element) && (attempts = attempts + 1) != 10)
                     {
                         CommandHelper.StopProcesses(element);
                         await Task.Delay(5000);
+                    }
+
+                    if (CommandHelper.ProcessesRunning(element))
+                    {
+                        await UpdateTask(TaskStatus.Fail, TaskName.StopProcesses, model.Id,
+                            "Cant stop process " + element);
+                        Log.Information($"Process " + element + " cant be stopped");
+                        return false;
                     }
                 }
 
