@@ -40,14 +40,14 @@ namespace AltaLia.EReceipt.DataAccess.Repository
             // even if this one fails.
             _isCompleted = true;
             // Does nothing when BeginTransaction was never called.
-            return new ValueTask(_transaction?.RollbackAsync());
+            return new ValueTask(_transaction?.RollbackAsync() ?? Task.CompletedTask);
         }
 
         public  ValueTask CommitTransaction()
         {
             _isCompleted = true;
             
-            return new ValueTask(_transaction?.CommitAsync());
+            return new ValueTask(_transaction?.CommitAsync() ?? Task.CompletedTask);
         }
 
         public void Dispose()
