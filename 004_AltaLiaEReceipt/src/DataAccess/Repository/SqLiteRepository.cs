@@ -127,8 +127,11 @@ namespace AltaLia.EReceipt.DataAccess.Repository
             {
                 if (!UseMsSql)
                     _readerWriterLock.EnterReadLock();
-                var row = await transaction.DbConnection.QueryFirstOrDefaultAsync<TModel>(
-                    query, parameters, transaction.DbTransaction);
+                var row = UseMsSql
+                    ? await transaction.DbConnection.QueryFirstOrDefaultAsync<TModel>(
+                        query, parameters, transaction.DbTransaction)
+                    : transaction.DbConnection.QueryFirstOrDefault<TModel>(
+                        query, parameters, transaction.DbTransaction);
                 return row;
             }
             finally
@@ -145,8 +148,11 @@ namespace AltaLia.EReceipt.DataAccess.Repository
             {
                 if (!UseMsSql)
                     _readerWriterLock.EnterReadLock();
-                var rows = await transaction.DbConnection.QueryAsync<TModel>(query, parameters,
-                    transaction.DbTransaction);
+                var rows = UseMsSql
+                    ? await transaction.DbConnection.QueryAsync<TModel>(query, parameters,
+                        transaction.DbTransaction)
+                    : transaction.DbConnection.Query<TModel>(query, parameters,
+                        transaction.DbTransaction);
                 return rows;
             }
             finally
@@ -157,7 +163,7 @@ namespace AltaLia.EReceipt.DataAccess.Repository
         }
 
         /// <summary>
-        /// Writes take the exclusive lock in SQLite mode. The lock is held across the await.
+        /// Writes take the exclusive lock in SQLite mode. The lock is held while the command runs on the calling thread.
         /// </summary>
         public async Task<int> ExecuteNonQueryAsync(string query, CustomTransaction transaction,
             object parameters = null)
@@ -166,7 +172,9 @@ namespace AltaLia.EReceipt.DataAccess.Repository
             {
                 if (!UseMsSql)
                     _readerWriterLock.EnterWriteLock();
-                var row = await transaction.DbConnection.ExecuteAsync(query, parameters, transaction.DbTransaction);
+                var row = UseMsSql
+                    ? await transaction.DbConnection.ExecuteAsync(query, parameters, transaction.DbTransaction)
+                    : transaction.DbConnection.Execute(query, parameters, transaction.DbTransaction);
                 return row;
             }
             finally
@@ -186,8 +194,11 @@ namespace AltaLia.EReceipt.DataAccess.Repository
             {
                 if (!UseMsSql)
                     _readerWriterLock.EnterWriteLock();
-                var row = await transaction.DbConnection.ExecuteScalarAsync<T>(query, parameters,
-                    transaction.DbTransaction);
+                var row = UseMsSql
+                    ? await transaction.DbConnection.ExecuteScalarAsync<T>(query, parameters,
+                        transaction.DbTransaction)
+                    : transaction.DbConnection.ExecuteScalar<T>(query, parameters,
+                        transaction.DbTransaction);
                 return row;
             }
             finally
