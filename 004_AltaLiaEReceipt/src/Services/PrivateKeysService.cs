@@ -182,7 +182,9 @@ namespace AltaLia.EReceipt.Services
             {
                 CmpIndex = privateKeyEntity.CertificateAuthorityId,
                 Password = privateKeyEntity.PasswordHash,
-                PrivatePart = File.ReadAllBytes(privateKeyEntity.Path),
+                PrivatePart = IsFileKeyType(privateKeyEntity.KeyType)
+                    ? File.ReadAllBytes(privateKeyEntity.Path)
+                    : Array.Empty<byte>(),
                 DeviceName = privateKeyEntity.DeviceName,
                 KeyType = privateKeyEntity.KeyType,
                 ProviderName = privateKeyEntity.ProviderName
@@ -206,8 +208,11 @@ namespace AltaLia.EReceipt.Services
 
         private async Task UpdatePrivateKeyInformation(PrivateKeyEntity privateKeyEntity, string companyId)
         {
-            var info = PrivateKeyUtils.GetPrivateKeyInfo(privateKeyEntity.Path, privateKeyEntity.PasswordHash,
-                privateKeyEntity.CertificateAuthorityId);
+            var info = IsFileKeyType(privateKeyEntity.KeyType)
+                ? PrivateKeyUtils.GetPrivateKeyInfo(privateKeyEntity.Path, privateKeyEntity.PasswordHash,
+                    privateKeyEntity.CertificateAuthorityId)
+                : PrivateKeyUtils.GetPrivateKeyInfo(privateKeyEntity.ProviderName, privateKeyEntity.DeviceName,
+                    privateKeyEntity.PasswordHash, privateKeyEntity.CertificateAuthorityId);
 
             var certificate = GetCertificateByPrivateKey(info);
 
