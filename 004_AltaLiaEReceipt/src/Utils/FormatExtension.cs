@@ -46,6 +46,6 @@ internal static class FormatExtension
     {
         var baseFormatter = (CultureInfo)CultureInfo.InvariantCulture.Clone();
         baseFormatter.NumberFormat.NumberGroupSeparator = "";
-        return baseFormatter.NumberFormat;
+        return baseFormatter;
     }
 }
