@@ -369,7 +369,7 @@ public class ReportService
 		res.AppendLine(string.Concat(Enumerable.Repeat("- ", width / 2)).AlignCenter(width));
 		// Footer lines are wrapped and aligned the same way as the header lines, using
 		// FooterAlign.
-		string[] array = storeSettings.FooterLines.Split('\n');
+		string[] array = storeSettings.FooterLines?.Split('\n') ?? Array.Empty<string>();
 		for (int i = 0; i < array.Length; i++)
 		{
 			foreach (string item in array[i].SplitByLines(width))

@@ -306,8 +306,8 @@ namespace AltaLia.EReceipt.Utils
 
         protected string GetStoreFooter(StoreSettingsModel storeSettings)
         {
-            // Unlike the header, a null FooterLines throws here.
-            var stringBuilder = TemplateBuilder.Generate("<p>{0}</p>\n", storeSettings.FooterLines.Split('\n'));
+            // Like the header, a null FooterLines gives no lines.
+            var stringBuilder = TemplateBuilder.Generate("<p>{0}</p>\n", storeSettings.FooterLines?.Split('\n') ?? Array.Empty<string>());
             return stringBuilder.ToString();
         }
 

@@ -6,6 +6,7 @@ using AltaLia.EReceipt.Models.BackwardCompatibility;
 using AltaLia.EReceipt.SharedModels.Enums;
 using AltaLia.EReceipt.SharedModels.System;
 using AltaLia.EReceipt.SharedModels.Receipt.Filters;
+using AltaLia.EReceipt.SharedModels.StoreSettings;
 using AltaLia.EReceipt.SharedModels.Support;
 using AltaLia.Prro.Core.Enums;
 using AltaLia.Prro.Core.Models;
@@ -101,6 +102,20 @@ public class FiscalTests : IAsyncLifetime
 
         Assert.Equal(["20.00", "2.40"], Sums("СУМА ПОДАТКУ ВІД ОБОР"));
         Assert.Equal(Sums("СУМА ПОДАТКУ ВІД ОБОР"), Sums("СУМА ПОДАТКУ ПО ЧЕКАХ"));
+    }
+
+    [Fact]
+    public async Task XReport_IsBuilt_ForAStoreWithNoFooterLines()
+    {
+        await OpenShiftAndSell();
+        var settings = (await _client.GetFromJsonAsync<StoreSettingsModel>($"api/StoreSettings/Get/{_companyId}"))!;
+        (settings.CompanyId, settings.FooterLines) = (_companyId, null);
+        Assert.Equal(HttpStatusCode.OK, (await _client.PostAsJsonAsync("api/StoreSettings/CreateOrUpdate", settings)).StatusCode);
+
+        var txt = await _client.PostAsJsonAsync("api/SalesReport/GetTxtXReport", new { PaperWidth = PaperWidth.Width80 });
+        var jpg = await _client.PostAsJsonAsync("api/SalesReport/GetJpgXReport", new { PaperWidth = PaperWidth.Width80 });
+
+        Assert.Equal((HttpStatusCode.OK, HttpStatusCode.OK), (txt.StatusCode, jpg.StatusCode));
     }
 
     [Fact]
