@@ -6,7 +6,7 @@ using AltaLia.EReceipt.SharedModels.Identity;
 namespace AltaLia.EReceipt.WebApi.Classes
 {
   /// <summary>
-  /// A plain list with no locking; tokens live only in this process and vanish on restart.
+  /// A plain list guarded by a lock on itself; tokens live only in this process and vanish on restart.
   /// </summary>
   public class InMemoryTokenStorage
   {
@@ -34,10 +34,12 @@ namespace AltaLia.EReceipt.WebApi.Classes
       var handler = new JwtSecurityTokenHandler();
       var jwtSecurityToken = handler.ReadJwtToken(token);
 
-      // Looks for a claim named FiscalNumber; tokens from JwtTokenService carry no such claim, so
-      // for them this yields 0.
+      // Looks for a claim named FiscalNumber, falling back to the name claim that tokens from
+      // JwtTokenService carry.
       var fiscalNumber = jwtSecurityToken.Claims
-                           .FirstOrDefault(w => w.Type == "FiscalNumber")?.Value;
+                           .FirstOrDefault(w => w.Type == "FiscalNumber")?.Value
+                         ?? jwtSecurityToken.Claims
+                           .FirstOrDefault(w => w.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name")?.Value;
       
       ulong.TryParse(fiscalNumber, out var id);
       return id;
@@ -45,49 +47,67 @@ namespace AltaLia.EReceipt.WebApi.Classes
 
     public bool CheckIfCheckoutInUse(ulong fiscalNumber)
     {
-      foreach (var activeToken in _activeTokens)
+      lock (_activeTokens)
       {
-        if (GetFiscalNumber(activeToken.AccessToken) == fiscalNumber)
+        foreach (var activeToken in _activeTokens)
         {
-          return true;
+          if (GetFiscalNumber(activeToken.AccessToken) == fiscalNumber)
+          {
+            return true;
+          }
         }
+        return false;
       }
-      return false;
     }
 
     public void Add(TokenModel token)
     {
       // Expired tokens are pruned on every add, so the list does not grow with stale entries.
-      _activeTokens.RemoveAll(r => r.Expires <= System.DateTime.UtcNow);
-      _activeTokens.Add(token);
+      lock (_activeTokens)
+      {
+        _activeTokens.RemoveAll(r => r.Expires <= System.DateTime.UtcNow);
+        _activeTokens.Add(token);
+      }
     }
 
     public void Remove(TokenModel token)
     {
-      _activeTokens.RemoveAll(r => r.AccessToken.Equals(token.AccessToken));
+      lock (_activeTokens)
+      {
+        _activeTokens.RemoveAll(r => r.AccessToken.Equals(token.AccessToken));
+      }
     }
 
     public void RemoveByFiscalNumber(long fiscalNumber)
     {
-      _activeTokens.RemoveAll(r => GetFiscalNumber(r.AccessToken) == (ulong)fiscalNumber);
+      lock (_activeTokens)
+      {
+        _activeTokens.RemoveAll(r => GetFiscalNumber(r.AccessToken) == (ulong)fiscalNumber);
+      }
     }
 
     public bool Check(TokenModel token)
     {
       // Pruning before the lookup makes an expired token count as inactive even if it was never
       // removed.
-      _activeTokens.RemoveAll(r => r.Expires <= System.DateTime.UtcNow);
+      lock (_activeTokens)
+      {
+        _activeTokens.RemoveAll(r => r.Expires <= System.DateTime.UtcNow);
 
-      return _activeTokens.Any(t => t.AccessToken.Equals(token.AccessToken));
+        return _activeTokens.Any(t => t.AccessToken.Equals(token.AccessToken));
+      }
     }
 
     public void Update(TokenModel oldToken, TokenModel newToken)
     {
-      if (oldToken != null)
+      lock (_activeTokens)
       {
-        Remove(oldToken);
+        if (oldToken != null)
+        {
+          Remove(oldToken);
+        }
+        Add(newToken);
       }
-      Add(newToken);
     }
 
     public void AddOrUpdate(TokenModel token)
@@ -95,13 +115,19 @@ namespace AltaLia.EReceipt.WebApi.Classes
       var instanceId = GetInstanceId(token.AccessToken);
       // Per user name, a token without a register replaces other register-less tokens, and a token
       // with a register replaces every token that has one.
-      _activeTokens.RemoveAll(r => r.UserName.Equals(token.UserName) && ((GetInstanceId(r.AccessToken) == instanceId && instanceId == null) || (instanceId != null && GetInstanceId(r.AccessToken) != null)));
-      Add(token);
+      lock (_activeTokens)
+      {
+        _activeTokens.RemoveAll(r => r.UserName.Equals(token.UserName) && ((GetInstanceId(r.AccessToken) == instanceId && instanceId == null) || (instanceId != null && GetInstanceId(r.AccessToken) != null)));
+        Add(token);
+      }
     }
 
     public void RemoveAllWithRole(string role)
     {
-      _activeTokens.RemoveAll(r => r.Role.Equals(role));
+      lock (_activeTokens)
+      {
+        _activeTokens.RemoveAll(r => r.Role.Equals(role));
+      }
     }
   }
 }
