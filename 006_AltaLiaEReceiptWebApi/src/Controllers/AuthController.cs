@@ -163,8 +163,9 @@ namespace AltaLia.EReceipt.WebApi.Controllers
 
                         // A chief cashier takes the terminal over: the current registrar is logged
                         // out and removed, then rebuilt for this user. If no private key is found
-                        // this returns null, and the next line then throws on CurrentBusinessUnit.
+                        // this returns null, and the login is rejected with the error already set.
                         activeRegistrar = await CreateFiscalServerService(user, currentPrroFiscalNumber.Value, activeRegistrar);
+                        if (activeRegistrar is null) return BadRequest(ModelState);
 
                         isCheckoutInUse = false;
                     }
@@ -510,9 +511,8 @@ namespace AltaLia.EReceipt.WebApi.Controllers
                 return null;
             }
 
-            // This reloads by the login name, which can differ from client.Email and then yield
-            // null.
-            return await _userManager.FindByNameAsync(loginModel.UserName);
+            // This reloads by the name just saved, which is client.Email.
+            return await _userManager.FindByNameAsync(client.Email);
         }
 
         private async Task<bool> IsChiefCashier(AppIdentityUser user, long fiscalNumber)
