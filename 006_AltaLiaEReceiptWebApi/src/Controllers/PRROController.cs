@@ -76,6 +76,12 @@ namespace AltaLia.EReceipt.WebApi.Controllers
             }
             _restoreReceiptStatus = null;
             var user   = await _userManager.FindByIdAsync(restoreReceiptsModel.UserId?.ToString() ?? GetUserId(Request));
+            var caller = await _userManager.FindByIdAsync(GetUserId(Request));
+            // Staff of a company restore only its own cashiers; the admin and support belong to none.
+            if(caller.CompanyId != null && user.CompanyId != caller.CompanyId)
+            {
+                return Forbid();
+            }
 			
             if(!user.IsCashierUser() || user.PrivateKeySerialNumber == null)
             {
