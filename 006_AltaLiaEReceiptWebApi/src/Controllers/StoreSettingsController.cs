@@ -30,6 +30,8 @@ namespace AltaLia.EReceipt.WebApi.Controllers
         }
         
         [HttpGet("Get/{companyId}")]
+        [Authorize(AuthenticationSchemes = "Bearer")]
+        [TokenAuthorizationFilter(TokenAuthorizationFilter.Action.ValidateToken)]
         public async Task<IActionResult> Get(string? companyId = null)
         {
             if (companyId == null) {

@@ -123,7 +123,7 @@ public class KeysDocumentsTests : IClassFixture<ApiFixture>
     public async Task StoreSettings_AreUpdated_AndRead()
     {
         var (companyId, client) = await Manager();
-        var settings = (await _api.Client.GetFromJsonAsync<StoreSettingsModel>($"api/StoreSettings/Get/{companyId}"))!;
+        var settings = (await client.GetFromJsonAsync<StoreSettingsModel>($"api/StoreSettings/Get/{companyId}"))!;
         settings.CompanyId = companyId;
         settings.HeaderLines = "Магазин \"Тестовий\"\nм. Київ";
         settings.FooterLines = "Дякуємо за покупку";
@@ -133,7 +133,7 @@ public class KeysDocumentsTests : IClassFixture<ApiFixture>
         settings.IsAutoCashOutEnabled = true;
 
         var update = await client.PostAsJsonAsync("api/StoreSettings/CreateOrUpdate", settings);
-        var read = await _api.Client.GetFromJsonAsync<StoreSettingsModel>($"api/StoreSettings/Get/{companyId}");
+        var read = await client.GetFromJsonAsync<StoreSettingsModel>($"api/StoreSettings/Get/{companyId}");
 
         Assert.Equal(HttpStatusCode.OK, update.StatusCode);
         Assert.Equal(settings.HeaderLines, read!.HeaderLines);
