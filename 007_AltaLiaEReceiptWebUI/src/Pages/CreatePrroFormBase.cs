@@ -95,12 +95,20 @@ namespace AltaLia.EReceipt.WebUI.Pages
 
         /// <summary>
         /// Each territory level either loads the next level's children or, for a leaf, stores its
-        /// code as the form's KATOTTG. Only the list one level down is replaced, so deeper lists
-        /// and selections from an earlier pick stay as they were.
+        /// code as the form's KATOTTG. Only the list one level down is replaced, except that a new
+        /// region clears every deeper list, selection and the form's KATOTTG.
         /// </summary>
         protected async Task OnSelectedKATOTTGRegionChange(ChangeEventArgs e)
         {
             SelectedKATOTTGRegion = e.Value.ToString();
+            KatottgDistrict = null;
+            KATOTTGGromada = null;
+            KATOTTGCites = null;
+            KATOTTGCityRegion = null;
+            SelectedKATOTTGDistrict = null;
+            SelectedKATOTTGGromada = null;
+            SelectedKATOTTGCity = null;
+            CreatePrroForm.KATOTTG = null;
 
             var item = KATOTTGRegion.FirstOrDefault(x => x.Code == SelectedKATOTTGRegion);
 
