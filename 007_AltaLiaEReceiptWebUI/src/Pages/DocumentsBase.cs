@@ -79,13 +79,13 @@ namespace AltaLia.EReceipt.WebUI.Pages
         }
 
         /// <summary>
-        /// Runs on every render while a message is set. Thread.Sleep blocks the calling thread for
-        /// five seconds before the message is cleared.
+        /// Runs on every render while a message is set. Waits five seconds without blocking the
+        /// calling thread before the message is cleared.
         /// </summary>
         protected async void ErrorMessageTimeout()
         {
             if (string.IsNullOrEmpty(ErrorMessage)) return;
-            Thread.Sleep(5000);
+            await Task.Delay(5000);
             ErrorMessage = string.Empty;
             await InvokeAsync(StateHasChanged);
         }
