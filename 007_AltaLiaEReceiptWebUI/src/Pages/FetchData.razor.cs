@@ -183,12 +183,12 @@ public class FetchData : FetchDataBase
                 __builder2.CloseElement();
                 __builder2.CloseElement();
                 __builder2.AddMarkupContent(76, "\r\n                    ");
-                // This button has no explicit type inside the EditForm, so browsers treat it as a
-                // submit button; its click also submits the form unless the browser default is
-                // prevented elsewhere.
+                // This button is inside the EditForm and has type "button", so its click does not
+                // submit the form.
                 __builder2.OpenElement(77, "button");
                 __builder2.AddAttribute(78, "class", "download__button");
                 __builder2.AddAttribute(79, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, DownloadReceipt));
+                __builder2.AddAttribute(218, "type", "button");
                 __builder2.AddMarkupContent(80, "<i class=\"icons-arrow_down\"></i>");
                 __builder2.CloseElement();
             }));
