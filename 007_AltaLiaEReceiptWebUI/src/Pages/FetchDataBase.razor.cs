@@ -241,7 +241,9 @@ namespace AltaLia.EReceipt.WebUI.Pages
             this.SelectedFiscalNumberPrro = receiptFilterFiscalNumbers;
 
             SelectedTypes = receiptFilter.DocumentTypes;
-            Page = receiptFilter.Skip + 1;
+            Page = receiptFilter.Skip / ReceiptsCount + 1;
+            From = receiptFilter.From ?? From;
+            To = receiptFilter.To ?? To;
 
             ReceiptFilterModel = new FilterReceiptsModel
             {
@@ -260,7 +262,7 @@ namespace AltaLia.EReceipt.WebUI.Pages
             if (string.IsNullOrEmpty(ErrorMessage))
                 return;
 
-            Thread.Sleep(5000);
+            await Task.Delay(5000);
 
             ErrorMessage = string.Empty;
 
@@ -351,7 +353,9 @@ namespace AltaLia.EReceipt.WebUI.Pages
             {
                 ErrorMessage = Localizer["error_load_jpg_receipts"].Value;
 
+                ClosePopup();
                 StateHasChanged();
+                return;
             }
             else
             {

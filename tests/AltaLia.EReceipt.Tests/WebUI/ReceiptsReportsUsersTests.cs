@@ -11,6 +11,7 @@ using AltaLia.EReceipt.WebUI.Pages;
 using AltaLia.EReceipt.WebUI.Shared;
 using AltaLia.EReceipt.WebUI.Util;
 using AltaLia.Prro.Core.Models;
+using AltaLia.Prro.Core.Models.Receipt;
 using AltaLia.Prro.Documents.Enums;
 using AltaLia.Prro.Documents.Interfaces;
 using AltaLia.Prro.Documents.Models.Receipt;
@@ -107,6 +108,31 @@ public class ReceiptsReportsUsersTests
         page.WaitForAssertion(() => Assert.Equal(["0002"], page.FindAll("tbody tr td:first-child").Select(td => td.TextContent)));
         Assert.Contains("Чек повернення", page.Find("tbody tr").TextContent);
         Assert.Contains($"\"RegistrarFiscalNumbers\":[{Register}]", filters.Last());
+    }
+
+    [Fact]
+    public async Task AStoredFilterComesBackOnItsPageAndDates()
+    {
+        using var ctx = await Context();
+        var from = DateTime.Today.AddDays(-3);
+        await ctx.Storage.SetAsync("FilterReceiptsModel", new FilterReceiptsModel
+        {
+            Skip = 10, Take = 10, From = from, To = DateTime.Today, CompanyId = AppState.SelectedCompany.Id.ToString(), RegistrarFiscalNumbers = [Register], DocumentTypes = [XmlEntityType.Receipt],
+        });
+        var filters = new List<string>();
+        ctx.Api.Routes["GET api/CheckOut/GetAll/"] = _ => (HttpStatusCode.OK, new[] { new CheckoutViewModel { FiscalNumber = Register, IsActive = true } });
+        ctx.Api.Routes["POST api/Receipt/GetByFilter/v2/"] = r =>
+        {
+            filters.Add(Body(r));
+            return (HttpStatusCode.OK, Json(new InternalFilterReceiptsResultModel { Receipts = [], TotalCount = 30 }));
+        };
+        var page = ctx.Render<FetchData>();
+
+        page.WaitForAssertion(() => Assert.Equal("2", page.Find(".pagination .primary").TextContent));
+        page.FindAll(".pagination button").Last().Click();
+
+        page.WaitForAssertion(() => Assert.Contains("\"Skip\":20", filters.Last()));
+        Assert.Contains($"\"From\":\"{from:yyyy-MM-dd}T00:00:00", filters.Last());
     }
 
     [Fact]
