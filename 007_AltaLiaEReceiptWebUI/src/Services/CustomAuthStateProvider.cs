@@ -161,9 +161,10 @@ namespace AltaLia.EReceipt.WebUI.Services
                 if (tokenData.Expires <= DateTime.UtcNow)
                 {
                     tokenData = await RefreshToken(tokenData);
-                    // After the refresh, the user is made anonymous whether or not it succeeded,
-                    // and the stored token is deleted.
-                    MakeUserAnonymous();
+                    // If the refresh fails, the user is made anonymous and the stored token is
+                    // deleted.
+                    if (tokenData == null)
+                        MakeUserAnonymous();
                 }
                     
                 // A null refresh result throws here, and the catch returns null.
