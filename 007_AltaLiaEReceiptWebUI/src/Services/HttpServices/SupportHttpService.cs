@@ -218,7 +218,7 @@ namespace AltaLia.EReceipt.WebUI.Services.HttpServices
             var content = JsonConvert.SerializeObject(changeReceiptDate);
             var httpContent = new StringContent(content, Encoding.UTF8, "application/json");
             HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-            var response = await HttpClient.PostAsync($"api/{Controller}/Delete/",
+            var response = await HttpClient.PostAsync($"api/{Controller}/ChangeDocumentsTimestamp/",
                 httpContent);
             return response.IsSuccessStatusCode;
 
@@ -258,8 +258,8 @@ namespace AltaLia.EReceipt.WebUI.Services.HttpServices
         }
 
         /// <summary>
-        /// The body is read whatever the status code is, so the result depends on what the server
-        /// sends back for a failed request.
+        /// Returns null when the server rejects the request, after its error text has been passed
+        /// to the shared error handler.
         /// </summary>
         public async Task<List<ShiftEntity>> GetAllShifts(string accessToken, GetShiftsModel getShiftsModel)
         {
@@ -269,7 +269,11 @@ namespace AltaLia.EReceipt.WebUI.Services.HttpServices
             var response = await HttpClient.PostAsync($"api/{Controller}/GetAllShifts/",
                 httpContent);
 
-            return await response.Content.ReadAsAsync<List<ShiftEntity>>();
+            if (response.IsSuccessStatusCode)
+                return await response.Content.ReadAsAsync<List<ShiftEntity>>();
+            string message = await response.Content.ReadAsStringAsync();
+            HandleErrorMessages(message);
+            return null;
         }
 
         /// <summary>
