@@ -24,6 +24,19 @@ namespace AltaLia.EReceipt.WebUI.Services.HttpServices
         {
         }
 
+        private static async Task<Dictionary<string, List<string>>> ReadErrorMessages(HttpResponseMessage response)
+        {
+            try
+            {
+                return await response.Content.ReadAsAsync<Dictionary<string, List<string>>>()
+                       ?? new Dictionary<string, List<string>>();
+            }
+            catch (Exception ex) when (ex is UnsupportedMediaTypeException || ex is JsonException)
+            {
+                return new Dictionary<string, List<string>>();
+            }
+        }
+
         public async Task<bool> Create(CashierCreateModel userCreateModel, TokenModel token)
         {
             var content = JsonConvert.SerializeObject(userCreateModel);
@@ -36,8 +49,8 @@ namespace AltaLia.EReceipt.WebUI.Services.HttpServices
             var response = await HttpClient.PostAsync($"api/{Controller}/Create/", httpContent);
             if (response.IsSuccessStatusCode) return response.IsSuccessStatusCode;
             // Failed responses are read as a map of error key to messages; a body that is not such
-            // a map makes this read throw instead of returning false.
-            var messages = await response.Content.ReadAsAsync<Dictionary<string, List<string>>>();
+            // a map is read as an empty map.
+            var messages = await ReadErrorMessages(response);
             // A missing certificate gets its own message; every other failure falls back to the
             // generic creation error, and the raw server messages are passed on after that.
             HandleErrorMessages(messages.ContainsKey("CertificateNotExist")
@@ -87,7 +100,7 @@ namespace AltaLia.EReceipt.WebUI.Services.HttpServices
             var httpContent = new StringContent(content, Encoding.UTF8, "application/json");
             var response = await HttpClient.PostAsync($"api/{Controller}/CreateClient/", httpContent);
             if (response.IsSuccessStatusCode) return response.IsSuccessStatusCode;
-            var messages = await response.Content.ReadAsAsync<Dictionary<string, List<string>>>();
+            var messages = await ReadErrorMessages(response);
             HandleErrorMessages(messages);
             // A "RestoreData" key counts as success even though the status code failed, so the
             // caller goes on as if the client was created.
@@ -141,7 +154,7 @@ namespace AltaLia.EReceipt.WebUI.Services.HttpServices
             var httpContent = new StringContent(content, Encoding.UTF8, "application/json");
             var response = await HttpClient.PatchAsync($"api/{Controller}/Update/{userId}", httpContent);
             if (response.IsSuccessStatusCode) return response.IsSuccessStatusCode;
-            var messages = await response.Content.ReadAsAsync<Dictionary<string, List<string>>>();
+            var messages = await ReadErrorMessages(response);
             // Only the first matching key is reported, checked in this order; unknown keys fall
             // back to the generic update error.
             if (messages.ContainsKey("UserNotFound"))
@@ -162,7 +175,7 @@ namespace AltaLia.EReceipt.WebUI.Services.HttpServices
 
             var response = await HttpClient.DeleteAsync($"api/{Controller}/Delete/{userId}");
             if (response.IsSuccessStatusCode) return response.IsSuccessStatusCode;
-            var messages = await response.Content.ReadAsAsync<Dictionary<string, List<string>>>();
+            var messages = await ReadErrorMessages(response);
             // Only "UserNotFound" produces a message; any other failure returns false with nothing
             // reported.
             if (messages.ContainsKey("UserNotFound"))
