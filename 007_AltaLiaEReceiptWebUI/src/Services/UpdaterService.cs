@@ -66,15 +66,21 @@ public class UpdaterService : IUpdaterService
     public async Task StartUpdate()
     {
         // The flag stays true while the update request and version report run, so GetStatus
-        // reports an update in progress. It is not reset if either call throws.
+        // reports an update in progress. It is reset afterwards even if either call throws.
         AppState.UpdatingStatus = true;
-        // Navigates to the root unless the URI is two characters or shorter.
-        if (_navigationManager.Uri.Length > 2) _navigationManager.NavigateTo("/", false);
-        await _updaterHttpService.StartUpdating();
-        // The version is read again after StartUpdating, so the version reported is whatever the
-        // server gives at that point.
-        var version = await GetCurrentVersion();
-        await _userService.UpdateVersion(version);
-        AppState.UpdatingStatus = false;
+        try
+        {
+            // Navigates to the root unless the URI is two characters or shorter.
+            if (_navigationManager.Uri.Length > 2) _navigationManager.NavigateTo("/", false);
+            await _updaterHttpService.StartUpdating();
+            // The version is read again after StartUpdating, so the version reported is whatever the
+            // server gives at that point.
+            var version = await GetCurrentVersion();
+            await _userService.UpdateVersion(version);
+        }
+        finally
+        {
+            AppState.UpdatingStatus = false;
+        }
     }
 }
