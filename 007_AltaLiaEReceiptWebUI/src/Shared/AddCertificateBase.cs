@@ -419,6 +419,9 @@ namespace AltaLia.EReceipt.WebUI.Shared
             IsKeyFileImported = IsCertificateImported = IsCertificateCreated = IsCmpSelected = false;
             CurrentCmpInfo = new CASettings();
             CurrentCmpInfoName = null;
+            SelectedKeyProvider = null;
+            SelectedDevice = null;
+            SelectedPrivateKeyType = default;
             CreateCertificateModel = new CertificateCreateSendModel();
             StateHasChanged();
         }
