@@ -52,7 +52,7 @@ namespace AltaLia.EReceipt.WebUI.Shared
         {
             if (string.IsNullOrEmpty(ErrorMessage)) return;
 
-            System.Threading.Thread.Sleep(2000);
+            await Task.Delay(2000);
             ErrorMessage = string.Empty;
             await InvokeAsync(StateHasChanged);
         }
