@@ -74,8 +74,8 @@ namespace AltaLia.EReceipt.WebUI.Shared.Popups
         {
             if (string.IsNullOrEmpty(ErrorMessage))
                 return;
-            // Thread.Sleep blocks the calling thread for 2 seconds before the message is cleared.
-            Thread.Sleep(2000);
+            // Waits 2 seconds asynchronously before the message is cleared.
+            await Task.Delay(2000);
             ErrorMessage = string.Empty;
             await InvokeAsync(StateHasChanged);
         }
