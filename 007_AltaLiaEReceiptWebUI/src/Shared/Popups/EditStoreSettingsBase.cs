@@ -52,6 +52,7 @@ namespace AltaLia.EReceipt.WebUI.Shared.Popups
                 HeaderAlign = StoreSettings.HeaderAlign;
                 FooterAlign = StoreSettings.FooterAlign;
                 AlignValues = Enum.GetValues(typeof(Align)).OfType<Align>().ToList();
+                StateHasChanged();
             }
 
             // Any render that still has a message starts the 5-second clear.
@@ -64,8 +65,8 @@ namespace AltaLia.EReceipt.WebUI.Shared.Popups
         {
             if (string.IsNullOrEmpty(ErrorMessage)) return;
 
-            // Blocks the thread for 5 seconds, longer than the e-mail dialog's 2.
-            Thread.Sleep(5000);
+            // Waits 5 seconds, longer than the e-mail dialog's 2.
+            await Task.Delay(5000);
             ErrorMessage = string.Empty;
             await InvokeAsync(StateHasChanged);
         }
