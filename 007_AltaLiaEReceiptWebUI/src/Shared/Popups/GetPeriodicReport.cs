@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using AltaLia.EReceipt.SharedModels.Enums;
 using AltaLia.EReceipt.SharedModels.Identity;
+using AltaLia.Prro.Core.Utils;
 
 namespace AltaLia.EReceipt.WebUI.Shared.Popups
 {
@@ -76,7 +77,7 @@ namespace AltaLia.EReceipt.WebUI.Shared.Popups
                     () => GetPeriodicReportModel.StartDate);
                 RenderDateField(form, 35, "to",
                     GetPeriodicReportModel.EndDate,
-                    value => GetPeriodicReportModel.EndDate = value,
+                    value => GetPeriodicReportModel.EndDate = DateTimeUtils.EndOfDay(value),
                     () => GetPeriodicReportModel.EndDate);
             }));
             builder.CloseComponent();
@@ -317,10 +318,13 @@ namespace AltaLia.EReceipt.WebUI.Shared.Popups
             form.AddContent(sequence + 1, Localizer[labelKey].Value);
             form.AddMarkupContent(sequence + 2, ": ");
             form.OpenComponent<InputDate<DateTime>>(sequence + 3);
-            // Raw onchange runs OnDateChanged in addition to the ValueChanged binding below.
-            form.AddAttribute(sequence + 4, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnDateChanged));
             form.AddAttribute(sequence + 5, "Value", value);
-            form.AddAttribute(sequence + 6, "ValueChanged", EventCallback.Factory.Create<DateTime>(this, setValue));
+            // ValueChanged stores the new date and then runs OnDateChanged.
+            form.AddAttribute(sequence + 6, "ValueChanged", EventCallback.Factory.Create<DateTime>(this, newValue =>
+            {
+                setValue(newValue);
+                OnDateChanged();
+            }));
             // The EditForm needs ValueExpression to know which model field this input validates.
             form.AddAttribute(sequence + 7, "ValueExpression", valueExpression);
             form.CloseComponent();
