@@ -140,13 +140,12 @@ public class GetPeriodicReportBase : ComponentBase
 		if (token is null) return;
 		if (selectedFileFormat.Contains("txt", StringComparison.OrdinalIgnoreCase))
 		{
-			// The request takes its dates from the StartDate and EndDate parameters, not from
-			// GetPeriodicReportModel, which the date inputs edit.
+			// The request takes its dates from GetPeriodicReportModel, which the date inputs edit.
 			var getPeriodicReportModel = new GetFormattedPeriodicReportModel()
 			{
 				PaperWidth = PaperWidth,
-				StartDate = StartDate,
-				EndDate = EndDate,
+				StartDate = GetPeriodicReportModel.StartDate,
+				EndDate = GetPeriodicReportModel.EndDate,
 				UserId = GetPeriodicReportModel.UserId
 			};
 			string? report = await ReportService.GetTxtPeriodicReport(getPeriodicReportModel, token);
@@ -168,8 +167,8 @@ public class GetPeriodicReportBase : ComponentBase
 			var getPeriodicReportModel = new GetFormattedPeriodicReportModel()
 			{
 				PaperWidth = PaperWidth,
-				StartDate = StartDate,
-				EndDate = EndDate,
+				StartDate = GetPeriodicReportModel.StartDate,
+				EndDate = GetPeriodicReportModel.EndDate,
 				UserId = GetPeriodicReportModel.UserId
 			};
 			byte[]? file = await ReportService.GetJpgPeriodicReport(getPeriodicReportModel, token);
