@@ -120,6 +120,7 @@ public class LoadFileBase : ComponentBase
 						CompanyId=AppState.SelectedCompany.Id
 					};
 					string? zReport = await ReportService.GetTxtZReport(getTxtZReportModel, token);
+					if (zReport is null) { Close(); return; }
 					ReportFile = new FileDownloadModel()
 					{
 						FileName = $"{Report!.Head.FiscalNumber}-{Report.Head.Date.ToShortDateString()}/{Report.Head.Time.ToShortTimeString()}.txt",
@@ -137,6 +138,7 @@ public class LoadFileBase : ComponentBase
 						CompanyId=AppState.SelectedCompany.Id
 					};
 					string? xReport = await ReportService.GetTxtXReport(getTxtXReportModel, token);
+					if (xReport is null) { Close(); return; }
 					ReportFile = new FileDownloadModel()
 					{
 						FileName = $"{Report!.Head.FiscalNumber}-{Report.Head.Date.ToShortDateString()}/{Report.Head.Time.ToShortTimeString()}.txt",
