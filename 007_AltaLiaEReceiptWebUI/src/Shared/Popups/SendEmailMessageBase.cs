@@ -15,7 +15,7 @@ namespace AltaLia.EReceipt.WebUI.Shared.Popups;
 /// Popup that e-mails one receipt to the address the user enters. It closes itself only after a
 /// successful send.
 /// </summary>
-public class SendEmailMessageBase : ComponentBase
+public class SendEmailMessageBase : ComponentBase, IDisposable
 {
     [Parameter]
     public EventCallback ClosePopup { get; set; }
@@ -109,6 +109,11 @@ public class SendEmailMessageBase : ComponentBase
         ClosePopup.InvokeAsync();
     }
 
+    public void Dispose()
+    {
+        ErrorMessageHandlingService.SendError -= ErrorMessageHandling;
+    }
+
     private void ErrorMessageHandling(string? message)
     {
         if (string.IsNullOrEmpty(message))
@@ -130,7 +135,7 @@ public class SendEmailMessageBase : ComponentBase
         }
 
         // The error stays visible for 2000 ms before it is cleared and the view re-rendered.
-        Thread.Sleep(2000);
+        await Task.Delay(2000);
         ErrorMessage = string.Empty;
 
         await InvokeAsync(StateHasChanged);
