@@ -150,7 +150,7 @@ public class SupportCreateBase : ComponentBase
 
         // The document's own fiscal number is required. Uniqueness is left to the service; it is
         // not checked here.
-        if (string.IsNullOrWhiteSpace(SupportReceipt.Head.FiscalNumber))
+        if (string.IsNullOrWhiteSpace(SupportReceipt?.Head?.FiscalNumber))
         {
             ErrorMessageHandlingService.Invoke("Введіть фіскальний номер чеку \"повиннен бути унікалним\"");
             return;
@@ -158,7 +158,7 @@ public class SupportCreateBase : ComponentBase
 
         Create.RegistrarEntry = SupportReceipt;
 
-        Create.RefundNumber = ((Prro.Documents.Models.Receipt.ReceiptHead)SupportReceipt.Head).RefundNumber;
+        Create.RefundNumber = SupportReceipt.Head is Prro.Documents.Models.Receipt.ReceiptHead receiptHead ? receiptHead.RefundNumber : default;
 
         // Reset first, so a shift picked earlier is sent only when the type is ZREPORT.
         Create.ShiftId = null;
