@@ -446,11 +446,11 @@ public class TaxGroup : TaxGroupBase
         builder.AddContent(211, Localizer["select"].Value);
         builder.AddContent(212, ":");
         builder.CloseElement();
-        // TaxSymbols is read here with no null check, unlike the loops over CharCollection, so
-        // composite mode expects the list to exist. Each list leaves out the letter chosen in the
+        // A null TaxSymbols is treated as empty here, so the lists then hold only the placeholder.
+        // Each list leaves out the letter chosen in the
         // other list, so one letter can't fill both slots. For example, with excise letter E
         // chosen, E is left out even if its type were Tax.
-        IEnumerable<char> taxLetters = TaxSymbols
+        IEnumerable<char> taxLetters = (TaxSymbols ?? Enumerable.Empty<TaxDefinition>())
             .Where(m => m.Type == TaxType.Tax && m.Letter != SelectedMixedSecondChar)
             .Select(s => s.Letter);
         foreach (char taxLetter in taxLetters)
@@ -484,7 +484,7 @@ public class TaxGroup : TaxGroupBase
         builder.AddContent(232, ":");
         builder.CloseElement();
         // These are the excise candidates. The letter already chosen as the tax part is left out.
-        IEnumerable<char> exciseLetters = TaxSymbols
+        IEnumerable<char> exciseLetters = (TaxSymbols ?? Enumerable.Empty<TaxDefinition>())
             .Where(s => s.Type == TaxType.Excise && s.Letter != SelectedMixedFirstChar)
             .Select(s => s.Letter);
         foreach (char exciseLetter in exciseLetters)
