@@ -13,7 +13,7 @@ namespace AltaLia.EReceipt.Tests.Registrar;
 /// <summary>
 /// Refunds, storno, offline work, restore from the server and the periodic report.
 /// </summary>
-public class RegistrarPart3Tests : RegistrarTestBase
+public class RegistrarRefundsOfflineRestoreTests : RegistrarTestBase
 {
     private long FiscalNumber => _registrar.CurrentRegistrarInfo.FiscalNumber;
 
