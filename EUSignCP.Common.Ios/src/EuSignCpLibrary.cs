@@ -33,7 +33,7 @@ namespace EUSignCP.Common.Ios
 			}
 		}
 
-		public EuSignCpLibrary(List<CASettings> cas, byte[] pb7Certificates)
+		public EuSignCpLibrary(List<CASettings> cas, byte[] p7bCertificates)
 		{
 			_context = IntPtr.Zero;
 			_privateKeyContext = IntPtr.Zero;
@@ -42,7 +42,7 @@ namespace EUSignCP.Common.Ios
 			_cas = cas;
 
 			// Library initialization is process-wide and only happens on first use. Later
-			// instances skip it, so their cas and pb7Certificates arguments are not applied to the
+			// instances skip it, so their cas and p7bCertificates arguments are not applied to the
 			// library settings, though _cas is still stored for CMP lookups.
 			if (IEUSignCP.IsInitialized() == false)
 			{
@@ -62,7 +62,7 @@ namespace EUSignCP.Common.Ios
 						() => LoadCas(cas),
 						() => IEUSignCP.SetTSPSettings(true, "acskidd.gov.ua", "80"),
 						() => IEUSignCP.SetLDAPSettings(false, string.Empty, string.Empty, true, string.Empty, string.Empty),
-						() => IEUSignCP.SaveCertificates(pb7Certificates));
+						() => IEUSignCP.SaveCertificates(p7bCertificates));
 
 					IEUSignCP.SetUIMode(false);
 				}
@@ -713,11 +713,11 @@ namespace EUSignCP.Common.Ios
 			}
 
 			//ASICs
-			IEUSignCP.EU_ASIC_TYPE asciiType = IEUSignCP.EU_ASIC_TYPE.UNKNOWN;
+			IEUSignCP.EU_ASIC_TYPE asicType = IEUSignCP.EU_ASIC_TYPE.UNKNOWN;
 
-			if (IsContainerType(() => IEUSignCP.ASiCGetASiCType(sign, out asciiType)))
+			if (IsContainerType(() => IEUSignCP.ASiCGetASiCType(sign, out asicType)))
 			{
-				return (asciiType == IEUSignCP.EU_ASIC_TYPE.S) ? SignContainerType.ASiC_S : SignContainerType.ASiC;
+				return (asicType == IEUSignCP.EU_ASIC_TYPE.S) ? SignContainerType.ASiC_S : SignContainerType.ASiC;
 			}
 
 			// Unrecognised input of 100 bytes or more is reported as Unknown. Shorter input is

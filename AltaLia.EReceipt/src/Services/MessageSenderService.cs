@@ -83,14 +83,14 @@ namespace AltaLia.EReceipt.Services
             // last send left there.
             if (!string.IsNullOrWhiteSpace(storeSettings.SmtpLogin) && !string.IsNullOrWhiteSpace(storeSettings.SmtpPassword) && storeSettings.SmtpPort > 0)
             {
-                var smptClient = new SmtpClient(storeSettings.SmtpHost)
+                var smtpClient = new SmtpClient(storeSettings.SmtpHost)
                 {
                     Port = storeSettings.SmtpPort.Value,
                     Credentials = new NetworkCredential(storeSettings.SmtpLogin, storeSettings.SmtpPassword),
                     EnableSsl = true,
                 };
-                smptClient.SendCompleted += new SendCompletedEventHandler(SendCompletedCallback);
-                smptClient.SendAsync(mailMessage, recipient);
+                smtpClient.SendCompleted += new SendCompletedEventHandler(SendCompletedCallback);
+                smtpClient.SendAsync(mailMessage, recipient);
             }
             // SendAsync returns at once and the outcome arrives later through
             // SendCompletedCallback; this fixed five-second wait is the only thing that lets
@@ -107,17 +107,17 @@ namespace AltaLia.EReceipt.Services
         public async Task SendEmail(MailMessage mailMessage, string companyId)
         {
             StoreSettingsModel storeSettings = await _storeSettingsService.Get(companyId);
-            var smptClient = new SmtpClient(storeSettings.SmtpHost)
+            var smtpClient = new SmtpClient(storeSettings.SmtpHost)
             {
                 Port = storeSettings.SmtpPort.Value,
                 Credentials = new NetworkCredential(storeSettings.SmtpLogin, storeSettings.SmtpPassword),
                 EnableSsl = true,
             };
-            smptClient.SendCompleted += new SendCompletedEventHandler(SendCompletedCallback);
+            smtpClient.SendCompleted += new SendCompletedEventHandler(SendCompletedCallback);
 
             // The first recipient's address is the user state, so the callback can prefix its
             // failure messages with it.
-            smptClient.SendAsync(mailMessage, mailMessage.To[0].Address);
+            smtpClient.SendAsync(mailMessage, mailMessage.To[0].Address);
             await Task.Delay(5000);
         }
 
