@@ -31,7 +31,7 @@ public class CreateReceiptModelExample : IExamplesProvider<OldCreateReceiptModel
                 },
                 new()
                 {
-                    PaymentType = Сashless,
+                    PaymentType = Cashless,
                     Paid = 20,
                     BankId = "ПриватБанк",
                     TerminalId = "S12203C2",

@@ -33,7 +33,7 @@ public class CreateReceiptModelExampleV2 : IExamplesProvider<CreateReceiptExtend
                 },
                 new()
                 {
-                    Type = Сashless,
+                    Type = Cashless,
                     Paid = 20,
                     BankName = "ПриватБанк",
                     TerminalName = "S12203C2",
@@ -48,7 +48,7 @@ public class CreateReceiptModelExampleV2 : IExamplesProvider<CreateReceiptExtend
                 },
                 new()
                 {
-                    Type = Сashless,
+                    Type = Cashless,
                     Paid = 33,
                     BankName = "ПриватБанк",
                     TerminalName = "S12203C2",

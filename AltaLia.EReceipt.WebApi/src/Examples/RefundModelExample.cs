@@ -33,7 +33,7 @@ public class RefundModelExample : IExamplesProvider<OldRefundModel>
                 },
                 new()
                 {
-                    PaymentType = Сashless,
+                    PaymentType = Cashless,
                     Paid = 20,
                     BankId = "ПриватБанк",
                     TerminalId = "S12203C2",

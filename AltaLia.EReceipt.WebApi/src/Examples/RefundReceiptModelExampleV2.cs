@@ -27,7 +27,7 @@ public class RefundReceiptModelExampleV2 : IExamplesProvider<RefundReceiptExtend
                 new()
                 {
                     // Payments add up to 25 + 20 + 33 + 5 = 83 = TotalAmount. The electronic
-                    // transfer is given as a second Сashless entry.
+                    // transfer is given as a second Cashless entry.
                     Type =  Cash,
                     TransactionCode = string.Empty,
                     Name = "Готівка",
@@ -35,7 +35,7 @@ public class RefundReceiptModelExampleV2 : IExamplesProvider<RefundReceiptExtend
                 },
                 new()
                 {
-                    Type = Сashless,
+                    Type = Cashless,
                     Paid = 20,
                     BankName = "ПриватБанк",
                     TerminalName = "S12203C2",
@@ -50,7 +50,7 @@ public class RefundReceiptModelExampleV2 : IExamplesProvider<RefundReceiptExtend
                 },
                 new()
                 {
-                    Type = Сashless,
+                    Type = Cashless,
                     Paid = 33,
                     BankName = "ПриватБанк",
                     TerminalName = "S12203C2",

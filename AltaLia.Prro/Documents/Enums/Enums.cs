@@ -43,7 +43,7 @@ public enum PartPayType
 public static class PaymentType
 {
     public const int Cash = 0;
-    public const int Сashless = 1;
+    public const int Cashless = 1;
     public const int ElectronicMoneyTransfer = 2;
     public const int DirectDebit = 3;
 }

@@ -89,7 +89,7 @@ public abstract class RegistrarTestBase : IAsyncLifetime
         PaymentInfos = new List<FiscalPayment>
         {
             new() { Type = PaymentType.Cash, Name = "Готівка", Paid = 100m },
-            new() { Type = PaymentType.Сashless, Name = "Картка", Paid = 70m }
+            new() { Type = PaymentType.Cashless, Name = "Картка", Paid = 70m }
         }
     };
 }

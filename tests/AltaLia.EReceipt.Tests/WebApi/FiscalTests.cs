@@ -52,7 +52,7 @@ public class FiscalTests : IAsyncLifetime
             new() { Code = "1", Name = "Хліб", Quantity = 2, Price = 60m, TotalPrice = 120m, TaxLetters = "А" },
             new() { Code = "2", Name = "Вода", Quantity = 2, Price = 25.25m, TotalPrice = 50.5m, TaxLetters = "Б" }
         },
-        PaymentInfos = new List<FiscalPayment> { new() { Type = PaymentType.Сashless, Name = "Картка", Paid = 170.5m } }
+        PaymentInfos = new List<FiscalPayment> { new() { Type = PaymentType.Cashless, Name = "Картка", Paid = 170.5m } }
     };
 
     private async Task<string> OpenShiftAndSell()
@@ -75,7 +75,7 @@ public class FiscalTests : IAsyncLifetime
         {
             FiscalNumber = fiscalNumber, TotalAmount = 60m,
             Products = new List<FiscalProduct> { new() { Code = "1", Name = "Хліб", Quantity = 1, Price = 60m, TotalPrice = 60m, TaxLetters = "А" } },
-            PaymentInfos = new List<FiscalPayment> { new() { Type = PaymentType.Сashless, Name = "Картка", Paid = 60m } }
+            PaymentInfos = new List<FiscalPayment> { new() { Type = PaymentType.Cashless, Name = "Картка", Paid = 60m } }
         });
         var close = await _client.GetAsync("api/Shift/Close");
         var shiftId = await close.Content.ReadFromJsonAsync<long>();
