@@ -104,7 +104,7 @@ namespace EUSignCP.Common.Ios
 				// Unknown containers raise library error 2 through the usual error path.
 				case SignContainerType.Unknown:
 				default:
-					RaiseErrorIfNeeded(2);
+					RaiseErrorIfNeeded((int)ErrorCode.EU_ERROR_BAD_PARAMETER);
 					break;
 			}
 
@@ -335,7 +335,7 @@ namespace EUSignCP.Common.Ios
 			try
 			{
 				int headerError = IEUSignCP.ParseTransportHeader(receivedByteData, out emTsHeader);
-				if (headerError != 33)
+				if (headerError != (int)ErrorCode.EU_ERROR_PKI_FORMATS_FAILED)
 				{
 					RaiseErrorIfNeeded(headerError);
 
@@ -354,7 +354,7 @@ namespace EUSignCP.Common.Ios
 			{
 				// Error code 33 from the transport header parse is tolerated, and the input is
 				// then parsed as crypto blocks directly. Any other error is rethrown.
-				if (ex.errorCode != 33)
+				if (ex.errorCode != (int)ErrorCode.EU_ERROR_PKI_FORMATS_FAILED)
 				{
 					throw ex;
 				}
@@ -370,7 +370,7 @@ namespace EUSignCP.Common.Ios
 				try
 				{
 					int blockError = IEUSignCP.ParseCryptoHeader(receivedByteData, out emBlockHeader);
-					if (blockError == 2)
+					if (blockError == (int)ErrorCode.EU_ERROR_BAD_PARAMETER)
 					{
 						break;
 					}
@@ -378,7 +378,7 @@ namespace EUSignCP.Common.Ios
 				}
 				catch (IEUSignCP.EUSignCPException ex)
 				{
-					if (ex.errorCode != 2)
+					if (ex.errorCode != (int)ErrorCode.EU_ERROR_BAD_PARAMETER)
 					{
 						throw ex;
 					}
@@ -776,7 +776,7 @@ namespace EUSignCP.Common.Ios
 			{
 				case IEUSignCP.EU_ERROR_NONE:
 					return true;
-				case 33:
+				case (int)ErrorCode.EU_ERROR_PKI_FORMATS_FAILED:
 					return false;
 				default:
 					throw new SignLibraryException(result, IEUSignCP.GetErrorMessage(result));
@@ -800,7 +800,7 @@ namespace EUSignCP.Common.Ios
 			switch (error)
 			{
 				case IEUSignCP.EU_ERROR_NONE:
-				case 7:
+				case (int)ErrorCode.EU_WARNING_END_OF_ENUM:
 					return;
 			}
 

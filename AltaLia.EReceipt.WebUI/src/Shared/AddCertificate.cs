@@ -96,13 +96,12 @@ namespace AltaLia.EReceipt.WebUI.Shared
                 // automatically and needs a localization key named after it.
                 foreach (PrivateKeyType keyType in Enum.GetValues(typeof(PrivateKeyType)))
                 {
-                    var tab = keyType;
                     builder.OpenElement(27, "div");
-                    builder.AddAttribute(28, "class", "action-title " + (IsTabActive(tab) ? "active" : ""));
-                    // The lambda captures tab, the copy made for this iteration, so each tab's
-                    // handler activates its own key type.
-                    builder.AddAttribute(29, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => SetTabActive(tab))));
-                    builder.AddContent(30, Localizer[tab.ToString()].Value);
+                    builder.AddAttribute(28, "class", "action-title " + (IsTabActive(keyType) ? "active" : ""));
+                    // A foreach variable is fresh on each iteration, so each tab's handler activates
+                    // its own key type.
+                    builder.AddAttribute(29, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => SetTabActive(keyType))));
+                    builder.AddContent(30, Localizer[keyType.ToString()].Value);
                     builder.CloseElement();
                 }
                 builder.CloseElement();

@@ -49,7 +49,7 @@ public class DocumentsGenerator : IDocumentsGenerator
         var templateModel = new Cashier
         {
             CreatedAt = data.CreatedDate.ToString(),
-            TIN = (string)data.TaxNumber,
+            TIN = data.TaxNumber,
             Name = data.CompanyName,
             Number = data.DocumentNumber.ToString(),
             Cashiers = TemplateBuilder.Generate("<p>{0}</p>", data.Cashiers?.Select(c => WebUtility.HtmlEncode(
@@ -59,7 +59,7 @@ public class DocumentsGenerator : IDocumentsGenerator
             IsEntities = IsEntities(data),
             SigningDate = data.SigningDate.ToString(),
             SignerName = data.SignerName,
-            SignerTaxNumber = (string)data.TaxNumberFooter
+            SignerTaxNumber = data.TaxNumberFooter
         };
         // The template is filled in place inside stringBuilder. The converter must receive the
         // filled text, so this step comes before the conversion.
@@ -78,19 +78,19 @@ public class DocumentsGenerator : IDocumentsGenerator
         // HTML. For each enum group, at most one option is marked.
         var templateModel = new Models.DocumentsBuilder.Prro()
         {
-            TIN = (string)data.TaxNumber,
+            TIN = data.TaxNumber,
             Name = data.CompanyName,
             IsIndividual = IsIndividual(data),
             IsEntities = IsEntities(data),
             SigningDate = data.SigningDate.ToString(),
             SignerName = data.SignerName,
-            SignerTaxNumber = (string)data.TaxNumberFooter,
+            SignerTaxNumber = data.TaxNumberFooter,
             BuId = data.TaxationObjectIdentifier.ToString(),
             BuAddress = data.UnitAddress.ToString(),
-            BuName = (string)data.UnitAddress,
+            BuName = data.UnitAddress,
             IPN = data.Ipn,
             KATOTTG = data.KATOTTG,
-            PaymentSystemName = (string)data.PaymentSystemName,
+            PaymentSystemName = data.PaymentSystemName,
             PrroItems = "<p>" + WebUtility.HtmlEncode($"ПРРО: {data.CheckoutName}, локальний номер: {data.PrroLocalNumber}, " +
                 $"фіскальний номер: {data.PrroFiscalNumber}") + "</p>",
             IsCancelRegistration = data.ActionType == CreatePrroFormActionType.CancelRegistrationWork

@@ -265,36 +265,28 @@ namespace Renrevel.ServiceUpdater.Services.Implementation
                 switch (element)
                 {
                     case Enums.TaskName.DownloadingUpdates:
-                        var res = await _taskService.DownloadUpdates(model);
-                        return res;
+                        return await _taskService.DownloadUpdates(model);
                     
                     case Enums.TaskName.CreatingBackUp:
-                        var res2 = await _taskService.CreateServicesBackup(model);
-                        return res2;
+                        return await _taskService.CreateServicesBackup(model);
                     
                     case Enums.TaskName.UnzipCheckUpdate:
-                        var res3 = await _taskService.UnzipCheckUpdate(model);
-                        return res3;
+                        return await _taskService.UnzipCheckUpdate(model);
                     
                     case Enums.TaskName.DisablingServices:
-                        var res4 = await _taskService.DisableAllServices(model);
-                        return res4;
+                        return await _taskService.DisableAllServices(model);
                     
                     case Enums.TaskName.StopProcesses:
-                        var res5 = await _taskService.StopProcesses(model);
-                        return res5;
+                        return await _taskService.StopProcesses(model);
                     
                     case Enums.TaskName.CopyingFiles:
-                        var res6 = await _taskService.ReplaceFiles(model);
-                        return res6;
+                        return await _taskService.ReplaceFiles(model);
                     
                     case Enums.TaskName.EnablingServices:
-                        var res7 = await _taskService.EnableServices(model);
-                        return res7;
+                        return await _taskService.EnableServices(model);
                     
                     case Enums.TaskName.RestoreBackUp:
-                        var res8 = await _taskService.RestorePreviousServices(model);
-                        return res8;
+                        return await _taskService.RestorePreviousServices(model);
                     
                     default:
                         return false;

@@ -275,7 +275,7 @@ namespace Renrevel.ServiceUpdater.Services.Implementation
             {
                 return lastJob.UpdateVersion;
             }
-            if (string.IsNullOrEmpty(lastJob?.CurrentVersion) || lastJob.CurrentVersion == "0.0.0.0")
+            if (string.IsNullOrEmpty(lastJob?.CurrentVersion) || lastJob.CurrentVersion == HttpHelper.ZeroVersion)
             {
                 return _configuration["AppConfigs:CurrentInstallVersion"];
             }
