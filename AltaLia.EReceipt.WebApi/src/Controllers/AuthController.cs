@@ -195,10 +195,10 @@ namespace AltaLia.EReceipt.WebApi.Controllers
             _loggerService.Log("перевірка наявності відкритої зміни", LogLevel.Debug);
             // The open-shift check runs only when storage is the SQLite implementation. With any
             // other storage, a cashier may open on a second terminal.
-            if (_prroStorage is PrroSqLiteStorage IsqLiteStorage)
+            if (_prroStorage is PrroSqLiteStorage sqLiteStorage)
             {
-                IsqLiteStorage.SetCompanyId(user.CompanyId.ToString());
-                var alreadyOpenedShift = await IsqLiteStorage.GetShiftByUserId(user.Id);
+                sqLiteStorage.SetCompanyId(user.CompanyId.ToString());
+                var alreadyOpenedShift = await sqLiteStorage.GetShiftByUserId(user.Id);
                 // An open shift on the same fiscal number is allowed, so a cashier can sign back
                 // in to their own terminal.
                 if (alreadyOpenedShift is not null

@@ -117,8 +117,8 @@ public class ReportService
 		// A document the caller passes in, such as an X-report, takes priority. Otherwise the
 		// shift's stored Z-report is used. If there is neither a report nor a receipt list, the
 		// result is empty.
-		IRegistrarEntry lastShiftReceipt = document ?? shiftReceiptEntities?.FirstOrDefault((ReceiptEntity f) => f.Type == XmlEntityType.ZReport)?.ToRegistrarEntry();
-		if (lastShiftReceipt == null || shiftReceiptEntities == null)
+		IRegistrarEntry report = document ?? shiftReceiptEntities?.FirstOrDefault((ReceiptEntity f) => f.Type == XmlEntityType.ZReport)?.ToRegistrarEntry();
+		if (report == null || shiftReceiptEntities == null)
 		{
 			return Array.Empty<byte>();
 		}
@@ -127,8 +127,8 @@ public class ReportService
 		List<ReceiptBase> shiftReceipts = (from f in shiftReceiptEntities
 			where (f.Type == XmlEntityType.Receipt || f.Type == XmlEntityType.RefundReceipt) && !f.Canceled
 			select (ReceiptBase)f.ToRegistrarEntry()).ToList();
-		ReportBuilder templateBuilder = new ReportBuilder();
-		string content = templateBuilder.BuildReport(lastShiftReceipt, shift, shiftReceipts, storeSettings, paperWidth, isZReport, tinName);
+		ReportBuilder reportBuilder = new ReportBuilder();
+		string content = reportBuilder.BuildReport(report, shift, shiftReceipts, storeSettings, paperWidth, isZReport, tinName);
 		return WkhtmltoxWrapper.CreateImage(paperWidth, content, _logger);
 	}
 
@@ -139,20 +139,20 @@ public class ReportService
 		{
 			return string.Empty;
 		}
-		List<ReceiptEntity> list = (await _storage.GetReceiptsByShift(shift.Id))?.ToList();
-		IRegistrarEntry obj = document ?? list?.FirstOrDefault((ReceiptEntity f) => f.Type == XmlEntityType.ZReport)?.ToRegistrarEntry();
-		if (obj == null || list == null)
+		List<ReceiptEntity> shiftReceiptEntities = (await _storage.GetReceiptsByShift(shift.Id))?.ToList();
+		IRegistrarEntry report = document ?? shiftReceiptEntities?.FirstOrDefault((ReceiptEntity f) => f.Type == XmlEntityType.ZReport)?.ToRegistrarEntry();
+		if (report == null || shiftReceiptEntities == null)
 		{
 			return string.Empty;
 		}
-		List<ReceiptBase> shiftReceipts = (from f in list
+		List<ReceiptBase> shiftReceipts = (from f in shiftReceiptEntities
 			where (f.Type == XmlEntityType.Receipt || f.Type == XmlEntityType.RefundReceipt) && !f.Canceled
 			select (ReceiptBase)f.ToRegistrarEntry()).ToList();
 		StringBuilder res = new StringBuilder();
 		// The text layout is a fixed number of characters per line: 80 for PaperWidth.Width80 and 53
 		// for every other width. Every column offset below is derived from this value.
 		int width = ((paperWidth != PaperWidth.Width80) ? 53 : 80);
-		ZReportContent registryEntry = obj as ZReportContent;
+		ZReportContent registryEntry = report as ZReportContent;
 		// The missing Sales, Refunds and tax lists are filled in with empty ones, which changes
 		// the passed entry. This way both sections still print, with zero values, and the tax
 		// loops never iterate over null.
@@ -177,10 +177,10 @@ public class ReportService
 		}
 		// The last element of shiftReceipts, in the order storage returned them, is treated as the
 		// shift's last fiscal check. When there are none, the header prints "НЕМАЄ ІНФОРМАЦІЇ".
-		GetTxtReportHeader(obj, storeSettings, shift, shiftReceipts.LastOrDefault(), width, res, isZReport);
-		GetTxtReportSales(obj, shiftReceipts, storeSettings, width, res);
-		GetTxtReportRefund(obj, shiftReceipts, storeSettings, width, res);
-		GetTxtReportFooter(obj, shift, isZReport, storeSettings, width, res, tinName);
+		GetTxtReportHeader(report, storeSettings, shift, shiftReceipts.LastOrDefault(), width, res, isZReport);
+		GetTxtReportSales(report, shiftReceipts, storeSettings, width, res);
+		GetTxtReportRefund(report, shiftReceipts, storeSettings, width, res);
+		GetTxtReportFooter(report, shift, isZReport, storeSettings, width, res, tinName);
 		return res.ToString();
 	}
 
@@ -189,42 +189,42 @@ public class ReportService
 		// The separator repeats "- " width/2 times. For a width of 53 that is 26 pairs, or 52
 		// characters, centred in the line.
 		res.AppendLine(string.Concat(Enumerable.Repeat("- ", width / 2)).AlignCenter(width));
-		ZReportContent obj = (ZReportContent)registryEntry;
-		string zx = ((isZReport) ? "Z" : "X");
-		string offline = (obj.Head.Offline ? "ОФЛАЙН" : "ОНЛАЙН");
+		ZReportContent zReportContent = (ZReportContent)registryEntry;
+		string reportLetter = ((isZReport) ? "Z" : "X");
+		string offline = (zReportContent.Head.Offline ? "ОФЛАЙН" : "ОНЛАЙН");
 		foreach (string item in registryEntry.Head.OrganizationName.SplitByLines(width))
 		{
 			res.AppendLine(item.AlignCenter(width));
 		}
-		foreach (string item2 in registryEntry.Head.PointName.SplitByLines(width))
+		foreach (string line in registryEntry.Head.PointName.SplitByLines(width))
 		{
-			res.AppendLine(item2.AlignCenter(width));
+			res.AppendLine(line.AlignCenter(width));
 		}
-		foreach (string item3 in registryEntry.Head.PointAddress.SplitByLines(width))
+		foreach (string line in registryEntry.Head.PointAddress.SplitByLines(width))
 		{
-			res.AppendLine(item3.AlignCenter(width));
+			res.AppendLine(line.AlignCenter(width));
 		}
-		foreach (string item4 in ("Касир: " + registryEntry.Head.CashierName).SplitByLines(width))
+		foreach (string line in ("Касир: " + registryEntry.Head.CashierName).SplitByLines(width))
 		{
-			res.AppendLine(item4.AlignCenter(width));
+			res.AppendLine(line.AlignCenter(width));
 		}
 		// Each store header line, split on '\n', is wrapped to the paper width and then aligned by
 		// the store's HeaderAlign setting.
-		string[] array = storeSettings.HeaderLines.Split('\n');
-		for (int j = 0; j < array.Length; j++)
+		string[] headerLines = storeSettings.HeaderLines.Split('\n');
+		for (int j = 0; j < headerLines.Length; j++)
 		{
-			foreach (string item5 in array[j].SplitByLines(width))
+			foreach (string line in headerLines[j].SplitByLines(width))
 			{
-				res.AppendLine(item5.AlignLine(width, storeSettings.HeaderAlign));
+				res.AppendLine(line.AlignLine(width, storeSettings.HeaderAlign));
 			}
 		}
 		res.AppendLine(string.Concat(Enumerable.Repeat("- ", width / 2)).AlignCenter(width));
-		res.AppendLine((zx + "-ЗВІТ № " + obj.Head.FiscalNumber + " " + offline).AlignCenter(width));
-		res.AppendLine(string.Format("ЗА {0:dd-MM-yyyy}", obj.Head.Date).AlignCenter(width));
+		res.AppendLine((reportLetter + "-ЗВІТ № " + zReportContent.Head.FiscalNumber + " " + offline).AlignCenter(width));
+		res.AppendLine(string.Format("ЗА {0:dd-MM-yyyy}", zReportContent.Head.Date).AlignCenter(width));
 		// The field width is the line width minus the label length. The label "ЗАПИС ЗРОБЛЕНО " is
 		// 15 characters, so at a width of 53 the date is right-aligned in 38 characters and the
 		// line ends exactly at column 53.
-		res.AppendFormat(string.Format("ЗАПИС ЗРОБЛЕНО {{0, {0}}}\n", width - 15), $"{obj.Head.Date:dd-MM-yyyy} {obj.Head.Time:HH:mm:ss}");
+		res.AppendFormat(string.Format("ЗАПИС ЗРОБЛЕНО {{0, {0}}}\n", width - 15), $"{zReportContent.Head.Date:dd-MM-yyyy} {zReportContent.Head.Time:HH:mm:ss}");
 		res.AppendFormat(string.Format("ОСТАНІЙ ФІСКАЛЬН. ЧЕК {{0, {0}}}\n", width - 22), (lastShiftReceipt != null) ? $"{lastShiftReceipt.Head.Date:dd-MM-yyyy} {lastShiftReceipt.Head.Time:HH:mm:ss}" : "НЕМАЄ ІНФОРМАЦІЇ");
 		res.AppendFormat(string.Format("НОМЕР ОСТАНЬОГО ФІСКАЛЬН. ЧЕКА {{0, {0}}}\n", width - 30), (lastShiftReceipt == null) ? "НЕМАЄ ІНФОРМАЦІЇ" : (lastShiftReceipt.Head.FiscalNumber ?? ""));
 		res.AppendFormat(string.Format("ЗМІНА ВІДКРИТА {{0, {0}}}\n", width - 15), shift.OpenedAt.ToString("dd-MM-yyyy HH:mm:ss"));
@@ -326,41 +326,39 @@ public class ReportService
 	private void GetTxtReportFooter(IRegistrarEntry registryEntry, ShiftEntity shift, bool isZReport, StoreSettingsModel storeSettings, int width, StringBuilder res, string tinName)
 	{
 		ZReportContent zReportContent = (ZReportContent)registryEntry;
-		decimal num = zReportContent.Sales?.GetTotalCash() ?? decimal.Zero;
-		decimal num2 = zReportContent.Refunds?.GetTotalCash() ?? decimal.Zero;
+		decimal salesCash = zReportContent.Sales?.GetTotalCash() ?? decimal.Zero;
+		decimal refundsCash = zReportContent.Refunds?.GetTotalCash() ?? decimal.Zero;
 		decimal shiftTotalCash = shift.GetShiftTotalCash(zReportContent);
-		// list2 is the same list object as list. AddRange therefore appends the refund pay forms
-		// to the copied sales list, and Distinct with PayFormEqualityComparer keeps one row for
-		// each form found on either side. The ToList copies keep the report entity's own lists
-		// unchanged.
-		List<ZReportPayForm> list = zReportContent.Sales?.PayForms?.ToList() ?? new List<ZReportPayForm>();
-		List<ZReportPayForm> list2 = list;
-		List<ZReportPayForm> list3 = zReportContent.Refunds?.PayForms?.ToList() ?? new List<ZReportPayForm>();
-		list2.AddRange(list3);
-		list = list.Distinct(new PayFormEqualityComparer()).ToList();
+		// The refund pay forms are appended to the copied sales list, and Distinct with
+		// PayFormEqualityComparer keeps one row for each form found on either side. The ToList
+		// copies keep the report entity's own lists unchanged.
+		List<ZReportPayForm> payForms = zReportContent.Sales?.PayForms?.ToList() ?? new List<ZReportPayForm>();
+		List<ZReportPayForm> refundPayForms = zReportContent.Refunds?.PayForms?.ToList() ?? new List<ZReportPayForm>();
+		payForms.AddRange(refundPayForms);
+		payForms = payForms.Distinct(new PayFormEqualityComparer()).ToList();
 		res.AppendLine(string.Concat(Enumerable.Repeat("- ", width / 2)).AlignCenter(width));
 		res.AppendLine("ГОТІВКОВІ КОШТИ В КАСІ".AlignCenter(width));
 		// The balance block is the opening balance followed by the cash movements. The closing
 		// figure comes from GetShiftTotalCash rather than from adding up these lines here.
 		res.AppendFormat(string.Format("ПОЧАТКОВИЙ ЗАЛИШОК {{0, {0}:N2}}\n", width - 19), shift.InitialBalance);
-		res.AppendFormat(string.Format("ПРОДАЖ {{0, {0}:N2}}\n", width - 7), num);
-		res.AppendFormat(string.Format("ПОВЕРНЕННЯ {{0, {0}:N2}}\n", width - 11), num2);
+		res.AppendFormat(string.Format("ПРОДАЖ {{0, {0}:N2}}\n", width - 7), salesCash);
+		res.AppendFormat(string.Format("ПОВЕРНЕННЯ {{0, {0}:N2}}\n", width - 11), refundsCash);
 		res.AppendFormat(string.Format("СЛУЖБОВЕ ВНЕСЕННЯ {{0, {0}:N2}}\n", width - 18), zReportContent.Body?.ServiceInput ?? decimal.Zero);
 		res.AppendFormat(string.Format("СЛУЖБОВЕ ВИЛУЧЕННЯ {{0, {0}:N2}}\n", width - 19), zReportContent.Body?.ServiceOutput ?? decimal.Zero);
 		res.AppendFormat(string.Format("КІНЦЕВИЙ ЗАЛИШОК {{0, {0}:N2}}\n", width - 17), shiftTotalCash);
 		res.AppendLine("ВИРУЧКА".AlignCenter(width));
 		// Cash revenue is net of refunds. For example, 1500.00 taken in sales less 200.00 given
 		// back gives 1300.00.
-		res.AppendFormat(string.Format("ГОТІВКА {{0, {0}:N2}}\n", width - 8), num - num2);
-		foreach (ZReportPayForm pay2 in list.Where((ZReportPayForm x) => x.Code != decimal.Zero))
+		res.AppendFormat(string.Format("ГОТІВКА {{0, {0}:N2}}\n", width - 8), salesCash - refundsCash);
+		foreach (ZReportPayForm payForm in payForms.Where((ZReportPayForm x) => x.Code != decimal.Zero))
 		{
 			// The net amount for each non-cash form is the sales minus the refunds, matched on
 			// both Code and Name. For example, card sales of 800.00 with 50.00 refunded print as
 			// 750.00.
-			decimal num3 = zReportContent.Sales?.PayForms?.Where((ZReportPayForm x) => x.Code == pay2.Code && x.Name.Equals(pay2.Name)).Sum((ZReportPayForm x) => x.Sum) ?? 0m;
-			decimal num4 = zReportContent.Refunds?.PayForms?.Where((ZReportPayForm x) => x.Code == pay2.Code && x.Name.Equals(pay2.Name)).Sum((ZReportPayForm x) => x.Sum) ?? 0m;
-			string paymentName = PaymentUtils.GetPaymentName(pay2);
-			res.AppendFormat($"{{0}} {{1, {width - paymentName.Length - 1}:N2}}\n", paymentName, (num3 - num4).ToStringInvariant("N2"));
+			decimal salesSum = zReportContent.Sales?.PayForms?.Where((ZReportPayForm x) => x.Code == payForm.Code && x.Name.Equals(payForm.Name)).Sum((ZReportPayForm x) => x.Sum) ?? 0m;
+			decimal refundsSum = zReportContent.Refunds?.PayForms?.Where((ZReportPayForm x) => x.Code == payForm.Code && x.Name.Equals(payForm.Name)).Sum((ZReportPayForm x) => x.Sum) ?? 0m;
+			string paymentName = PaymentUtils.GetPaymentName(payForm);
+			res.AppendFormat($"{{0}} {{1, {width - paymentName.Length - 1}:N2}}\n", paymentName, (salesSum - refundsSum).ToStringInvariant("N2"));
 		}
 		res.AppendLine(string.Concat(Enumerable.Repeat("- ", width / 2)).AlignCenter(width));
 		res.AppendLine($" ФН ПРРО {registryEntry.Head.FiscalrroNumber}".AlignLeft(width));
@@ -369,10 +367,10 @@ public class ReportService
 		res.AppendLine(string.Concat(Enumerable.Repeat("- ", width / 2)).AlignCenter(width));
 		// Footer lines are wrapped and aligned the same way as the header lines, using
 		// FooterAlign.
-		string[] array = storeSettings.FooterLines?.Split('\n') ?? Array.Empty<string>();
-		for (int i = 0; i < array.Length; i++)
+		string[] footerLines = storeSettings.FooterLines?.Split('\n') ?? Array.Empty<string>();
+		for (int i = 0; i < footerLines.Length; i++)
 		{
-			foreach (string item in array[i].SplitByLines(width))
+			foreach (string item in footerLines[i].SplitByLines(width))
 			{
 				res.AppendLine(item.AlignLine(width, storeSettings.FooterAlign));
 			}
@@ -380,8 +378,8 @@ public class ReportService
 		res.AppendLine("HiPOS".AlignRight(width));
 		// Test mode wins over the report type. A TestMode of null counts as not test. Otherwise a
 		// Z-report is marked fiscal and an X-report non-fiscal.
-		string text = ((registryEntry.Head.TestMode == true) ? "ТЕСТОВИЙ ЧЕК" : (isZReport ? "ФІСКАЛЬНИЙ ЧЕК" : "НЕФІСКАЛЬНИЙ ЧЕК"));
-		res.AppendLine(text.AlignCenter(width));
+		string fiscalMark = ((registryEntry.Head.TestMode == true) ? "ТЕСТОВИЙ ЧЕК" : (isZReport ? "ФІСКАЛЬНИЙ ЧЕК" : "НЕФІСКАЛЬНИЙ ЧЕК"));
+		res.AppendLine(fiscalMark.AlignCenter(width));
 	}
 
 	public async Task<ReceiptEntity> GetLastReceiptByShiftId(Guid id, long prroFiscalNumber, string companyId)

@@ -29,9 +29,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using B = AltaLia.Prro.Documents.Internal.Models.Receipt;
+using InternalReceipt = AltaLia.Prro.Documents.Internal.Models.Receipt;
 using Receipt = AltaLia.EReceipt.Models.Bakup.Receipt;
-using ZReceipt = AltaLia.Prro.Documents.Internal.Models.ZReport;
+using InternalZReport = AltaLia.Prro.Documents.Internal.Models.ZReport;
 using Logging = Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using AltaLia.Prro.Documents.Interfaces;
@@ -553,9 +553,9 @@ namespace AltaLia.EReceipt.Services
 		private IRegistrarEntry DeserializeReceipt(ReceiptEntity receiptEntity)
 		{
 			if (receiptEntity.Type == XmlEntityType.ZReport)
-				return XmlConvertor.Deserialize<ZReceipt.ZReportContent>(receiptEntity.Xml).ToViewModel();
+				return XmlConvertor.Deserialize<InternalZReport.ZReportContent>(receiptEntity.Xml).ToViewModel();
 
-			return XmlConvertor.Deserialize<B.ReceiptBase>(receiptEntity.Xml).ToViewModel();
+			return XmlConvertor.Deserialize<InternalReceipt.ReceiptBase>(receiptEntity.Xml).ToViewModel();
 		}
 
 		/// <summary>

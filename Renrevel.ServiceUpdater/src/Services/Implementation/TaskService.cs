@@ -201,10 +201,10 @@ namespace Renrevel.ServiceUpdater.Services.Implementation
             // partial download is left in it; UnzipCheckUpdate reads from this folder.
             CommandHelper.RemoveFileOrFolder(downloadZipPath);
             var destinationZipFile = Path.Combine(downloadZipPath, model.UpdateVersion + ".zip");
-            var ftpFilePath = new Uri(model.Url + "/" + model.UpdateVersion + ".zip");
+            var updateZipUri = new Uri(model.Url + "/" + model.UpdateVersion + ".zip");
             CommandHelper.CreateFolderIfNotExist(downloadZipPath);
             var downloadManager = new DownloadManager(SettingsHelpers.Get<HttpConnectionModel>(_configuration, "HttpServer"));
-            var downloadSuccess = await downloadManager.StartDownload(ftpFilePath, destinationZipFile);
+            var downloadSuccess = await downloadManager.StartDownload(updateZipUri, destinationZipFile);
             if (!downloadSuccess)
             {
                 if (CommandHelper.FileOrDirectoryExists(downloadZipPath))
@@ -236,8 +236,8 @@ namespace Renrevel.ServiceUpdater.Services.Implementation
 
         private async Task<bool> ValidateHash(HttpConnectionModel model, string downloadFilePath)
         {
-            var ftpFileHashSum = await HttpHelper.GetHashSum(model);
-            Log.Information("Ftp file hash " + ftpFileHashSum);
+            var remoteHashSum = await HttpHelper.GetHashSum(model);
+            Log.Information("Ftp file hash " + remoteHashSum);
 
             using var mySHA256 = SHA256.Create();
             await using var fileStream = File.OpenRead(downloadFilePath);
@@ -250,7 +250,7 @@ namespace Renrevel.ServiceUpdater.Services.Implementation
             // Succeeds only on an exact, case-sensitive match with the remote value. The local
             // hash is uppercase hex without separators (BitConverter gives "AB-CD-..."; dashes are
             // removed), so a lowercase remote hash would never match.
-            return hashCalc.Equals(ftpFileHashSum);
+            return hashCalc.Equals(remoteHashSum);
         }
 
         public async Task<bool> CreateServicesBackup(JobModel model)
