@@ -44,19 +44,19 @@ namespace Renrevel.ServiceUpdater.Services.Implementation
         }
         public async Task ManageUpdates()
         {
+            // The check and the set of InProcess happen under one lock, so two callers
+            // arriving together cannot both pass the gate.
+            lock (_lockObject)
+            {
+                if (InProcess)
+                {
+                    return;
+                }
+
+                InProcess = true;
+            }
             try
             {
-                // The check and the set of InProcess happen under one lock, so two callers
-                // arriving together cannot both pass the gate.
-                lock (_lockObject)
-                {
-                    if (InProcess)
-                    {
-                        return;
-                    }
-
-                    InProcess = true;
-                }
                 // Resumes the last unfinished job only when CheckUnfinishedLastJob flags it with
                 // isNew; otherwise this call only logs nothing and releases the gate.
                 var check = await _jobService.CheckUnfinishedLastJob();
@@ -71,25 +71,23 @@ namespace Renrevel.ServiceUpdater.Services.Implementation
             }
             finally
             {
-                // This also runs when the gate was already taken and the method returned early, so
-                // it clears InProcess while another job may still be running.
                 InProcess = false;
             }
         }
 
         public async Task<bool> UpdateWithoutDownload(JobModel jobModel)
         {
+            lock (_lockObject)
+            {
+                if (InProcess)
+                {
+                    return false;
+                }
+
+                InProcess = true;
+            }
             try
             {
-                lock (_lockObject)
-                {
-                    if (InProcess)
-                    {
-                        return false;
-                    }
-
-                    InProcess = true;
-                }
                 // The package must already sit at DownloadFolder/zip/<UpdateVersion>.zip, for
                 // example zip/1.2.0.0.zip for version 1.2.0.0.
                 var pathZip = Path.Combine(_appConfig.DownloadFolder, "zip", jobModel.UpdateVersion + ".zip");
@@ -141,18 +139,17 @@ namespace Renrevel.ServiceUpdater.Services.Implementation
 
         public async Task<bool> Update(JobModel jobModel)
         {
-            try
+            lock (_lockObject)
             {
-                lock (_lockObject)
+                if (InProcess)
                 {
-                    if (InProcess)
-                    {
-                        return false;
-                    }
-
-                    InProcess = true;
+                    return false;
                 }
 
+                InProcess = true;
+            }
+            try
+            {
                 await SetJobModel(jobModel);
                 Log.Information("Prepared update with settings:\n" + JsonConvert.SerializeObject(jobModel, Formatting.Indented));
 
@@ -187,17 +184,17 @@ namespace Renrevel.ServiceUpdater.Services.Implementation
         }
         public async Task<bool> Restore(JobModel jobModel)
         {
+            lock (_lockObject)
+            {
+                if (InProcess)
+                {
+                    return false;
+                }
+
+                InProcess = true;
+            }
             try
             {
-                lock (_lockObject)
-                {
-                    if (InProcess)
-                    {
-                        return false;
-                    }
-
-                    InProcess = true;
-                }
                 await SetJobModel(jobModel);
 
                 var canStartRestore = await _jobService.CreateJob(jobModel, SettingsTasks.ListRestoreTasks);
