@@ -113,8 +113,8 @@ namespace Renrevel.ServiceUpdater.Helper
         }
 
         /// <summary>
-        /// On Linux the item itself is removed; on Windows only its contents are deleted and the
-        /// folder stays.
+        /// On Linux the item itself is removed; on Windows a file is deleted, and of a folder only
+        /// its contents are deleted and the folder stays.
         /// </summary>
         public static bool RemoveFileOrFolder(string pathToDeleteItem)
         {
@@ -128,7 +128,8 @@ namespace Renrevel.ServiceUpdater.Helper
                 }
                 else if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 {
-                    ClearFolder(pathToDeleteItem);
+                    if (File.Exists(pathToDeleteItem)) File.Delete(pathToDeleteItem);
+                    else ClearFolder(pathToDeleteItem);
                 }
                 return true;
             }
@@ -216,9 +217,10 @@ namespace Renrevel.ServiceUpdater.Helper
                 else if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 {
                     ServiceController sc = new ServiceController(serviceName);
-                    // Stop only sends the request; on Windows the status check that follows can
-                    // still see StopPending.
+                    // Stop only sends the request, so the service is waited for, as long as on
+                    // Linux; one still not stopped by then throws and the catch returns false.
                     sc.Stop();
+                    sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(15));
                     Log.Information("Disabling " + serviceName);
 
                 }
@@ -246,9 +248,9 @@ namespace Renrevel.ServiceUpdater.Helper
                 {
                     var checkStatusCommand = $"sudo systemctl is-active {QuoteForBash(serviceName)}";
                     var result = ShellHelper.Bash(checkStatusCommand);
-                    // Any output without "inactive", including "failed" or an empty result, counts
+                    // Any output without "inactive" or "failed", including an empty result, counts
                     // as running.
-                    bool isEnabled = !result.Contains("inactive");
+                    bool isEnabled = !result.Contains("inactive") && !result.Contains("failed");
                     if (isEnabled)
                     {
                         Log.Information(serviceName + " is enabled");
@@ -320,8 +322,19 @@ namespace Renrevel.ServiceUpdater.Helper
                     Log.Information(processName + " is Stopped");
                     return false;
                 }
-                // On Linux this throws and the catch returns false, so a Linux process is always
-                // reported as stopped.
+                if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+                {
+                    // -f matches the whole command line, as pkill in StopProcesses does; pgrep
+                    // prints the ids it finds and nothing when none runs.
+                    var isRunning = ShellHelper.Bash("pgrep -f " + QuoteForBash(processName));
+                    if (!string.IsNullOrWhiteSpace(isRunning))
+                    {
+                        Log.Information(processName + " is Running");
+                        return true;
+                    }
+                    Log.Information(processName + " is Stopped");
+                    return false;
+                }
                 throw new Exception("Cannot determine operating system!");
             }
             catch (Exception ex)
@@ -502,8 +515,9 @@ namespace Renrevel.ServiceUpdater.Helper
             catch (Exception e)
             {
 
-                // The error is swallowed, so CopyFiles still returns true after a partial copy.
+                // Rethrown, so CopyFiles returns false after a partial copy.
                 Log.Error(e, e.Message);
+                throw;
             }
         }
 

@@ -1,4 +1,5 @@
 using System.Data;
+using System.Diagnostics;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
@@ -123,12 +124,16 @@ public sealed class UpdateControllerTests : IAsyncLifetime
     public Task UpdateServices_InstallsNewVersion_StoppingAndStartingTheService() => WithService(async unit =>
     {
         PublishUpdate("1.1.0.0");
+        var processName = "sleep 299." + Environment.ProcessId;
+        using var process = Process.Start("sleep", processName[6..]);
+        _settings["AppConfigs:ProcessesNames:0"] = processName;
 
         Assert.Equal("true", await Post("UpdateServices"));
 
         Assert.Equal("1.1.0.0", Installed);
         Assert.Equal("1.1.0.0", await Get("GetCurrentVersion"));
         Assert.Equal("active", IsActive(unit));
+        Assert.True(process.HasExited);
     });
 
     [Fact]
@@ -177,6 +182,19 @@ public sealed class UpdateControllerTests : IAsyncLifetime
         Assert.Equal("false", await update);
         Assert.Equal("1.0.0.0", Installed);
         Assert.Equal("active", IsActive(unit));
+    });
+
+    [Fact]
+    public Task RestoreServices_IsRefusedWhileAnUpdateRuns_AndTheUpdaterStaysBusy() => WithService(async unit =>
+    {
+        PublishUpdate("1.1.0.0");
+        var update = Post("UpdateServices");
+        for (var i = 0; i < 600 && IsActive(unit) == "active"; i++) await Task.Delay(50);
+
+        Assert.Equal("false", await Post("RestoreServices", "{\"CurrentVersion\":\"1.0.0.0\"}"));
+        Assert.Equal("1", await Get("GetStatus"));
+        Assert.Equal("true", await update);
+        Assert.Equal("1.1.0.0", Installed);
     });
 
     [Fact]
