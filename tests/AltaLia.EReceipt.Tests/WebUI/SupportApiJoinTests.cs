@@ -78,5 +78,10 @@ public class SupportApiJoinTests : IClassFixture<ApiFixture>
         }, token));
         var created = (await storage.GetNotUploadedReceipts(Prro)).Single(r => r.FiscalNumber == "SUPPORT-1");
         Assert.Equal((XmlEntityType.ServiceDeposit, 150m, session), (created.Type, created.TotalSum, created.OfflineSessionId));
+
+        // newest first when the filter asks for Desc
+        var newestFirst = (await ui.GetAllReceiptsByFilter(token, new SupportFilterModel { CompanyId = company, Take = 10, Desc = true }))!.Select(r => r.CreatedAt).ToList();
+        Assert.Equal(newestFirst.OrderDescending(), newestFirst);
+        Assert.NotEqual(newestFirst.Order(), newestFirst);
     }
 }

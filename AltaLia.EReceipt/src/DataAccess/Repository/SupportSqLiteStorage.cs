@@ -93,8 +93,8 @@ namespace AltaLia.EReceipt.DataAccess.Repository
 
 
         /// <summary>
-        /// Pages the results with Skip and Take. When Desc is true the order is ascending by
-        /// CreatedAt, and when Desc is false it is descending.
+        /// Pages the results with Skip and Take. When Desc is true the order is descending by
+        /// CreatedAt, and when Desc is false it is ascending.
         /// </summary>
         public async Task<IEnumerable<ReceiptEntity>> GetReceiptsByFilter(SupportFilterModel filter)
         {
@@ -104,14 +104,14 @@ namespace AltaLia.EReceipt.DataAccess.Repository
             {
                 sql = "SELECT * FROM Receipts " +
                       "WHERE (@OnlyNotUploaded IS False OR Uploaded = 0) AND (@OfflineSessionId IS NULL OR OfflineSessionId = @OfflineSessionId) " +
-                      "ORDER BY CASE @Desc WHEN TRUE THEN CreatedAt END ASC, CASE @Desc WHEN FALSE THEN CreatedAt END DESC " +
+                      "ORDER BY CASE @Desc WHEN TRUE THEN CreatedAt END DESC, CASE @Desc WHEN FALSE THEN CreatedAt END ASC " +
                       "OFFSET @Skip ROWS FETCH NEXT @Take ROWS ONLY";
             }
             else
             {
                 sql = "SELECT * FROM Receipts " +
                       "WHERE (@OnlyNotUploaded IS False OR Uploaded = 0) AND (@OfflineSessionId IS NULL OR OfflineSessionId = @OfflineSessionId) " +
-                      "ORDER BY CASE @Desc WHEN TRUE THEN CreatedAt END ASC, CASE @Desc WHEN FALSE THEN CreatedAt END DESC " +
+                      "ORDER BY CASE @Desc WHEN TRUE THEN CreatedAt END DESC, CASE @Desc WHEN FALSE THEN CreatedAt END ASC " +
                       "LIMIT @Skip, @Take";
             }
 
