@@ -92,7 +92,6 @@ namespace AltaLia.EReceipt.WebUI.Pages
 
         /// <summary>
         /// async void means the caller cannot await this, and exceptions are not returned to it.
-        /// The page argument is not used, so the same filter is requested again.
         /// </summary>
         protected async void ChangePage(int page)
         {
@@ -100,6 +99,7 @@ namespace AltaLia.EReceipt.WebUI.Pages
             await InvokeAsync(StateHasChanged);
 
             DocumentsFilterModel.CompanyId = AppState.SelectedCompany.Id;
+            DocumentsFilterModel.Skip = (page - 1) * DocumentsCount;
             // Unlike the first load, a null result here is stored as is.
             Documents = await DocumentsHttpService.GetDocumentsByFilter(DocumentsFilterModel);
             PagesCount = (int)Math.Ceiling(1d / DocumentsCount);

@@ -5,6 +5,7 @@ using AltaLia.EReceipt.SharedModels;
 using AltaLia.EReceipt.SharedModels.Enums;
 using AltaLia.EReceipt.SharedModels.Identity;
 using AltaLia.EReceipt.SharedModels.System;
+using AltaLia.EReceipt.WebUI.Services.HttpServices;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -28,11 +29,13 @@ public class SessionTests : IClassFixture<ApiFixture>
         var state = await client.GetFromJsonAsync<ApiStateModel>("api/Auth/GetApiState");
         var logout = await client.PostAsync("api/Auth/Logout", null);
         var afterLogout = await client.GetAsync("api/Company/GetAll");
+        var keysAfterLogout = await _api.Ui().GetRequiredService<CertificateStateHttpService>().GetCertificatesState(client.DefaultRequestHeaders.Authorization!.Parameter!);
 
         Assert.Equal("SUPPORT", token!.Role);
         Assert.False(state!.InProgress);
         Assert.Equal(HttpStatusCode.NoContent, logout.StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, afterLogout.StatusCode);
+        Assert.Null(keysAfterLogout);
     }
 
     [Fact]
